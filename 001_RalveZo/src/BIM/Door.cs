@@ -1,0 +1,10 @@
+namespace RalveZo.BIM
+{
+    /// <summary>
+    /// Adds no data to ComponentElement; the type identifies the element.
+    /// </summary>
+    public class Door : ComponentElement
+    {
+        public Door() { }
+    }
+}

@@ -1,0 +1,24 @@
+namespace RestApi
+{
+    public class AnalyzedEvent
+    {
+        private string GoogleAnalyticsAppId => "UA-XXXXXXXXX-X";
+        public string AppName { get; set; }
+        public string AppVersion { get; set; }
+        public string ProgramName { get; set; }
+        public string ProgramVersion { get; set; }
+        public string Category { get; set; }
+        public string Description { get; set; }
+        public bool IsButton { get; set; }
+
+        public void Trigger()
+        {
+            if (AnalyticsSession.CurrentAnalytics == null)
+            {
+                AnalyticsSession.CurrentAnalytics = new EvolveAnalytics(GoogleAnalyticsAppId, AppName, AppVersion, ProgramName, ProgramVersion);
+            }
+
+            AnalyticsSession.CurrentAnalytics.TriggerAnalyticsEvent(Category, Description, IsButton, null, 0);
+        }
+    }
+}
