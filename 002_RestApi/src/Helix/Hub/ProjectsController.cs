@@ -180,6 +180,7 @@ namespace Helix.Hub
             var filepath = Path.Combine(appData, "RalveZo", "Helix", filename + ".hlx");
             try
             {
+                Directory.CreateDirectory(Path.GetDirectoryName(filepath));
                 File.WriteAllText(filepath, content);
             }
             catch

@@ -1,0 +1,46 @@
+using System;
+using System.IO;
+using System.Net.Http;
+using System.Text;
+using RestApi;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Helix.Tests
+{
+    /// <summary>The hub started once for all tests, through its own service start, on http://localhost:5000.</summary>
+    public static class Hub
+    {
+        private static readonly Lazy<RestService> service = new Lazy<RestService>(() =>
+        {
+            var s = new RestService();
+            s.Start();
+            return s;
+        });
+
+        public static readonly HttpClient Client = new HttpClient { BaseAddress = new Uri("http://localhost:5000/") };
+
+        public static void EnsureStarted() => _ = service.Value;
+
+        public static string Get(string route)
+        {
+            EnsureStarted();
+            return Client.GetStringAsync(route).Result;
+        }
+
+        public static HttpResponseMessage Post(string route, string body)
+        {
+            EnsureStarted();
+            return Client.PostAsync(route, new StringContent(body, Encoding.UTF8, "application/json")).Result;
+        }
+
+        /// <summary>Removes what the hub stored under a name, as on a new machine.</summary>
+        public static void Forget(string storeName)
+        {
+            var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "RalveZo", "Helix", storeName + ".hlx");
+            if (File.Exists(path))
+                File.Delete(path);
+        }
+    }
+}

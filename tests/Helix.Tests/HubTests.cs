@@ -1,0 +1,47 @@
+using System.Linq;
+using System.Net;
+using CSharpAnalytics;
+using Xunit;
+
+namespace Helix.Tests
+{
+    public class HubTests
+    {
+        [Fact]
+        public void VersionAnswers281()
+        {
+            Assert.Equal("2.8.1", Hub.Get("version"));
+        }
+
+        [Fact]
+        public void ProjectDataPostedComesBackAndUnwrittenIsEmpty()
+        {
+            Hub.Forget("revittypes");
+            Assert.Equal("", Hub.Get("projects/1/mapping/revittypes"));
+
+            var posted = Hub.Post("projects/3/mapping/revittypes", "[{\"FamilyName\":\"Basic Wall\"}]");
+            Assert.Equal("\"3\"", posted.Content.ReadAsStringAsync().Result);
+            Assert.Equal("[{\"FamilyName\":\"Basic Wall\"}]", Hub.Get("projects/3/mapping/revittypes"));
+        }
+
+        [Fact]
+        public void SketchUpAnalyticsEventReachesTheClient()
+        {
+            var response = Hub.Post("analytics/sketchup/7",
+                "{\"AppName\":\"Helix\",\"AppVersion\":\"2.8\",\"ProgramName\":\"SketchUp\",\"ProgramVersion\":\"2023\",\"Category\":\"Export\",\"Description\":\"Model sent\",\"IsButton\":true}");
+
+            Assert.Equal("\"7\"", response.Content.ReadAsStringAsync().Result);
+            var tracked = MeasurementAnalyticsClient.TrackedEvents.Last();
+            Assert.Equal("Export", tracked.Category);
+            Assert.Contains("\"EDescription\":\"Model sent\"", tracked.Action);
+        }
+
+        [Theory]
+        [InlineData("")]
+        [InlineData("{not json")]
+        public void AnalyticsWithoutAnEventIsABadRequest(string body)
+        {
+            Assert.Equal(HttpStatusCode.BadRequest, Hub.Post("analytics/sketchup/7", body).StatusCode);
+        }
+    }
+}
