@@ -12,6 +12,9 @@ namespace Helix.Tests
     /// <summary>The hub started once for all tests, through its own service start, on http://localhost:5000.</summary>
     public static class Hub
     {
+        /// <summary>The billing stand-in, where the hub's settings point (http://localhost:5100).</summary>
+        public static readonly Billing.BillingServer Billing = new Billing.BillingServer("http://localhost:5100");
+
         private static readonly Lazy<RestService> service = new Lazy<RestService>(() =>
         {
             var s = new RestService();
