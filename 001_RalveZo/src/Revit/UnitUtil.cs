@@ -11,7 +11,7 @@ namespace RalveZo.Revit {
         /// size is in feet, the internal unit. Accuracy rounds to the nearest 1/256 inch by
         /// default, so 0.5 gives 6".
         /// </summary>
-        public static string FormatFractionalInches(double size, double precision = 1d / 256d) {
+        public static string FormatFractionalInches(this double size, double precision = 1d / 256d) {
             FormatValueOptions opts = new FormatValueOptions();
             FormatOptions options = opts.GetFormatOptions();
             // Without this the document or default format options would be used, and Accuracy and

@@ -3,8 +3,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using RalveZo.BIM;
 using RalveZo.Helix.Revit.Exceptions;
-using RalveZo.Helix.Revit.Exporters;
-using RalveZo.Helix.Revit.Loaders;
 using RalveZo.Helix.Revit.Models;
 using RalveZo.Helix.Revit.UI.ViewModels;
 using RalveZo.Revit;

@@ -2,19 +2,14 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.Exceptions;
 using Autodesk.Revit.UI;
-using CSharpAnalytics.Protocols;
 using System.Threading;
-using Autodesk.Revit.DB.Electrical;
 using Autodesk.Revit.DB.Plumbing;
 using RalveZo.BIM;
 using RalveZo.Helix.Revit.Exceptions;
 using RalveZo.Helix.Revit.Models;
 using RalveZo.Helix.Revit.UI.Views;
-using RalveZo.BIM.HelixEngine.Services.HubService;
-using RalveZo.Helix.Messages.HubService;
 using RalveZo.Revit;
 using Revit.Async;
-using RalveZo.Helix.Revit.Messages.SettingsWindow;
 using RalveZo.Helix.Revit.Settings;
 
 namespace RalveZo.Helix.Revit

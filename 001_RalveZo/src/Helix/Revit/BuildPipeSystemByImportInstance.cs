@@ -1,10 +1,11 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Plumbing;
 using Autodesk.Revit.UI;
-using CSharpAnalytics.Protocols;
 using RalveZo.BIM;
+using Pipe = Autodesk.Revit.DB.Plumbing.Pipe;
+using Level = Autodesk.Revit.DB.Level;
+using Element = Autodesk.Revit.DB.Element;
 using RalveZo.Helix.Revit.Models;
-using RalveZo.Helix.Revit.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Linq;

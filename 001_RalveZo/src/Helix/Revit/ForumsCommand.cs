@@ -1,7 +1,7 @@
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.UI;
-using CSharpAnalytics.Protocols;
 using System.Diagnostics;
+using RalveZo.Revit;
 
 namespace RalveZo.Helix.Revit
 {

@@ -5,7 +5,6 @@ using Autodesk.Revit.DB.Events;
 using Autodesk.Revit.UI.Events;
 using RalveZo.Revit;
 using RalveZo.Helix.Revit.Settings;
-using RalveZo.Helix.Revit.Updates;
 using RalveZo.Helix.Revit.UI.ViewModels;
 using System;
 using System.Reflection;
@@ -20,7 +19,7 @@ namespace RalveZo.Helix.Revit
     [Transaction(TransactionMode.Manual)]
 	[Regeneration(RegenerationOption.Manual)]
 	[Journaling(JournalingMode.UsingCommandData)]
-	internal class HelixApp : EvolveExternalApplication
+	public class HelixApp : EvolveExternalApplication
 	{
 
 		#region Constants

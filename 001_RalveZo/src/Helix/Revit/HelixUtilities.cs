@@ -1,5 +1,8 @@
 using Autodesk.Revit.DB;
 using RalveZo.BIM;
+using Pipe = Autodesk.Revit.DB.Plumbing.Pipe;
+using Level = Autodesk.Revit.DB.Level;
+using Wall = Autodesk.Revit.DB.Wall;
 using RalveZo.Helix.Revit.Exceptions;
 using RalveZo.Helix.Revit.Models;
 using Newtonsoft.Json;
@@ -1356,7 +1359,7 @@ namespace RalveZo.Helix.Revit
             return mF;
         }
 
-        public static MappableRevitFamily ToMappableFamily(this WallType wallType, bool isCurtainWall)
+        public static MappableRevitFamily ToMappableFamily(this WallType wallType, bool isCurtainWall = false)
         {
             var mF = new MappableRevitFamily()
             {
@@ -1408,6 +1411,20 @@ namespace RalveZo.Helix.Revit
 
         #endregion
 
+
+        /// <summary>
+        /// The index at which item goes into a list already sorted by name, after any equal
+        /// names, so that the list stays sorted.
+        /// </summary>
+        public static int GetStringInsertIndex(IList<string> sortedList, string item)
+        {
+            int index = 0;
+            while (index < sortedList.Count && string.Compare(sortedList[index], item, StringComparison.CurrentCulture) <= 0)
+            {
+                index++;
+            }
+            return index;
+        }
 
         /// <summary>
         /// Converts a double value in inches to a double value in decimal feet

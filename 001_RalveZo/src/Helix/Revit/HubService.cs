@@ -79,7 +79,7 @@ namespace RalveZo.Helix.Revit
 			}
 		}
 
-		public static void DWGMappingToHub(DWGMapping mapping, string id)
+		public static void DWGMappingToHub(DWGMapping mapping, string id = "1")
 		{
 			var client = new HttpClient
 			{

@@ -27,7 +27,7 @@ namespace RalveZo.Helix.Revit
 
 			// reduce to elements that are not Ignore
 			List<HelixGenericElement> validElements
-				= helixModel.GenericElements.Where( e => e.ExportOption != HelixExportOption.Ignore ).ToList();
+				= helixModel.GenericElements.Where( e => e.ExportOption != ExportOption.Ignore ).ToList();
 
 			// An all-Ignore model has nothing to import and ends here.
 			if (validElements is null || !validElements.Any())

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using RalveZo.BIM;
+using Element = Autodesk.Revit.DB.Element;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Plumbing;
 using Autodesk.Revit.UI;
@@ -137,7 +138,7 @@ namespace RalveZo.Helix.Revit
 					.ToList();
 
 				List<string> familyGuids = helixModelElements
-					.Where( e => e is HelixGenericElement && (e as HelixGenericElement).ExportOption != HelixExportOption.Ignore )
+					.Where( e => e is HelixGenericElement && (e as HelixGenericElement).ExportOption != ExportOption.Ignore )
 					.Cast<HelixGenericElement>()
 					.Select( e => e.FamilyExtensibleStorageRepresentation )
 					.ToList();

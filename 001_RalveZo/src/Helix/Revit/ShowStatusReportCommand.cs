@@ -7,7 +7,7 @@ using Revit.Async;
 namespace RalveZo.Helix.Revit
 {
     [Transaction(TransactionMode.Manual)]
-    internal class ShowStatusReportCommand : EvolveRevitCommand
+    public class ShowStatusReportCommand : EvolveRevitCommand
     {
         StatusReportView StatusReportView { get; set; }
 

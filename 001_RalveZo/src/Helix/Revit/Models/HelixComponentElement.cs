@@ -6,6 +6,7 @@ using System.Linq;
 using RalveZo.Helix.Revit.Exceptions;
 using Newtonsoft.Json;
 using RalveZo.BIM;
+using Element = Autodesk.Revit.DB.Element;
 
 namespace RalveZo.Helix.Revit.Models
 {

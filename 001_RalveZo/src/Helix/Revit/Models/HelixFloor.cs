@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.Linq;
 using RalveZo.Helix.Revit.Exceptions;
 using RalveZo.BIM;
+using Floor = Autodesk.Revit.DB.Floor;
+using Element = Autodesk.Revit.DB.Element;
 
 namespace RalveZo.Helix.Revit.Models
 {

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using RalveZo.BIM;
 using RalveZo.Helix.Revit.Exceptions;
-using RalveZo.Helix.Revit.Extensions;
 using RalveZo.Helix.Revit.HelperClasses;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.DB;

@@ -2,7 +2,6 @@ using System.Linq;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.DB;
 using RalveZo.BIM;
-using RalveZo.Helix.Revit.Extensions;
 using Document = Autodesk.Revit.DB.Document;
 using Element = Autodesk.Revit.DB.Element;
 using Newtonsoft.Json;

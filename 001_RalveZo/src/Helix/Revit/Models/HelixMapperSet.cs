@@ -43,5 +43,10 @@ namespace RalveZo.Helix.Revit.Models
         public MapperEvaluator Evaluator { get; set; }
 
         public double Input { get; set; }
+
+        public bool IsMapperWithinWidthRange(double width)
+        {
+            return Evaluator == MapperEvaluator.LessThan ? width < Input : width > Input;
+        }
     }
 }

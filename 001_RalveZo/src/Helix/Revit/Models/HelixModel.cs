@@ -1,6 +1,5 @@
 using Autodesk.Revit.DB;
 using RalveZo.BIM;
-using RalveZo.Helix.Revit.Extensions;
 using System.Collections.Generic;
 using Element = Autodesk.Revit.DB.Element;
 

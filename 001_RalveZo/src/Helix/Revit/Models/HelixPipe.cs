@@ -2,6 +2,8 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Plumbing;
 using Autodesk.Revit.UI;
 using RalveZo.BIM;
+using Pipe = Autodesk.Revit.DB.Plumbing.Pipe;
+using Element = Autodesk.Revit.DB.Element;
 using RalveZo.Helix.Revit.Exceptions;
 
 namespace RalveZo.Helix.Revit.Models

@@ -2,11 +2,17 @@ using System;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
 using RalveZo.Helix.Revit.Models.DWG;
-using RalveZo.Helix.Revit.Sharp.DwgToJson;
-using RalveZo.Helix.Revit.Utilities;
 
 namespace RalveZo.Helix.Revit.HelperClasses.DWG
 {
+    /// <summary>
+    /// Places an element at the location of a CAD block.
+    /// </summary>
+    public interface PlaceBlock
+    {
+        void Place(DWGBlock block);
+    }
+
     /// <summary>
     /// This class sets the placement behavior for CAD blocks. Concrete implementations of this class will define behavior for CAD blocks that are to be exported to the host model and for CAD blocks that are to be placed in the model.
     /// </summary>

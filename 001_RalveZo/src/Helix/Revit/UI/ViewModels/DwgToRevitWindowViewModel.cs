@@ -18,7 +18,6 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Windows.Input;
-using Analytics = CSharpAnalytics.RalveZo.Analytics;
 using DialogResult = System.Windows.Forms.DialogResult;
 using Environment = System.Environment;
 using OpenFileDialog = System.Windows.Forms.OpenFileDialog;

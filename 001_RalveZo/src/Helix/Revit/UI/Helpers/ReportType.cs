@@ -1,0 +1,9 @@
+namespace RalveZo.Helix.Revit.UI.Helpers.Enum
+{
+    public enum ReportType
+    {
+        Success,
+        Notification,
+        Fail
+    }
+}
