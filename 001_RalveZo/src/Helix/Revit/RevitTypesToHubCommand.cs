@@ -17,8 +17,6 @@ namespace RalveZo.Helix.Revit {
     /// </summary>
     [Transaction(TransactionMode.Manual)]
     public class RevitTypesToHubCommand : EvolveRevitCommand {
-        RevitTypeExportView RevitTypeExportView { get; set; }
-
         public override Result Execute(UIApplication uiapp) {
             UIDocument uidoc = uiapp.ActiveUIDocument;
             Document doc = uidoc.Document;
@@ -126,20 +124,30 @@ namespace RalveZo.Helix.Revit {
 
                 HubService.RevitFamilyTypesToHub(allRevitFamilies, projectId);
 
-                // Only show the window if there isn't one currently open.
-                if (showDialog && RevitTypeExportView.Instance == null) {
-                    RevitTypeExportView = new RevitTypeExportView(uiapp);
-                    RevitTypeExportViewModel.Instance.UpdateFamilies(allRevitFamilies);
-                    RevitTypeExportView.Show();
-                    // This runs inside the command's Revit API context, which Revit.Async needs
-                    // when initialising.
-                    RevitTask.Initialize(uiapp);
+                if (showDialog) {
+                    ShowRevitTypeExportView(uiapp, allRevitFamilies);
                 }
 
                 Analytics.TriggerEvent(HelixApp.Instance, "Load Model Events", "Current Types to Hub - Completed");
             }
             catch (Exception ex) {
                 Analytics.TriggerEvent(HelixApp.Instance, "Global Exception Handler - Send Family Types", ex.ToString(), false);
+            }
+        }
+
+        /// <summary>
+        /// Kept apart from the post, so that the types reach the hub even where the window can't
+        /// open (WPF).
+        /// </summary>
+        private void ShowRevitTypeExportView(UIApplication uiapp, List<MappableRevitFamily> allRevitFamilies) {
+            // Only show the window if there isn't one currently open.
+            if (RevitTypeExportView.Instance == null) {
+                var revitTypeExportView = new RevitTypeExportView(uiapp);
+                RevitTypeExportViewModel.Instance.UpdateFamilies(allRevitFamilies);
+                revitTypeExportView.Show();
+                // This runs inside the command's Revit API context, which Revit.Async needs
+                // when initialising.
+                RevitTask.Initialize(uiapp);
             }
         }
     }
