@@ -14,7 +14,6 @@ namespace Autodesk.Revit.ApplicationServices
     {
         public event EventHandler<FailuresProcessingEventArgs> FailuresProcessing;
         public event EventHandler<DocumentClosingEventArgs> DocumentClosing;
-        public event EventHandler<DocumentOpenedEventArgs> DocumentOpened;
 
         public string VersionNumber => "2024";
         public string VersionName => "Autodesk Revit 2024";
@@ -24,10 +23,9 @@ namespace Autodesk.Revit.ApplicationServices
             FailuresProcessing?.Invoke(this, new FailuresProcessingEventArgs(new FailuresAccessor(doc)));
 
         internal void RaiseDocumentClosing(Document doc) => DocumentClosing?.Invoke(this, new DocumentClosingEventArgs(doc));
-        internal void RaiseDocumentOpened(Document doc) => DocumentOpened?.Invoke(this, new DocumentOpenedEventArgs(doc));
 
-        internal bool HasFailuresProcessingHandlers => FailuresProcessing != null;
-        internal bool HasDocumentClosingHandlers => DocumentClosing != null;
+        internal int AttachedHandlerCount =>
+            (FailuresProcessing?.GetInvocationList().Length ?? 0) + (DocumentClosing?.GetInvocationList().Length ?? 0);
     }
 
     public class Application : ControlledApplication
@@ -55,10 +53,10 @@ namespace Autodesk.Revit.ApplicationServices
             DB.Plumbing.PipeType.NewDefault(doc);
             DB.Plumbing.PipingSystemType.NewDefault(doc);
             DB.Architecture.RailingType.NewDefault(doc);
-            AppearanceAssetElement.NewGeneric(doc);
+            var generic = AppearanceAssetElement.NewGeneric(doc);
+            doc.AddInitialElement(new Material { Name = "Default", Category = doc.Settings.Categories.get_Item(BuiltInCategory.OST_Materials), AppearanceAssetId = generic.Id });
             View.NewView(doc, ViewType.FloorPlan, level.Name, level.Id);
             doc.ActiveView = View.NewView(doc, ViewType.ThreeD, "{3D}", ElementId.InvalidElementId);
-            RaiseDocumentOpened(doc);
             return doc;
         }
 
@@ -66,7 +64,7 @@ namespace Autodesk.Revit.ApplicationServices
         public Document NewFamilyDocument(string templateFileName)
         {
             var doc = new Document(this, "", true);
-            doc.OwnerFamily = doc.AddInitialElement(new Family { Name = Path.GetFileNameWithoutExtension(templateFileName) });
+            doc.OwnerFamily = doc.AddInitialElement(new Family { Name = Document.FileName(templateFileName) });
             doc.OwnerFamily.Category = doc.Settings.Categories.get_Item(BuiltInCategory.OST_GenericModel);
             View.NewView(doc, ViewType.ThreeD, "View 1", ElementId.InvalidElementId);
             OpenDocuments.Add(doc);
@@ -82,7 +80,7 @@ namespace Autodesk.Revit.ApplicationServices
         {
             if (!SavedFamilies.TryGetValue(path, out var doc))
             {
-                string name = Path.GetFileNameWithoutExtension(path);
+                string name = Document.FileName(path);
                 doc = NewFamilyDocument(name + ".rft");
                 OpenDocuments.Remove(doc);
                 bool door = name.IndexOf("door", StringComparison.OrdinalIgnoreCase) >= 0;

@@ -57,7 +57,7 @@ namespace Autodesk.Revit.DB
         public Creation.FamilyItemFactory FamilyCreate { get; }
         public Settings Settings { get; }
         public string PathName { get; private set; }
-        public string Title => PathName == "" ? "Project1" : System.IO.Path.GetFileNameWithoutExtension(PathName);
+        public string Title => PathName == "" ? "Project1" : FileName(PathName);
         public bool IsFamilyDocument { get; }
         public bool IsValidObject { get; private set; } = true;
         public bool IsModifiable => OpenTransaction != null;
@@ -141,7 +141,7 @@ namespace Autodesk.Revit.DB
         public void SaveAs(string path)
         {
             PathName = path;
-            if (OwnerFamily != null) OwnerFamily.Name = Path.GetFileNameWithoutExtension(path);
+            if (OwnerFamily != null) OwnerFamily.Name = FileName(path);
             Application.SavedFamilies[path] = this;
         }
 
@@ -162,20 +162,23 @@ namespace Autodesk.Revit.DB
 
         public bool LoadFamily(string filename, IFamilyLoadOptions options, out Family family)
         {
-            family = FindFamily(Path.GetFileNameWithoutExtension(filename));
+            family = FindFamily(FileName(filename));
             if (family != null && (options == null || !options.OnFamilyFound(true, out bool overwrite) || !overwrite))
                 return false;
-            family = Family.LoadInto(this, Application.FamilyDocumentFor(filename, null), Path.GetFileNameWithoutExtension(filename), family);
+            family = Family.LoadInto(this, Application.FamilyDocumentFor(filename, null), FileName(filename), family);
             return true;
         }
 
         public bool LoadFamilySymbol(string filename, string name, out FamilySymbol symbol)
         {
-            string familyName = Path.GetFileNameWithoutExtension(filename);
+            string familyName = FileName(filename);
             var family = Family.LoadInto(this, Application.FamilyDocumentFor(filename, name), familyName, FindFamily(familyName));
             symbol = family.GetFamilySymbolIds().Select(GetElement).OfType<FamilySymbol>().First(s => s.Name == name);
             return true;
         }
+
+        /// <summary>A file's name without folder or extension, for Windows paths as well.</summary>
+        internal static string FileName(string path) => Path.GetFileNameWithoutExtension(path.Replace('\\', '/'));
 
         private Family FindFamily(string name) => Elements.OfType<Family>().FirstOrDefault(f => f.Name == name);
 

@@ -184,7 +184,12 @@ namespace Autodesk.Revit.DB
         public Document Document { get; internal set; }
         public ElementId Id { get; internal set; } = ElementId.InvalidElementId;
         public string UniqueId { get; internal set; } = "";
-        public virtual string Name { get => _name; set => _name = value; }
+        /// <summary>An element without a name of its own is named after its type, as Revit shows it.</summary>
+        public virtual string Name
+        {
+            get => _name != "" || TypeId == ElementId.InvalidElementId ? _name : Document?.GetElement(TypeId)?.Name ?? "";
+            set => _name = value;
+        }
         public Category Category { get; internal set; }
         public ElementId LevelId { get; internal set; } = ElementId.InvalidElementId;
         public Location Location { get; internal set; }

@@ -68,11 +68,7 @@ namespace Autodesk.Revit.DB.Events
         public Document Document { get; }
     }
 
-    public class DocumentOpenedEventArgs : RevitAPIEventArgs
-    {
-        internal DocumentOpenedEventArgs(Document document) { Document = document; }
-        public Document Document { get; }
-    }
+    public class DocumentOpenedEventArgs : RevitAPIEventArgs { }
 
     public class DocumentClosedEventArgs : RevitAPIEventArgs { }
     public class DocumentSavedEventArgs : RevitAPIEventArgs { }

@@ -103,7 +103,9 @@ namespace Autodesk.Revit.UI
 
         public event EventHandler<ViewActivatedEventArgs> ViewActivated;
 
-        internal bool HasViewActivatedHandlers => ViewActivated != null;
+        /// <summary>How many handlers the add-in left on the application's events.</summary>
+        internal int AttachedHandlerCount =>
+            (ViewActivated?.GetInvocationList().Length ?? 0) + Application.AttachedHandlerCount;
 
         /// <summary>Makes a view active, as the user does: its document becomes the active one, and ViewActivated is raised.</summary>
         internal void ActivateView(View view)

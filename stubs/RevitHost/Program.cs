@@ -58,7 +58,7 @@ namespace RevitHost
             }
 
             host.RunPendingEvents();
-            Console.WriteLine($"OnShutdown: {host.Shutdown()}");
+            Console.WriteLine($"OnShutdown: {host.Shutdown()} (event handlers still attached: {host.UIApplication.AttachedHandlerCount})");
             return 0;
         }
 

@@ -124,9 +124,8 @@ namespace RalveZo.Revit
 			// Save current document and view
 			if (UpdateViewAndDocumentOnViewActivated)
 			{
-				// Documents are compared only by PathName. The first activation has no previous
-				// view, so the document is always taken then.
-				if (e.CurrentActiveView.Document.PathName != e.PreviousActiveView?.Document.PathName)
+				// The first activation has no previous view, so the document is always taken then.
+				if (!e.CurrentActiveView.Document.Equals(e.PreviousActiveView?.Document))
 				{
 					CurrentUIDocument = uiapp.ActiveUIDocument;
 					CurrentDocument = CurrentUIDocument.Document;

@@ -43,6 +43,7 @@ namespace RalveZo.Helix.Revit
 					new ElementMulticategoryFilter(
 						new List<BuiltInCategory>()
 						{
+							BuiltInCategory.OST_Levels,
 							BuiltInCategory.OST_Walls,
 							BuiltInCategory.OST_Roofs,
 							BuiltInCategory.OST_Floors,

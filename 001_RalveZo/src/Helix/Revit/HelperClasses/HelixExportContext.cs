@@ -144,7 +144,7 @@ namespace RalveZo.Helix.Revit.HelperClasses
             {
                 uuid = currentElement.UniqueId,
                 type = "Mesh",
-                name = type == null ? currentElement.Name : $"{currentElement.Name} [{type.Name}]",
+                name = currentElement.Name,
                 categoryName = currentElement.Category?.Name ?? "",
                 matrix = IdentityMatrix(),
                 geometry = currentGeometry.uuid,
