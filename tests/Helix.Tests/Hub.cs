@@ -47,3 +47,23 @@ namespace Helix.Tests
         }
     }
 }
+
+namespace Helix.Tests
+{
+    internal static class HubFirst
+    {
+        /// <summary>
+        /// Web API looks for its controllers among the loaded assemblies when it answers its first
+        /// request, and under Mono looking at the add-in's WPF types fails: so the hub answers a
+        /// first request as the test assembly loads, before any test loads the add-in.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Start() => Hub.Get("version");
+    }
+}
+
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Method)]
+    internal sealed class ModuleInitializerAttribute : Attribute { }
+}
