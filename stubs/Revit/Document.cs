@@ -194,7 +194,12 @@ namespace Autodesk.Revit.DB
             var existing = targetDocument.FindFamily(name);
             if (existing != null && (options == null || !options.OnFamilyFound(true, out bool overwrite) || !overwrite))
                 return existing;
-            return Family.LoadInto(targetDocument, this, name, existing);
+            // Revit loads into the target in a transaction of its own.
+            var load = new Transaction(targetDocument, "Load Family");
+            load.Start();
+            var family = Family.LoadInto(targetDocument, this, name, existing);
+            load.Commit();
+            return family;
         }
 
         /// <summary>A family document to edit the family in.</summary>

@@ -2,6 +2,7 @@ using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Newtonsoft.Json.Linq;
+using RalveZo.Helix.Revit;
 using RalveZo.Helix.Revit.Models;
 using RalveZo.Helix.Revit.UI.ViewModels;
 using Xunit;
@@ -10,10 +11,10 @@ namespace Helix.Tests
 {
     public class LoadModelTests
     {
-        private static void PostModel(JObject model, string mapping = "[]")
+        private static void PostModel(JObject model)
         {
             Hub.Post("projects/1/model", model.ToString());
-            Hub.Post("projects/1/mapping", mapping);
+            Hub.Post("projects/1/mapping", Revit.Data("mapping.json"));
         }
 
         private static JObject SampleModel() => JObject.Parse(Revit.Data("model.json"));
@@ -38,10 +39,17 @@ namespace Helix.Tests
             Assert.Contains(door.Host, walls);
             Assert.True(((LocationPoint)door.Location).Point.IsAlmostEqualTo(new XYZ(10, 0, 0)));
             Assert.Single(Revit.All<FamilyInstance>(doc), f => f.Symbol.Name == "Helix Window" && walls.Contains(f.Host));
-            Assert.Single(Revit.All<DirectShape>(doc));
+            Assert.Equal(BuiltInCategory.OST_Furniture, Assert.Single(Revit.All<DirectShape>(doc)).Category.BuiltInCategory);
+            var cabinet = Revit.All<FamilyInstance>(doc).Single(f => f.Symbol.Family.Name.StartsWith("Cabinet"));
+            Assert.Equal(BuiltInCategory.OST_Casework, cabinet.Category.BuiltInCategory);
+            Assert.True(((LocationPoint)cabinet.Location).Point.IsAlmostEqualTo(new XYZ(11.5, 11.5, 0)));
+            var family = cabinet.Symbol.Family;
+            Assert.Equal("1", family.GetSketchupProjectIdSchemaField());
+            Assert.Equal(family.UniqueId, family.GetRevitUniqueIdSchemaField());
 
+            // one status per element (two levels, four walls, door, window, roof, floor, two generic) and one for the material
             var statuses = JArray.Parse(Hub.Get("projects/1/model/revitimport/status"));
-            Assert.Equal(12, statuses.Count);
+            Assert.Equal(13, statuses.Count);
             Assert.All(statuses, s => Assert.Equal((int)HelixCreationStatus.Success, (int)s["Status"]));
             Assert.Equal(statuses.Select(s => (string)s["SketchupPersistentId"]), StatusReportViewModel.Instance.Statuses.Select(s => s.SketchupPersistentId));
         }
@@ -57,6 +65,7 @@ namespace Helix.Tests
 
             Revit.Press("Load Model");
             Assert.Equal(firstIds, Ids(doc));
+            Assert.Single(Revit.All<Family>(doc), f => f.Name.StartsWith("Cabinet"));
 
             // the wall along x = 240 holds the window: the wall along y = 240 holds nothing
             var faces = (JArray)model["face_elements"];

@@ -138,13 +138,13 @@ namespace RalveZo.Helix.Revit
 
         /// <summary>
         /// Does nothing unless at least one mapping has category "Materials", but then it tries
-        /// every mapping. Names are compared without case, so entity "Brick" matches subcategory
+        /// every mapped entry. Names are compared without case, so entity "Brick" matches subcategory
         /// "brick".
         /// </summary>
         private static void SetObjectStyles(Document doc, List<MappableSketchupEntity> mappings)
         {
             // Assign Material to SketchUp created SUBCategories
-            if (!mappings.Any() || !mappings.Any(m => m.MappedTo.MappableCategory == "Materials"))
+            if (!mappings.Any() || !mappings.Any(m => m.MappedTo?.MappableCategory == "Materials"))
                 return;
 
             List<Category> subcategories = new FilteredElementCollector(doc).OfClass(typeof(GraphicsStyle)).ToElements().Cast<GraphicsStyle>().Select(e => e.GraphicsStyleCategory).ToList();
@@ -154,7 +154,8 @@ namespace RalveZo.Helix.Revit
             using (Transaction trans = HelixUtilities.SetFailureHandling(new Transaction(doc, "Set Object Styles")))
             {
                 trans.Start();
-                foreach (MappableSketchupEntity mapping in mappings)
+                // Entries not mapped to anything have no Revit material to assign.
+                foreach (MappableSketchupEntity mapping in mappings.Where(m => m.MappedTo != null))
                 {
                     string sketchupMaterialName = mapping.EntityName.NameDxfSafe();
                     string revitMaterialName = mapping.MappedTo.FamilyName;

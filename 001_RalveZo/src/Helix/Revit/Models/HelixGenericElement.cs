@@ -227,9 +227,9 @@ namespace RalveZo.Helix.Revit.Models
 
                     List<(string, string)> fieldNameValuePairs = new List<(string, string)>() 
                     {
-                        ( "SketchupEntityField", FamilyExtensibleStorageRepresentation),
-                        ( "RevitIdField", family.UniqueId ),
-                        ( "RevitIdField", ProjectId ) 
+                        ( HelixExtensibleStorage.SketchupEntitityFieldName, FamilyExtensibleStorageRepresentation),
+                        ( HelixExtensibleStorage.RevitIdFieldName, family.UniqueId ),
+                        ( HelixExtensibleStorage.SketchupProjectFieldName, ProjectId ) 
                     };
 
                     HelixExtensibleStorage.SetSchemaEntity(family, fieldNameValuePairs);
@@ -353,9 +353,9 @@ namespace RalveZo.Helix.Revit.Models
 
                     List<(string, string)> fieldNameValuePairs = new List<(string, string)>() 
                     {
-                        ( "SketchupEntityField", FamilyExtensibleStorageRepresentation), 
-                        ( "RevitIdField", targetFamily.UniqueId ),
-                        ( "RevitIdField", ProjectId ) 
+                        ( HelixExtensibleStorage.SketchupEntitityFieldName, FamilyExtensibleStorageRepresentation),
+                        ( HelixExtensibleStorage.RevitIdFieldName, targetFamily.UniqueId ),
+                        ( HelixExtensibleStorage.SketchupProjectFieldName, ProjectId ) 
                     };
 
                     HelixExtensibleStorage.SetSchemaEntity(targetFamily, fieldNameValuePairs);
