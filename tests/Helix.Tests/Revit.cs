@@ -32,6 +32,19 @@ namespace Helix.Tests
 
         public static Result Press(string button) => Host.Press(Host.FindButton(button));
 
+        /// <summary>Runs raised external events, as the idle host does, until the condition holds or the time is up.</summary>
+        public static bool PumpUntil(Func<bool> condition, double seconds = 10)
+        {
+            var end = DateTime.UtcNow.AddSeconds(seconds);
+            while (DateTime.UtcNow < end)
+            {
+                Host.RunPendingEvents();
+                if (condition()) return true;
+                System.Threading.Thread.Sleep(50);
+            }
+            return condition();
+        }
+
         public static string Data(string name) => File.ReadAllText(Path.Combine(Folder, "Data", name));
 
         /// <summary>The dialogs shown while the action ran.</summary>

@@ -28,8 +28,13 @@ namespace RalveZo.Helix.Revit
         }
 
         /// <summary>
-        /// Each call flips live sync on or off. Turning it off ends the worker loop at its next
-        /// condition check.
+        /// Counts the worker loops started; only the latest one keeps polling.
+        /// </summary>
+        private static int liveSyncLoop;
+
+        /// <summary>
+        /// Each call flips live sync on or off. Turning it off, or on again, ends the running
+        /// worker loop at its next condition check.
         /// </summary>
         internal static void ToggleLiveBuildModel(UIDocument uidoc, Document doc, string id)
         {
@@ -38,11 +43,12 @@ namespace RalveZo.Helix.Revit
             Analytics.TriggerEvent(HelixApp.Instance, "Live Load Model Events",$"Toggle Live Load Model: {RunModes.LiveSyncModelEnabled}", true);
             if (RunModes.LiveSyncModelEnabled)
             {
+                int loop = Interlocked.Increment(ref liveSyncLoop);
                 ThreadPool.QueueUserWorkItem(_ =>
                 {
                     string previousJson = "";
                     string previousMappingJson = "";
-                    while (RunModes.LiveSyncModelEnabled)
+                    while (RunModes.LiveSyncModelEnabled && loop == Volatile.Read(ref liveSyncLoop))
                     {
                         string json = "";
                         string mappingJson = "";

@@ -241,10 +241,13 @@ namespace RalveZo.Helix.Revit
         {
             if (!e.CurrentActiveView.Document.Equals(e.PreviousActiveView?.Document))
             {
-                // With live sync on, it is started again for the newly active document using
-                // project id "1", as the load command does.
+                // With live sync on, it is stopped for the previous document and started again for
+                // the newly active one using project id "1", as the load command does.
                 if (RunModes.LiveSyncModelEnabled)
+                {
                     Helix.Revit.BuildModelLiveCommand.ToggleLiveBuildModel(CurrentUIDocument, CurrentDocument, "1");
+                    Helix.Revit.BuildModelLiveCommand.ToggleLiveBuildModel(CurrentUIDocument, CurrentDocument, "1");
+                }
 
             }
         }
