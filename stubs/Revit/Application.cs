@@ -73,8 +73,8 @@ namespace Autodesk.Revit.ApplicationServices
 
         /// <summary>
         /// The family document behind a family file: one saved under that path in this session, or one made
-        /// from the file's name (a door or window family is a hosted box of door or window size, any other a
-        /// one-foot box) holding the type asked for.
+        /// from the file's name (a door or window family is a hosted box of door or window size; a column
+        /// family is in the Columns category; any other is a one-foot box) holding the type asked for.
         /// </summary>
         internal Document FamilyDocumentFor(string path, string typeName)
         {
@@ -85,7 +85,9 @@ namespace Autodesk.Revit.ApplicationServices
                 OpenDocuments.Remove(doc);
                 bool door = name.IndexOf("door", StringComparison.OrdinalIgnoreCase) >= 0;
                 bool window = name.IndexOf("window", StringComparison.OrdinalIgnoreCase) >= 0;
-                doc.OwnerFamily.Category = doc.Settings.Categories.get_Item(door ? BuiltInCategory.OST_Doors : window ? BuiltInCategory.OST_Windows : BuiltInCategory.OST_GenericModel);
+                bool column = name.IndexOf("column", StringComparison.OrdinalIgnoreCase) >= 0;
+                doc.OwnerFamily.Category = doc.Settings.Categories.get_Item(door ? BuiltInCategory.OST_Doors : window ? BuiltInCategory.OST_Windows
+                    : column ? BuiltInCategory.OST_Columns : BuiltInCategory.OST_GenericModel);
                 doc.OwnerFamily.FamilyPlacementType = door || window ? FamilyPlacementType.OneLevelBasedHosted : FamilyPlacementType.OneLevelBased;
                 double w = door || window ? 3 : 1, d = door || window ? 0.5 : 1, h = door ? 7 : window ? 4 : 1;
                 var box = CurveLoop.Create(new List<Curve>

@@ -81,6 +81,8 @@ namespace Autodesk.Revit.DB
             element.UniqueId = Guid.NewGuid().ToString() + "-" + element.Id.IntegerValue.ToString("x8");
             _elements[element.Id.IntegerValue] = element;
             OpenTransaction.Added.Add(element);
+            if (element.TypeId != ElementId.InvalidElementId && !(element is ElementType))
+                element.AddParameter("Type", StorageType.ElementId, BuiltInParameter.ELEM_TYPE_PARAM, element.TypeId);
             return element;
         }
 

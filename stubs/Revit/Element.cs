@@ -204,6 +204,7 @@ namespace Autodesk.Revit.DB
         public virtual ElementId ChangeTypeId(ElementId typeId)
         {
             TypeId = typeId;
+            get_Parameter(BuiltInParameter.ELEM_TYPE_PARAM)?.Set(typeId);
             return typeId;
         }
 
@@ -223,7 +224,11 @@ namespace Autodesk.Revit.DB
         }
 
         /// <summary>Called after a parameter's value changed, for elements whose state follows a parameter.</summary>
-        internal virtual void OnParameterSet(Parameter parameter) { }
+        internal virtual void OnParameterSet(Parameter parameter)
+        {
+            if (((InternalDefinition)parameter.Definition).BuiltInParameter == BuiltInParameter.ELEM_TYPE_PARAM)
+                TypeId = parameter.AsElementId();
+        }
 
         /// <summary>True where deleting the other element deletes this one too.</summary>
         internal virtual bool DependsOn(Element other) => LevelId == other.Id && !(this is Level) || TypeId == other.Id;

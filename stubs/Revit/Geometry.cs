@@ -183,7 +183,8 @@ namespace Autodesk.Revit.DB
                 var a = points[i];
                 var d = points[i + 1] - a;
                 double len = d.GetLength();
-                double t = len < 1e-12 ? 0 : Math.Max(0, Math.Min(1, (point - a).DotProduct(d) / (len * len)));
+                double t = len < 1e-12 ? 0 : (point - a).DotProduct(d) / (len * len);
+                if (IsBound) t = Math.Max(0, Math.Min(1, t));
                 var p = a + d * t;
                 double dist = p.DistanceTo(point);
                 if (best == null || dist < best.Distance)
@@ -632,7 +633,12 @@ namespace Autodesk.Revit.DB
 
         internal GeometryElement(IEnumerable<GeometryObject> objects) { Objects = objects.ToList(); }
 
-        public GeometryElement GetTransformed(Transform transform) => new GeometryElement(Objects.Select(o => o.Transformed(transform)));
+        public GeometryElement GetTransformed(Transform transform) => new GeometryElement(Objects.Select(o =>
+        {
+            var moved = o.Transformed(transform);
+            moved.GraphicsStyleId = o.GraphicsStyleId;
+            return moved;
+        }));
         internal override GeometryObject Transformed(Transform t) => GetTransformed(t);
 
         public BoundingBoxXYZ GetBoundingBox() => BoundingBoxXYZ.Of(Points(this));

@@ -2,6 +2,9 @@ using System;
 using System.IO;
 using System.Net.Http;
 using System.Text;
+using System.Threading;
+using System.Linq;
+using CSharpAnalytics;
 using RestApi;
 using Xunit;
 
@@ -9,18 +12,46 @@ using Xunit;
 
 namespace Helix.Tests
 {
-    /// <summary>The hub started once for all tests, through its own service start, on http://localhost:5000.</summary>
+    /// <summary>
+    /// The hub started once for all tests by its own program (its service host and
+    /// RestService.Start) on http://localhost:5000, in an application domain of its own as in its
+    /// own process: Web API looks for controllers in every assembly its domain has loaded, and
+    /// under Mono looking at the add-in's WPF types fails.
+    /// </summary>
     public static class Hub
     {
         /// <summary>The billing stand-in, where the hub's settings point (http://localhost:5100).</summary>
         public static readonly Billing.BillingServer Billing = new Billing.BillingServer("http://localhost:5100");
 
-        private static readonly Lazy<RestService> service = new Lazy<RestService>(() =>
+        private static readonly Lazy<AppDomain> service = new Lazy<AppDomain>(() =>
         {
-            var s = new RestService();
-            s.Start();
-            return s;
+            var domain = AppDomain.CreateDomain("hub", null, AppDomain.CurrentDomain.SetupInformation);
+            var program = typeof(RestService).Assembly.Location;
+            new Thread(() => domain.ExecuteAssembly(program)) { IsBackground = true }.Start();
+            for (int i = 0; i < 100; i++)
+            {
+                try
+                {
+                    if (Client.GetAsync("version").Result.IsSuccessStatusCode) break;
+                }
+                catch (AggregateException)
+                {
+                }
+                Thread.Sleep(100);
+            }
+            return domain;
         });
+
+        /// <summary>The last event the hub's analytics client was given: its category and action.</summary>
+        public static (string category, string action) LastAnalyticsEvent
+        {
+            get
+            {
+                service.Value.DoCallBack(HubDomain.ReadLastEvent);
+                var tracked = (string[])service.Value.GetData("lastEvent");
+                return (tracked[0], tracked[1]);
+            }
+        }
 
         public static readonly HttpClient Client = new HttpClient { BaseAddress = new Uri("http://localhost:5000/") };
 
@@ -46,24 +77,14 @@ namespace Helix.Tests
                 File.Delete(path);
         }
     }
-}
 
-namespace Helix.Tests
-{
-    internal static class HubFirst
+    /// <summary>Runs in the hub's domain, where nothing of Hub's is started again.</summary>
+    internal static class HubDomain
     {
-        /// <summary>
-        /// Web API looks for its controllers among the loaded assemblies when it answers its first
-        /// request, and under Mono looking at the add-in's WPF types fails: so the hub answers a
-        /// first request as the test assembly loads, before any test loads the add-in.
-        /// </summary>
-        [System.Runtime.CompilerServices.ModuleInitializer]
-        internal static void Start() => Hub.Get("version");
+        public static void ReadLastEvent()
+        {
+            var tracked = MeasurementAnalyticsClient.TrackedEvents.Last();
+            AppDomain.CurrentDomain.SetData("lastEvent", new[] { tracked.Category, tracked.Action });
+        }
     }
-}
-
-namespace System.Runtime.CompilerServices
-{
-    [AttributeUsage(AttributeTargets.Method)]
-    internal sealed class ModuleInitializerAttribute : Attribute { }
 }

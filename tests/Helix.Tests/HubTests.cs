@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Net;
-using CSharpAnalytics;
 using Xunit;
 
 namespace Helix.Tests
@@ -31,9 +30,9 @@ namespace Helix.Tests
                 "{\"AppName\":\"Helix\",\"AppVersion\":\"2.8\",\"ProgramName\":\"SketchUp\",\"ProgramVersion\":\"2023\",\"Category\":\"Export\",\"Description\":\"Model sent\",\"IsButton\":true}");
 
             Assert.Equal("\"7\"", response.Content.ReadAsStringAsync().Result);
-            var tracked = MeasurementAnalyticsClient.TrackedEvents.Last();
-            Assert.Equal("Export", tracked.Category);
-            Assert.Contains("\"EDescription\":\"Model sent\"", tracked.Action);
+            var tracked = Hub.LastAnalyticsEvent;
+            Assert.Equal("Export", tracked.category);
+            Assert.Contains("\"EDescription\":\"Model sent\"", tracked.action);
         }
 
         [Theory]

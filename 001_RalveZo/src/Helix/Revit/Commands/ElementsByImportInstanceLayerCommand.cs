@@ -173,11 +173,11 @@ namespace RalveZo.Helix.Revit.Commands
                             }
                         }
 
-                        // An empty line set on any layer ends the whole command with Cancelled,
-                        // and the layers after it are not processed.
+                        // A layer with no lines builds nothing; the layers before and after it
+                        // are kept.
                         if (finalLines == null || finalLines.Count == 0)
                         {
-                            return Result.Cancelled;
+                            continue;
                         }
 
                         var (elements, statuses) = CreateLinearElements(doc, uidoc, finalLines, selectedDwgImport,

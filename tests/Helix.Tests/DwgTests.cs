@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Plumbing;
+using Autodesk.Revit.UI;
+using RalveZo.Helix.Revit.Commands;
+using RalveZo.Helix.Revit.Models;
+using RalveZo.Helix.Revit.Models.DWG;
+using RalveZo.Helix.Revit.UI.Helpers.Enum;
+using RalveZo.Helix.Revit.UI.ViewModels;
+using Xunit;
+
+namespace Helix.Tests
+{
+    public class DwgTests
+    {
+        private const double Wall8 = 8.0 / 12, Wall4 = 4.0 / 12;
+
+        /// <summary>A project with door, column and a 4" wall type, its plan active and the drawing imported and selected.</summary>
+        private static Document ProjectWithDrawing()
+        {
+            var doc = Revit.NewProject();
+            using (var t = new Transaction(doc, "types"))
+            {
+                t.Start();
+                doc.LoadFamilySymbol(@"C:\Families\Single Door.rfa", "36\" x 84\"", out _);
+                doc.LoadFamilySymbol(@"C:\Families\Square Column.rfa", "12\" x 12\"", out _);
+                var interior = (WallType)Revit.All<WallType>(doc).First().Duplicate("Interior - 4\"");
+                interior.SetCompoundStructure(CompoundStructure.CreateSingleLayerCompoundStructure(MaterialFunctionAssignment.Structure, Wall4, ElementId.InvalidElementId));
+                t.Commit();
+            }
+            Revit.Host.Activate(Revit.All<ViewPlan>(doc).Single());
+            Revit.Host.ImportDxf(Path.Combine(Revit.Folder, "Data", "plan.dxf"));
+            return doc;
+        }
+
+        /// <summary>A mapped row as the window makes it: its options listed for its category, then chosen.</summary>
+        private static MappableDWGLayerViewModel Row(string layer, string category, Action<MappableDWGLayerViewModel> choose = null)
+        {
+            var row = new MappableDWGLayerViewModel(new DWGLayerViewModel(layer),
+                DwgToRevitWindowViewModel.PossibleCategories.Single(c => c.CategoryName == category));
+            var listing = row.UpdateOptionsOnCategoryChanged();
+            Assert.True(Revit.PumpUntil(() => listing.IsCompleted));
+            choose?.Invoke(row);
+            return row;
+        }
+
+        private static DWGMapping Mapping(params MappableDWGLayerViewModel[] rows) =>
+            (DWGMapping)typeof(DwgToRevitWindowViewModel).GetMethod("MakeDwgMapping", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(new DwgToRevitWindowViewModel(), new object[] { rows.ToList() });
+
+        private static ElementViewModel Type(MappableDWGLayerViewModel row, string name) => row.FamilyTypes.Single(f => f.Name.EndsWith(name));
+
+        [Fact]
+        public void DrawingLayersBecomeWallsDoorsColumnsAndPipes()
+        {
+            var doc = ProjectWithDrawing();
+            DwgToRevitWindowViewModel.UIApplication = Revit.Host.UIApplication;
+            var walls = Row("A-WALL", "Walls", row =>
+            {
+                row.DisplayedSelectionFamilyTypeMode = FamilyTypeSelectionMode.MultipleFamilyTypeSelection;
+                var mappers = row.FamilyMapperSet.FamilyMapperOrFamilyMapperSets;
+                mappers[0].SelectedFamilyType = Type(row, "Interior - 4\"");
+                mappers[0].CurrentFilterEval = MapperEvaluator.LessThan;
+                mappers[0].CurrentUserInput = 0.5;
+                row.FamilyMapperSet.AddFamilyMapper(MapperEvaluator.GreaterThan);
+                mappers[1].SelectedFamilyType = Type(row, "Generic - 8\"");
+            });
+            var doors = Row("A-DOOR", "Doors");
+            var columns = Row("S-COLS", "Columns");
+            var pipes = Row("P-PIPE", "Pipes", row => row.SelectedFamilyType = row.FamilyTypes.Single(f => f.Name == "Default - 2\""));
+            StatusReportViewModel.Instance.ClearStatuses();
+
+            var result = new ElementsByImportInstanceLayerCommand().Execute(Revit.Host.UIApplication, Mapping(walls, doors, columns, pipes), (_, __) => { });
+
+            Assert.Equal(Result.Succeeded, result);
+            var builtWalls = Revit.All<Wall>(doc);
+            Assert.Equal(5, builtWalls.Count);
+            var bottom = builtWalls.Single(w => Ends(w).All(p => Math.Abs(p.Y - Wall8 / 2) < 1e-6));
+            Assert.Equal(new[] { Math.Round(Wall8 / 2, 6), Math.Round(20 - Wall8 / 2, 6) }, Ends(bottom).Select(p => Math.Round(p.X, 6)).OrderBy(x => x));
+            Assert.Equal("Generic - 8\"", bottom.WallType.Name);
+            var partition = builtWalls.Single(w => Ends(w).All(p => Math.Abs(p.X - 15) < 1e-6));
+            Assert.Equal("Interior - 4\"", partition.WallType.Name);
+
+            var door = Revit.All<FamilyInstance>(doc).Single(f => f.Category.BuiltInCategory == BuiltInCategory.OST_Doors);
+            Assert.Same(bottom, door.Host);
+            Assert.True(((LocationPoint)door.Location).Point.IsAlmostEqualTo(new XYZ(10, Wall8 / 2, 0), 1e-6));
+
+            var placedColumns = Revit.All<FamilyInstance>(doc).Where(f => f.Category.BuiltInCategory == BuiltInCategory.OST_Columns)
+                .Select(f => (LocationPoint)f.Location).OrderBy(l => l.Point.Y).ToList();
+            Assert.Equal(2, placedColumns.Count);
+            Assert.True(placedColumns[0].Point.IsAlmostEqualTo(new XYZ(5, 5, 0), 1e-6));
+            Assert.True(placedColumns[1].Point.IsAlmostEqualTo(new XYZ(5, 15, 0), 1e-6));
+            Assert.Equal(45, placedColumns[1].Rotation * 180 / Math.PI, 6);
+
+            var builtPipes = Revit.All<Pipe>(doc);
+            Assert.Equal(2, builtPipes.Count);
+            Assert.All(builtPipes, p => Assert.Equal(2.0 / 12, p.Diameter, 6));
+
+            Assert.NotEmpty(StatusReportViewModel.Instance.Statuses);
+            Assert.All(StatusReportViewModel.Instance.Statuses, s => Assert.Equal(HelixCreationStatus.Success, s.Status));
+        }
+
+        private static IEnumerable<XYZ> Ends(Wall wall) => ((LocationCurve)wall.Location).Curve.Tessellate();
+    }
+}
