@@ -6,6 +6,7 @@ using System.Reflection;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Plumbing;
 using Autodesk.Revit.UI;
+using RalveZo.Helix.Revit;
 using RalveZo.Helix.Revit.Commands;
 using RalveZo.Helix.Revit.Models;
 using RalveZo.Helix.Revit.Models.DWG;
@@ -102,6 +103,104 @@ namespace Helix.Tests
 
             Assert.NotEmpty(StatusReportViewModel.Instance.Statuses);
             Assert.All(StatusReportViewModel.Instance.Statuses, s => Assert.Equal(HelixCreationStatus.Success, s.Status));
+        }
+
+        [Fact]
+        public void AnEmptyLayerKeepsTheLayersBeforeIt()
+        {
+            var doc = ProjectWithDrawing();
+            DwgToRevitWindowViewModel.UIApplication = Revit.Host.UIApplication;
+            var walls = Row("A-WALL", "Walls", row => row.SelectedFamilyType = Type(row, "Generic - 8\""));
+            var separators = Row("S-COLS", "Room Separators");
+
+            new ElementsByImportInstanceLayerCommand().Execute(Revit.Host.UIApplication, Mapping(walls, separators), (_, __) => { });
+
+            Assert.Equal(6, Revit.All<Wall>(doc).Count);
+        }
+
+        [Fact]
+        public void ChangingARowsCategoryListsItsFamilyTypes()
+        {
+            ProjectWithDrawing();
+            DwgToRevitWindowViewModel.UIApplication = Revit.Host.UIApplication;
+            var row = Row("A-DOOR", "Walls");
+
+            row.SelectedCategory = DwgToRevitWindowViewModel.PossibleCategories.Single(c => c.CategoryName == "Doors");
+
+            Assert.True(Revit.PumpUntil(() => row.FamilyTypes.Count == 1));
+            Assert.Equal("36\" x 84\"", row.FamilyTypes.Single().Name);
+        }
+
+        [Fact]
+        public void CenterLinesPairParallelLinesWithinTheJunctureWidths()
+        {
+            var doc = Revit.NewProject();
+            var layer = new MappableDWGLayer("A-WALL", (int)BuiltInCategory.OST_Walls) { FindCenterLine = true, MinimumJunctureWidth = 0.25, MaximumJunctureWidth = 1 };
+            GeometryObject[] Pair(double spacing) => new GeometryObject[] { Line.CreateBound(XYZ.Zero, new XYZ(10, 0, 0)), Line.CreateBound(new XYZ(0, spacing, 0), new XYZ(10, spacing, 0)) };
+
+            var (inside, width) = HelixDWGUtilities.CreateLinesFromLayerGeometry(doc, Pair(0.5), BuiltInCategory.OST_Walls, 0.035, layer, (_, __) => { });
+            var (tooNarrow, _) = HelixDWGUtilities.CreateLinesFromLayerGeometry(doc, Pair(0.1), BuiltInCategory.OST_Walls, 0.035, layer, (_, __) => { });
+            var (tooWide, _) = HelixDWGUtilities.CreateLinesFromLayerGeometry(doc, Pair(3), BuiltInCategory.OST_Walls, 0.035, layer, (_, __) => { });
+
+            var center = Assert.Single(inside);
+            Assert.Equal(0.5, center.ParentWidth, 6);
+            Assert.Equal(0.5, width, 6);
+            Assert.True(center.RevitLine.GetEndPoint(0).IsAlmostEqualTo(new XYZ(0, 0.25, 0)) && center.RevitLine.GetEndPoint(1).IsAlmostEqualTo(new XYZ(10, 0.25, 0)));
+            Assert.Empty(tooNarrow);
+            Assert.Empty(tooWide);
+        }
+
+        [Fact]
+        public void GapsCloseOnlyWhereABlockSits()
+        {
+            var lines = new List<DWGLine>
+            {
+                new DWGLine(Line.CreateBound(XYZ.Zero, new XYZ(4, 0, 0)), 0.5),
+                new DWGLine(Line.CreateBound(new XYZ(7, 0, 0), new XYZ(12, 0, 0)), 0.5),
+            };
+            var layer = new MappableDWGLayer("A-DOOR", (int)BuiltInCategory.OST_Doors);
+            DWGBlock Block(double x, double y) => new DWGBlock(new Outline(new XYZ(x - 1.5, y - 0.25, 0), new XYZ(x + 1.5, y + 0.25, 0)));
+            var inGap = Block(5.5, 0);
+            var aside = Block(5.5, 6);
+
+            var (closed, found) = HelixDWGUtilities.CloseGapsWhereBlocksAreFound(lines, new DWGBlockLayer(layer, new[] { inGap, aside }, new List<ParameterSetting>()), 0.035, 0.5);
+
+            var wall = Assert.Single(closed);
+            Assert.True(wall.RevitLine.GetEndPoint(0).IsAlmostEqualTo(XYZ.Zero) && wall.RevitLine.GetEndPoint(1).IsAlmostEqualTo(new XYZ(12, 0, 0)));
+            Assert.Same(inGap, Assert.Single(found));
+            Assert.True(inGap.PlacementPoint.IsAlmostEqualTo(new XYZ(5.5, 0, 0)));
+        }
+
+        [Fact]
+        public void VerticesSortByDistanceWithinTheRange()
+        {
+            var from = new DWGVertex(XYZ.Zero);
+            var candidates = new[] { 3.0, 0.5, 1.5, 1.0 }.Select(x => new DWGVertex(new XYZ(x, 0, 0))).ToList();
+
+            var sorted = HelixDWGUtilities.SortVerticesByDistance(from, candidates, 1, 2).ToList();
+
+            Assert.Equal(new[] { 1.0, 1.5 }, sorted.Select(p => p.distance));
+            Assert.Equal(new[] { 1.0, 1.5 }, sorted.Select(p => p.vertex.Location.X));
+        }
+
+        [Fact]
+        public void MappingRoundTripsThroughTheHubAndAFile()
+        {
+            var mapping = new DWGMapping { MapName = "In Hub", LayerMappings = { new MappableDWGLayer("A-WALL", (int)BuiltInCategory.OST_Walls) { FindCenterLine = true, SelectedFamilyTypeUniqueId = "wall-type" } } };
+            var file = Path.Combine(Path.GetTempPath(), "helix-mapping-" + Guid.NewGuid().ToString("N") + ".json");
+
+            Hub.Forget("dwgmapping");
+            Assert.Empty(HelixDWGUtilities.GetCurrentMappingFromHub().LayerMappings);
+            RalveZo.Helix.Revit.HubService.DWGMappingToHub(mapping);
+            var fromHub = Revit.PumpUntil(() => HelixDWGUtilities.GetCurrentMappingFromHub().LayerMappings.Count == 1) ? HelixDWGUtilities.GetCurrentMappingFromHub() : null;
+            Assert.True(new RalveZo.Helix.Revit.HelperClasses.DwgMappingIo(file).Export(mapping));
+            var fromFile = new RalveZo.Helix.Revit.HelperClasses.DwgMappingIo(file).Import();
+
+            foreach (var copy in new[] { fromHub, fromFile })
+            {
+                var layer = Assert.Single(copy.LayerMappings);
+                Assert.Equal(("A-WALL", (int)BuiltInCategory.OST_Walls, true, "wall-type"), (layer.LayerName, layer.SelectedCategory, layer.FindCenterLine, layer.SelectedFamilyTypeUniqueId));
+            }
         }
 
         private static IEnumerable<XYZ> Ends(Wall wall) => ((LocationCurve)wall.Location).Curve.Tessellate();

@@ -464,6 +464,10 @@ namespace RalveZo.Helix.Revit.Models
                 // writes DisableAdvancedSettings, so the last write wins.
                 DisableAdvancedSettings = IsBlockLayer;
 
+                // A changed category lists its own family types; at construction the command
+                // does not exist yet, and the caller lists them.
+                UpdateOptionsFromCategoryCommand?.Execute(null);
+
             }
         }
 
