@@ -34,7 +34,6 @@ namespace Autodesk.Revit.ApplicationServices
         internal readonly Dictionary<string, Document> SavedFamilies = new Dictionary<string, Document>(StringComparer.OrdinalIgnoreCase);
 
         public double ShortCurveTolerance => 1.0 / 256;
-        public double VertexTolerance => 0.0005233832795;
 
         public Document NewProjectDocument(string templateFileName) => NewProjectDocument(UnitSystem.Imperial);
 

@@ -134,7 +134,6 @@ namespace Autodesk.Revit.DB
         public void Regenerate() { }
 
         public Units GetUnits() => Units;
-        public void SetUnits(Units units) => Units = units;
         internal Units Units { get; set; } = new Units(UnitSystem.Imperial);
 
         public void Save() { }
@@ -204,15 +203,6 @@ namespace Autodesk.Revit.DB
             return family;
         }
 
-        /// <summary>A family document to edit the family in.</summary>
-        public Document EditFamily(Family family)
-        {
-            if (family.SourceDocument != null && family.SourceDocument.IsValidObject)
-                return family.SourceDocument;
-            family.SourceDocument = Application.NewFamilyDocument(family.Name + ".rft");
-            family.SourceDocument.OwnerFamily.Name = family.Name;
-            return family.SourceDocument;
-        }
 
         /// <summary>Imports a DXF file as an ImportInstance placed in the view, with its geometry by layer.</summary>
         public bool Import(string file, DWGImportOptions options, View pDBView, out ElementId elementId)

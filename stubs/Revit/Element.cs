@@ -114,8 +114,6 @@ namespace Autodesk.Revit.DB
         public StorageType StorageType { get; }
         public bool IsReadOnly { get; internal set; }
         public bool HasValue => _value != null;
-        public bool IsShared => false;
-        public bool UserModifiable => !IsReadOnly;
         public Guid GUID => Guid.Empty;
 
         internal object Value { get => _value; set => _value = value; }
@@ -125,17 +123,6 @@ namespace Autodesk.Revit.DB
         public string AsString() => StorageType == StorageType.String ? _value as string : null;
         public ElementId AsElementId() => _value as ElementId ?? ElementId.InvalidElementId;
 
-        /// <summary>The value as the user sees it: lengths in feet and inches, names for element ids.</summary>
-        public string AsValueString()
-        {
-            switch (StorageType)
-            {
-                case StorageType.Double: return Definition.GetDataType() == SpecTypeId.Length ? UnitFormatUtils.FormatLength(AsDouble()) : AsDouble().ToString(CultureInfo.InvariantCulture);
-                case StorageType.Integer: return AsInteger().ToString(CultureInfo.InvariantCulture);
-                case StorageType.ElementId: return Element?.Document?.GetElement(AsElementId())?.Name ?? "";
-                default: return AsString();
-            }
-        }
 
         private bool Write(object value)
         {
@@ -196,7 +183,6 @@ namespace Autodesk.Revit.DB
         public bool IsValidObject => Document != null && Document.GetElement(Id) == this;
         public bool Pinned { get; set; }
         public ElementId OwnerViewId { get; internal set; } = ElementId.InvalidElementId;
-        public bool ViewSpecific => OwnerViewId != ElementId.InvalidElementId;
 
         internal ElementId TypeId { get; set; } = ElementId.InvalidElementId;
         public ElementId GetTypeId() => TypeId;
@@ -244,7 +230,6 @@ namespace Autodesk.Revit.DB
 
         public bool DeleteEntity(Schema schema) => _entities.Remove(schema.GUID);
 
-        public IList<Guid> GetEntitySchemaGuids() => _entities.Keys.ToList();
 
         /// <summary>The element's geometry, made from what it stores (curves, profiles, shapes).</summary>
         internal virtual IEnumerable<GeometryObject> BuildGeometry(Options options) => Enumerable.Empty<GeometryObject>();
@@ -261,9 +246,6 @@ namespace Autodesk.Revit.DB
         public IList<ElementId> GetDependentElements(ElementFilter filter) =>
             Document.Elements.Where(e => e != this && e.DependsOn(this) && (filter == null || filter.Passes(e))).Select(e => e.Id).ToList();
 
-        public ICollection<ElementId> GetMaterialIds(bool returnPaintMaterials) =>
-            (get_Geometry(new Options())?.SelectMany(o => o is Solid s ? s.FaceList.Select(f => f.MaterialElementId) : Enumerable.Empty<ElementId>()) ?? Enumerable.Empty<ElementId>())
-            .Where(id => id != ElementId.InvalidElementId).Distinct().ToList();
 
         public override string ToString() => $"{GetType().Name} {Id} \"{Name}\"";
     }
@@ -271,8 +253,6 @@ namespace Autodesk.Revit.DB
     public class ElementType : Element
     {
         public string FamilyName { get; internal set; } = "";
-        public bool CanBeDeleted => true;
-        public bool CanBeRenamed => true;
 
         /// <summary>A copy of this type under a new name, with the same parameter values.</summary>
         public virtual ElementType Duplicate(string name)
@@ -319,16 +299,8 @@ namespace Autodesk.Revit.DB
         public Category Parent { get; }
         public CategoryNameMap SubCategories { get; }
         public Material Material { get; set; }
-        public Color LineColor { get; set; } = new Color(0, 0, 0);
         public CategoryType CategoryType => CategoryType.Model;
-        public bool AllowsBoundParameters => true;
-        public bool CanAddSubcategory => Parent == null;
         public BuiltInCategory BuiltInCategory => Enum.IsDefined(typeof(BuiltInCategory), Id.IntegerValue) ? (BuiltInCategory)Id.IntegerValue : BuiltInCategory.INVALID;
-        public bool IsCuttable => false;
-
-        private readonly Dictionary<GraphicsStyleType, int> _lineWeights = new Dictionary<GraphicsStyleType, int>();
-        public int? GetLineWeight(GraphicsStyleType type) => _lineWeights.TryGetValue(type, out var w) ? w : 1;
-        public void SetLineWeight(int weight, GraphicsStyleType type) => _lineWeights[type] = weight;
 
         /// <summary>The category's graphics style, made the first time it is asked for.</summary>
         public GraphicsStyle GetGraphicsStyle(GraphicsStyleType type)
@@ -593,7 +565,6 @@ namespace Autodesk.Revit.DB
 
         public FilteredElementCollector OfClass(Type type) => Where(type.IsInstanceOfType);
         public FilteredElementCollector OfCategory(BuiltInCategory category) => Where(e => e.Category?.Id.IntegerValue == (int)category);
-        public FilteredElementCollector OfCategoryId(ElementId categoryId) => Where(e => e.Category?.Id == categoryId);
         public FilteredElementCollector WhereElementIsElementType() => Where(e => e is ElementType);
         public FilteredElementCollector WhereElementIsNotElementType() => Where(e => !(e is ElementType));
         public FilteredElementCollector WherePasses(ElementFilter filter) => Where(filter.Passes);

@@ -43,8 +43,6 @@ namespace Autodesk.Revit.DB
         internal View() { }
 
         public ViewType ViewType { get; internal set; }
-        public bool IsTemplate => false;
-        public bool CanBePrinted => true;
         public Level GenLevel => Document?.GetElement(LevelId) as Level;
         public ViewDetailLevel DetailLevel { get; set; } = ViewDetailLevel.Medium;
         public SketchPlane SketchPlane { get; set; }
@@ -76,7 +74,6 @@ namespace Autodesk.Revit.DB
 
     public class View3D : View
     {
-        public bool IsPerspective => false;
     }
 
     public class ViewPlan : View
@@ -116,14 +113,8 @@ namespace Autodesk.Revit.DB
 
         public IList<CompoundStructureLayer> GetLayers() => _layers.Select((l, i) => { var c = Copy(l); c.LayerId = i; return c; }).ToList();
         public void SetLayers(IList<CompoundStructureLayer> layers) => _layers = layers.Select(Copy).ToList();
-        public int LayerCount => _layers.Count;
         public double GetWidth() => _layers.Sum(l => l.Width);
-        public double GetLayerWidth(int layerIdx) => _layers[layerIdx].Width;
         public void SetLayerWidth(int layerIdx, double width) => _layers[layerIdx].Width = width;
-        public ElementId GetMaterialId(int layerIdx) => _layers[layerIdx].MaterialId;
-        public void SetMaterialId(int layerIdx, ElementId materialId) => _layers[layerIdx].MaterialId = materialId;
-        public MaterialFunctionAssignment GetLayerFunction(int layerIdx) => _layers[layerIdx].Function;
-        public int StructuralMaterialIndex { get; set; }
         internal CompoundStructure Clone() => new CompoundStructure(_layers);
     }
 
@@ -271,8 +262,6 @@ namespace Autodesk.Revit.DB
     public class CurtainGrid
     {
         internal CurtainGrid() { }
-        public ICollection<ElementId> GetPanelIds() => new List<ElementId>();
-        public ICollection<ElementId> GetMullionIds() => new List<ElementId>();
     }
 
     /// <summary>A floor, ceiling or roof: a sketched profile with a thickness from its type.</summary>
@@ -371,7 +360,6 @@ namespace Autodesk.Revit.DB
         internal CurveElement() { }
         public Curve GeometryCurve => ((LocationCurve)Location).Curve;
         public SketchPlane SketchPlane { get; internal set; }
-        public Element LineStyle { get; set; }
         internal override IEnumerable<GeometryObject> BuildGeometry(Options options) { yield return GeometryCurve; }
 
         internal static T Make<T>(Document doc, Curve curve, SketchPlane plane, BuiltInCategory category, View view = null) where T : CurveElement, new()
@@ -410,14 +398,8 @@ namespace Autodesk.Revit.DB
 
         public Color Color { get; set; } = new Color(127, 127, 127);
         public int Transparency { get; set; }
-        public int Shininess { get; set; }
         public int Smoothness { get; set; }
-        public string MaterialClass { get; set; } = "";
-        public string MaterialCategory { get; set; } = "";
-        public bool UseRenderAppearanceForShading { get; set; }
         public ElementId AppearanceAssetId { get; set; } = ElementId.InvalidElementId;
-        public Color SurfaceForegroundPatternColor { get; set; } = new Color(0, 0, 0);
-        public Color CutForegroundPatternColor { get; set; } = new Color(0, 0, 0);
     }
 
     public class Color
@@ -450,7 +432,6 @@ namespace Autodesk.Revit.DB
             _shape.AddRange(shape);
         }
 
-        public void AppendShape(IList<GeometryObject> shape) => _shape.AddRange(shape);
 
         internal override IEnumerable<GeometryObject> BuildGeometry(Options options) => _shape;
     }
@@ -521,7 +502,6 @@ namespace Autodesk.Revit.DB
         private readonly IList<GeometryObject> _objects;
         internal TessellatedShapeBuilderResult(IList<GeometryObject> objects, TessellatedShapeBuilderOutcome outcome) { _objects = objects; Outcome = outcome; }
         public TessellatedShapeBuilderOutcome Outcome { get; }
-        public bool AreObjectsAvailable => _objects.Count > 0;
         public IList<GeometryObject> GetGeometricalObjects() => _objects.ToList();
     }
 }

@@ -32,7 +32,6 @@ namespace Autodesk.Revit.DB
         public bool HasResolutions() => false;
         public FailureResolutionType GetCurrentResolutionType() => _resolution;
         public void SetCurrentResolutionType(FailureResolutionType type) => _resolution = type;
-        public ICollection<ElementId> GetFailingElementIds() => new List<ElementId>();
     }
 
     public class FailuresAccessor
@@ -42,7 +41,6 @@ namespace Autodesk.Revit.DB
         public Document Document { get; }
         public IList<FailureMessageAccessor> GetFailureMessages() => _messages.ToArray();
         public void DeleteWarning(FailureMessageAccessor message) => _messages.Remove(message);
-        public void DeleteAllWarnings() => _messages.RemoveAll(m => m.Severity == FailureSeverity.Warning);
         public bool IsFailureResolutionPermitted(FailureMessageAccessor message, FailureResolutionType type) => false;
         public void ResolveFailure(FailureMessageAccessor message) =>
             throw new Exceptions.InvalidOperationException("The failure has no resolution.");
@@ -59,7 +57,6 @@ namespace Autodesk.Revit.DB.Events
         private readonly FailuresAccessor _accessor;
         internal FailuresProcessingEventArgs(FailuresAccessor accessor) { _accessor = accessor; }
         public FailuresAccessor GetFailuresAccessor() => _accessor;
-        public void SetProcessingResult(FailureProcessingResult result) { }
     }
 
     public class DocumentClosingEventArgs : RevitAPIEventArgs

@@ -54,21 +54,13 @@ namespace Autodesk.Revit.DB
             _facets = mesh.Triangles.Select(t => new PolymeshFacet(t[0], t[1], t[2])).ToList();
         }
 
-        public int NumberOfPoints => _points.Count;
-        public int NumberOfFacets => _facets.Count;
-        public int NumberOfNormals => _facets.Count;
-        public int NumberOfUVs => 0;
         public DistributionOfNormals DistributionOfNormals => DistributionOfNormals.OnEachFacet;
         public IList<XYZ> GetPoints() => _points.ToList();
         public IList<PolymeshFacet> GetFacets() => _facets.ToList();
-        public IList<UV> GetUVs() => new List<UV>();
 
         public IList<XYZ> GetNormals() => _facets.Select(f =>
             (_points[f.V2] - _points[f.V1]).CrossProduct(_points[f.V3] - _points[f.V1]).Normalize()).ToList();
 
-        public XYZ GetPoint(int index) => _points[index];
-        public PolymeshFacet GetFacet(int index) => _facets[index];
-        public XYZ GetNormal(int index) => GetNormals()[index];
     }
 
     public interface IExportContext
@@ -92,7 +84,6 @@ namespace Autodesk.Revit.DB
         public CustomExporter(Document document, IExportContext context) { _doc = document; _context = context; }
 
         public bool ShouldStopOnError { get; set; } = true;
-        public bool IncludeGeometricObjects { get; set; } = true;
 
         /// <summary>Exports the model elements the view shows, each as one mesh per material.</summary>
         public void Export(View view)

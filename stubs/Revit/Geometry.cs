@@ -32,24 +32,16 @@ namespace Autodesk.Revit.DB
         public XYZ Add(XYZ other) => this + other;
         public XYZ Subtract(XYZ other) => this - other;
         public XYZ Multiply(double s) => this * s;
-        public XYZ Divide(double s) => this / s;
         public XYZ Negate() => -this;
         public double DotProduct(XYZ o) => X * o.X + Y * o.Y + Z * o.Z;
         public XYZ CrossProduct(XYZ o) => new XYZ(Y * o.Z - Z * o.Y, Z * o.X - X * o.Z, X * o.Y - Y * o.X);
-        public double TripleProduct(XYZ b, XYZ c) => DotProduct(b.CrossProduct(c));
         public double GetLength() => Math.Sqrt(X * X + Y * Y + Z * Z);
         public XYZ Normalize() { var l = GetLength(); return l < 1e-12 ? Zero : this / l; }
         public double DistanceTo(XYZ o) => (this - o).GetLength();
         public bool IsZeroLength() => GetLength() < 1e-9;
-        public bool IsUnitLength() => Math.Abs(GetLength() - 1) < 1e-9;
         public bool IsAlmostEqualTo(XYZ o) => IsAlmostEqualTo(o, 1e-9);
         public bool IsAlmostEqualTo(XYZ o, double tolerance) => DistanceTo(o) <= tolerance;
 
-        public double AngleTo(XYZ o)
-        {
-            double d = Normalize().DotProduct(o.Normalize());
-            return Math.Acos(Math.Max(-1, Math.Min(1, d)));
-        }
 
         /// <summary>The angle from this vector to the other one, counter-clockwise about the normal, 0 to 2π.</summary>
         public double AngleOnPlaneTo(XYZ right, XYZ normal)
@@ -87,7 +79,6 @@ namespace Autodesk.Revit.DB
         public XYZ XYZPoint { get; internal set; }
         public double Parameter { get; internal set; }
         public double Distance { get; internal set; }
-        public UV UVPoint { get; internal set; }
     }
 
     public class IntersectionResultArray : IEnumerable<IntersectionResult>
@@ -105,7 +96,6 @@ namespace Autodesk.Revit.DB
         public ElementId GraphicsStyleId { get; internal set; } = ElementId.InvalidElementId;
         public void SetGraphicsStyleId(ElementId id) => GraphicsStyleId = id;
         public Visibility Visibility { get; internal set; } = Visibility.Visible;
-        public bool IsElementGeometry => true;
         public int Id { get; internal set; } = -1;
 
         /// <summary>A copy moved by the transform.</summary>
@@ -118,9 +108,7 @@ namespace Autodesk.Revit.DB
     {
         public abstract XYZ GetEndPoint(int end);
         public abstract double Length { get; }
-        public double ApproximateLength => Length;
         public bool IsBound { get; protected set; } = true;
-        public bool IsCyclic => false;
         public Reference Reference => null;
 
         /// <summary>The point at a parameter; normalized from 0 (start) to 1 (end).</summary>
@@ -161,12 +149,10 @@ namespace Autodesk.Revit.DB
             double walkedA = 0;
             for (int i = 0; i + 1 < a.Count; i++)
             {
-                double walkedB = 0;
                 for (int j = 0; j + 1 < b.Count; j++)
                 {
-                    var pair = ClosestPointsPairBetweenTwoCurves.OfPieces(a[i], a[i + 1], thisCurveIsBound || a.Count > 2, b[j], b[j + 1], otherCurveIsBound || b.Count > 2, walkedA, walkedB);
+                    var pair = ClosestPointsPairBetweenTwoCurves.OfPieces(a[i], a[i + 1], thisCurveIsBound || a.Count > 2, b[j], b[j + 1], otherCurveIsBound || b.Count > 2, walkedA);
                     if (best == null || pair.Distance < best.Distance) best = pair;
-                    walkedB += b[j].DistanceTo(b[j + 1]);
                 }
                 walkedA += a[i].DistanceTo(a[i + 1]);
             }
@@ -219,14 +205,11 @@ namespace Autodesk.Revit.DB
 
     public class ClosestPointsPairBetweenTwoCurves
     {
-        public XYZ XYZPointOnFirstCurve { get; private set; }
-        public XYZ XYZPointOnSecondCurve { get; private set; }
         public double ParameterOnFirstCurve { get; private set; }
-        public double ParameterOnSecondCurve { get; private set; }
         public double Distance { get; private set; }
 
         /// <summary>Nearest points of segment (or line, when not bound) p0p1 and q0q1.</summary>
-        internal static ClosestPointsPairBetweenTwoCurves OfPieces(XYZ p0, XYZ p1, bool pBound, XYZ q0, XYZ q1, bool qBound, double pOffset, double qOffset)
+        internal static ClosestPointsPairBetweenTwoCurves OfPieces(XYZ p0, XYZ p1, bool pBound, XYZ q0, XYZ q1, bool qBound, double pOffset)
         {
             var d1 = p1 - p0; var d2 = q1 - q0; var r = p0 - q0;
             double a = d1.DotProduct(d1), e = d2.DotProduct(d2), f = d2.DotProduct(r), c = d1.DotProduct(r), bb = d1.DotProduct(d2);
@@ -243,8 +226,8 @@ namespace Autodesk.Revit.DB
             var pp = p0 + d1 * s; var qq = q0 + d2 * t;
             return new ClosestPointsPairBetweenTwoCurves
             {
-                XYZPointOnFirstCurve = pp, XYZPointOnSecondCurve = qq, Distance = pp.DistanceTo(qq),
-                ParameterOnFirstCurve = pOffset + s * Math.Sqrt(a), ParameterOnSecondCurve = qOffset + t * Math.Sqrt(e),
+                Distance = pp.DistanceTo(qq),
+                ParameterOnFirstCurve = pOffset + s * Math.Sqrt(a),
             };
         }
     }
@@ -380,16 +363,6 @@ namespace Autodesk.Revit.DB
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class CurveArrArray : IEnumerable<CurveArray>
-    {
-        private readonly List<CurveArray> _arrays = new List<CurveArray>();
-        public int Size => _arrays.Count;
-        public void Append(CurveArray curves) => _arrays.Add(curves);
-        public CurveArray get_Item(int index) => _arrays[index];
-        public IEnumerator<CurveArray> GetEnumerator() => _arrays.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-    }
-
     public class CurveLoop : IEnumerable<Curve>
     {
         private readonly List<Curve> _curves = new List<Curve>();
@@ -415,15 +388,12 @@ namespace Autodesk.Revit.DB
             _curves.Add(curve);
         }
 
-        public int NumberOfCurves() => _curves.Count;
-        public double GetExactLength() => _curves.Sum(c => c.Length);
         public bool IsOpen() => _curves.Count == 0 || !_curves[0].GetEndPoint(0).IsAlmostEqualTo(_curves[_curves.Count - 1].GetEndPoint(1), 1e-6);
         public void Transform(Transform transform)
         {
             for (int i = 0; i < _curves.Count; i++) _curves[i] = _curves[i].CreateTransformed(transform);
         }
 
-        public bool HasPlane() => GetPlane() != null;
 
         /// <summary>The loop's plane from its points (Newell's normal), or null where it has none.</summary>
         public Plane GetPlane()
@@ -470,10 +440,7 @@ namespace Autodesk.Revit.DB
             return new Plane(origin, x, n.CrossProduct(x));
         }
 
-        public static Plane CreateByOriginAndBasis(XYZ origin, XYZ basisX, XYZ basisY) => new Plane(origin, basisX, basisY);
 
-        public static Plane CreateByThreePoints(XYZ a, XYZ b, XYZ c) =>
-            CreateByNormalAndOrigin((b - a).CrossProduct(c - a), a);
 
         internal override GeometryObject Transformed(Transform t) => new Plane(t.OfPoint(Origin), t.OfVector(XVec), t.OfVector(YVec));
     }
@@ -510,10 +477,6 @@ namespace Autodesk.Revit.DB
         public XYZ BasisY { get; set; }
         public XYZ BasisZ { get; set; }
         public double Scale => BasisX.GetLength();
-        public double Determinant => BasisX.TripleProduct(BasisY, BasisZ);
-        public bool IsIdentity => Origin.IsZeroLength() && BasisX.IsAlmostEqualTo(XYZ.BasisX) && BasisY.IsAlmostEqualTo(XYZ.BasisY) && BasisZ.IsAlmostEqualTo(XYZ.BasisZ);
-        public bool IsTranslation => BasisX.IsAlmostEqualTo(XYZ.BasisX) && BasisY.IsAlmostEqualTo(XYZ.BasisY) && BasisZ.IsAlmostEqualTo(XYZ.BasisZ);
-        public bool HasReflection => Determinant < 0;
 
         public XYZ OfVector(XYZ v) => BasisX * v.X + BasisY * v.Y + BasisZ * v.Z;
         public XYZ OfPoint(XYZ p) => Origin + OfVector(p);
@@ -528,26 +491,6 @@ namespace Autodesk.Revit.DB
 
         public static Transform operator *(Transform left, Transform right) => left.Multiply(right);
 
-        public Transform Inverse
-        {
-            get
-            {
-                // rows of the inverse of the 3x3 basis matrix
-                var x = BasisX; var y = BasisY; var z = BasisZ;
-                double det = Determinant;
-                var r0 = y.CrossProduct(z) / det;
-                var r1 = z.CrossProduct(x) / det;
-                var r2 = x.CrossProduct(y) / det;
-                var t = new Transform
-                {
-                    BasisX = new XYZ(r0.X, r1.X, r2.X),
-                    BasisY = new XYZ(r0.Y, r1.Y, r2.Y),
-                    BasisZ = new XYZ(r0.Z, r1.Z, r2.Z),
-                };
-                t.Origin = -t.OfVector(Origin);
-                return t;
-            }
-        }
     }
 
     public class BoundingBoxXYZ
@@ -556,8 +499,6 @@ namespace Autodesk.Revit.DB
         public XYZ Max { get; set; } = XYZ.Zero;
         public Transform Transform { get; set; } = Transform.Identity;
         public bool Enabled { get; set; } = true;
-        public bool get_MinEnabled(int dim) => true;
-        public bool get_MaxEnabled(int dim) => true;
 
         internal static BoundingBoxXYZ Of(IEnumerable<XYZ> points)
         {
@@ -578,15 +519,6 @@ namespace Autodesk.Revit.DB
         public XYZ MaximumPoint { get; set; }
         public bool IsEmpty => MinimumPoint.X > MaximumPoint.X || MinimumPoint.Y > MaximumPoint.Y || MinimumPoint.Z > MaximumPoint.Z;
 
-        public void AddPoint(XYZ p)
-        {
-            MinimumPoint = new XYZ(Math.Min(MinimumPoint.X, p.X), Math.Min(MinimumPoint.Y, p.Y), Math.Min(MinimumPoint.Z, p.Z));
-            MaximumPoint = new XYZ(Math.Max(MaximumPoint.X, p.X), Math.Max(MaximumPoint.Y, p.Y), Math.Max(MaximumPoint.Z, p.Z));
-        }
-
-        public bool Contains(XYZ p, double tolerance) =>
-            p.X >= MinimumPoint.X - tolerance && p.Y >= MinimumPoint.Y - tolerance && p.Z >= MinimumPoint.Z - tolerance &&
-            p.X <= MaximumPoint.X + tolerance && p.Y <= MaximumPoint.Y + tolerance && p.Z <= MaximumPoint.Z + tolerance;
 
         public bool Intersects(Outline other, double tolerance) =>
             MinimumPoint.X <= other.MaximumPoint.X + tolerance && other.MinimumPoint.X <= MaximumPoint.X + tolerance &&
@@ -601,19 +533,8 @@ namespace Autodesk.Revit.DB
         private PolyLine(IEnumerable<XYZ> points) { _points = points.ToList(); }
         public static PolyLine Create(IList<XYZ> points) => new PolyLine(points);
         public IList<XYZ> GetCoordinates() => _points.ToList();
-        public XYZ GetCoordinate(int index) => _points[index];
-        public int NumberOfCoordinates => _points.Count;
         public PolyLine GetTransformed(Transform t) => new PolyLine(_points.Select(t.OfPoint));
         internal override GeometryObject Transformed(Transform t) => GetTransformed(t);
-    }
-
-    /// <summary>A point in space (a DWG point entity).</summary>
-    public class Point : GeometryObject
-    {
-        private Point(XYZ coord) { Coord = coord; }
-        public static Point Create(XYZ coord) => new Point(coord);
-        public XYZ Coord { get; }
-        internal override GeometryObject Transformed(Transform t) => new Point(t.OfPoint(Coord));
     }
 
     public enum ViewDetailLevel { Undefined = 0, Coarse = 1, Medium = 2, Fine = 3 }
@@ -621,8 +542,6 @@ namespace Autodesk.Revit.DB
     public class Options
     {
         public ViewDetailLevel DetailLevel { get; set; } = ViewDetailLevel.Medium;
-        public bool ComputeReferences { get; set; }
-        public bool IncludeNonVisibleObjects { get; set; }
         public View View { get; set; }
     }
 
@@ -649,7 +568,6 @@ namespace Autodesk.Revit.DB
             {
                 case Curve c: return c.Tessellate();
                 case PolyLine p: return p.GetCoordinates();
-                case Point p: return new[] { p.Coord };
                 case Mesh m: return m.Vertices;
                 case Solid s: return s.Faces.Cast<Face>().SelectMany(f => f.Triangulate().Vertices);
                 case GeometryInstance i: return i.GetInstanceGeometry().SelectMany(Points);
@@ -700,19 +618,8 @@ namespace Autodesk.Revit.DB
         internal Mesh(IEnumerable<XYZ> points, IEnumerable<int[]> triangles) { Points = points.ToList(); Triangles = triangles.ToList(); }
 
         public IList<XYZ> Vertices => Points.ToList();
-        public int NumTriangles => Triangles.Count;
-        public MeshTriangle get_Triangle(int index) => new MeshTriangle(this, Triangles[index]);
         public ElementId MaterialElementId { get; internal set; } = ElementId.InvalidElementId;
         internal override GeometryObject Transformed(Transform t) => new Mesh(Points.Select(t.OfPoint), Triangles) { MaterialElementId = MaterialElementId };
-    }
-
-    public class MeshTriangle
-    {
-        private readonly Mesh _mesh;
-        private readonly int[] _indices;
-        internal MeshTriangle(Mesh mesh, int[] indices) { _mesh = mesh; _indices = indices; }
-        public XYZ get_Vertex(int index) => _mesh.Points[_indices[index]];
-        public int get_Index(int index) => _indices[index];
     }
 
     /// <summary>A closed or open body made of planar faces.</summary>
@@ -723,14 +630,7 @@ namespace Autodesk.Revit.DB
         internal Solid(IEnumerable<PlanarFace> faces) { FaceList = faces.ToList(); }
 
         public FaceArray Faces => new FaceArray(FaceList);
-        public double SurfaceArea => FaceList.Sum(f => f.Area);
 
-        /// <summary>The signed volume enclosed by the faces (divergence theorem over their triangles).</summary>
-        public double Volume => Math.Abs(FaceList.Sum(f =>
-        {
-            var m = f.Triangulate();
-            return m.Triangles.Sum(t => m.Points[t[0]].DotProduct(m.Points[t[1]].CrossProduct(m.Points[t[2]]))) / 6.0;
-        }));
 
         public BoundingBoxXYZ GetBoundingBox() => BoundingBoxXYZ.Of(GeometryElement.Points(this));
         internal override GeometryObject Transformed(Transform t) => new Solid(FaceList.Select(f => (PlanarFace)f.Transformed(t))) { GraphicsStyleId = GraphicsStyleId };
@@ -770,7 +670,6 @@ namespace Autodesk.Revit.DB
         public Mesh Triangulate(double levelOfDetail) => Triangulate();
         public ElementId MaterialElementId { get; internal set; } = ElementId.InvalidElementId;
         public abstract XYZ ComputeNormal(UV point);
-        public abstract IList<CurveLoop> GetEdgesAsCurveLoops();
         public abstract BoundingBoxUV GetBoundingBox();
     }
 
@@ -861,17 +760,12 @@ namespace Autodesk.Revit.DB
         private static bool InTriangle(XYZ p, XYZ a, XYZ b, XYZ c, XYZ n) =>
             (b - a).CrossProduct(p - a).DotProduct(n) > 0 && (c - b).CrossProduct(p - b).DotProduct(n) > 0 && (a - c).CrossProduct(p - c).DotProduct(n) > 0;
 
-        public override IList<CurveLoop> GetEdgesAsCurveLoops() => Loops.Select(l =>
-            CurveLoop.Create(l.Select((p, i) => (Curve)Line.CreateBound(p, l[(i + 1) % l.Count])).ToList())).ToList();
-
         internal override GeometryObject Transformed(Transform t) =>
             new PlanarFace(Loops.Select(l => l.Select(t.OfPoint).ToList()).ToList()) { MaterialElementId = MaterialElementId };
     }
 
     public static class GeometryCreationUtilities
     {
-        public static Solid CreateExtrusionGeometry(IList<CurveLoop> profileLoops, XYZ extrusionDir, double extrusionDist) =>
-            Solid.Extrude(profileLoops, extrusionDir, extrusionDist);
 
         /// <summary>The profile turned about the axis from startAngle to endAngle, in 24 steps a full turn.</summary>
         public static Solid CreateRevolvedGeometry(Frame coordinateFrame, IList<CurveLoop> profileLoops, double startAngle, double endAngle)

@@ -4,7 +4,6 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB.Plumbing
 {
-    public enum PipeSystemType { UndefinedSystemType = 0, SupplyHydronic = 7, ReturnHydronic = 8, Sanitary = 16, DomesticHotWater = 17, DomesticColdWater = 18, OtherPipe = 24 }
 
     public class PipeType : ElementType
     {
@@ -14,7 +13,6 @@ namespace Autodesk.Revit.DB.Plumbing
 
     public class PipingSystemType : ElementType
     {
-        public PipeSystemType SystemClassification { get; internal set; } = PipeSystemType.OtherPipe;
 
         internal static PipingSystemType NewDefault(Document doc) =>
             doc.AddInitialElement(new PipingSystemType { Name = "Other", FamilyName = "Piping System", Category = doc.Settings.Categories.get_Item(BuiltInCategory.OST_PipingSystem) });
@@ -78,7 +76,6 @@ namespace Autodesk.Revit.DB.Architecture
     {
         internal Railing() { }
 
-        public CurveLoop GetPath() => CurveLoop.CreateViaCopy(_path);
         private CurveLoop _path;
 
         public static Railing Create(Document document, CurveLoop curveLoop, ElementId railingTypeId, ElementId baseLevelId)

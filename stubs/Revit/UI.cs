@@ -30,7 +30,6 @@ namespace Autodesk.Revit.UI
     {
         internal ExternalCommandData(UIApplication application) { Application = application; }
         public UIApplication Application { get; }
-        public IDictionary<string, string> JournalData { get; } = new Dictionary<string, string>();
         public View View => Application.ActiveUIDocument?.ActiveView;
     }
 
@@ -45,7 +44,6 @@ namespace Autodesk.Revit.UI
         internal UIApplication UIApplication { get; }
         public ControlledApplication ControlledApplication => UIApplication.Application;
         public IntPtr MainWindowHandle => IntPtr.Zero;
-        public string ActiveAddInId => "";
 
         public event EventHandler<ViewActivatedEventArgs> ViewActivated
         {
@@ -146,7 +144,6 @@ namespace Autodesk.Revit.UI
         }
 
         public void RefreshActiveView() { }
-        public void ShowElements(ICollection<ElementId> elementIds) { }
     }
 
     public class ElementSet : System.Collections.IEnumerable
@@ -185,7 +182,6 @@ namespace Autodesk.Revit.UI
             return new ExternalEvent(handler);
         }
 
-        public bool IsPending => _pending == 1;
 
         public ExternalEventRequest Raise()
         {
@@ -211,7 +207,6 @@ namespace Autodesk.Revit.UI
 
     public enum TaskDialogCommandLinkId { CommandLink1 = 1001, CommandLink2 = 1002, CommandLink3 = 1003, CommandLink4 = 1004 }
 
-    public enum TaskDialogIcon { TaskDialogIconNone = 0, TaskDialogIconWarning = 1, TaskDialogIconError = 2, TaskDialogIconInformation = 3, TaskDialogIconShield = 4 }
 
     /// <summary>A dialog: shown here by printing it; the answer is the default button, else the first button offered.</summary>
     public class TaskDialog
@@ -227,11 +222,8 @@ namespace Autodesk.Revit.UI
         public string MainInstruction { get; set; }
         public string MainContent { get; set; }
         public string ExpandedContent { get; set; }
-        public string FooterText { get; set; }
-        public string VerificationText { get; set; }
         public bool TitleAutoPrefix { get; set; } = true;
         public bool AllowCancellation { get; set; } = true;
-        public TaskDialogIcon MainIcon { get; set; }
         public TaskDialogCommonButtons CommonButtons { get; set; } = TaskDialogCommonButtons.Close;
         public TaskDialogResult DefaultButton { get; set; } = TaskDialogResult.None;
 
@@ -379,15 +371,11 @@ namespace Autodesk.Revit.UI.Selection
 
         internal Selection(Document doc) { _doc = doc; }
 
-        /// <summary>Raised when the user changes the selection (the host sets it).</summary>
-        internal static event EventHandler<Document> Changed;
-
         public ICollection<ElementId> GetElementIds() => _ids.Where(id => _doc.GetElement(id) != null).ToList();
 
         public void SetElementIds(ICollection<ElementId> elementIds)
         {
             _ids = elementIds.ToList();
-            Changed?.Invoke(this, _doc);
         }
     }
 }

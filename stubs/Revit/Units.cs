@@ -13,7 +13,6 @@ namespace Autodesk.Revit.DB
 
     public static class UnitTypeId
     {
-        public static ForgeTypeId Feet => new ForgeTypeId("autodesk.unit.unit:feet-1.0.1");
         public static ForgeTypeId Inches => new ForgeTypeId("autodesk.unit.unit:inches-1.0.1");
         public static ForgeTypeId FractionalInches => new ForgeTypeId("autodesk.unit.unit:fractionalInches-1.0.0");
         public static ForgeTypeId FeetFractionalInches => new ForgeTypeId("autodesk.unit.unit:feetFractionalInches-1.0.0");
@@ -43,7 +42,6 @@ namespace Autodesk.Revit.DB
     public class FormatValueOptions
     {
         private FormatOptions _options = new FormatOptions();
-        public bool AppendUnitSymbol { get; set; }
         public FormatOptions GetFormatOptions() => _options;
         public void SetFormatOptions(FormatOptions options) => _options = options;
     }
@@ -71,7 +69,6 @@ namespace Autodesk.Revit.DB
             return FormatInches(value * 12, stepInches, feetAndInches);
         }
 
-        internal static string FormatLength(double feet) => FormatInches(feet * 12, 1.0 / 256, true);
 
         private static string FormatInches(double inches, double stepInches, bool feetAndInches)
         {

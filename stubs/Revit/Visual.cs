@@ -128,8 +128,6 @@ namespace Autodesk.Revit.DB.Visual
     {
         private double[] _value;
         internal AssetPropertyDoubleArray4d(string name, double r, double g, double b) : base(name) { _value = new[] { r, g, b, 1.0 }; }
-        public IList<double> GetValueAsDoubles() => _value.ToList();
-        public Color GetValueAsColor() => new Color((byte)(_value[0] * 255), (byte)(_value[1] * 255), (byte)(_value[2] * 255));
         public void SetValueAsColor(Color color) => _value = new[] { color.Red / 255.0, color.Green / 255.0, color.Blue / 255.0, 1.0 };
         internal override AssetProperty CopyProperty() { var c = (AssetPropertyDoubleArray4d)base.CopyProperty(); c._value = _value.ToArray(); return c; }
     }

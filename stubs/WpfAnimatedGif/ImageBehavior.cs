@@ -11,8 +11,6 @@ namespace WpfAnimatedGif
             "AnimatedSource", typeof(ImageSource), typeof(ImageBehavior),
             new PropertyMetadata(null, (d, e) => { if (d is Image image) image.Source = (ImageSource)e.NewValue; }));
 
-        public static ImageSource GetAnimatedSource(Image image) => (ImageSource)image.GetValue(AnimatedSourceProperty);
 
-        public static void SetAnimatedSource(Image image, ImageSource value) => image.SetValue(AnimatedSourceProperty, value);
     }
 }

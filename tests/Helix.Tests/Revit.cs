@@ -10,7 +10,7 @@ namespace Helix.Tests
 {
     /// <summary>
     /// One Revit session for all tests, played by the host example: the add-in started through its
-    /// manifest, as Revit starts it.
+    /// manifest, as Revit starts it, with the hub it talks to already running.
     /// </summary>
     public static class Revit
     {
@@ -18,6 +18,7 @@ namespace Helix.Tests
 
         private static readonly Lazy<Host> host = new Lazy<Host>(() =>
         {
+            Hub.EnsureStarted();
             var h = new Host();
             StartupResult = h.Start(Path.Combine(Folder, "Helix.addin"));
             return h;
