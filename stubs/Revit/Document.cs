@@ -334,10 +334,9 @@ namespace Autodesk.Revit.DB
 
     public class FailureHandlingOptions
     {
-        internal IFailuresPreprocessor Preprocessor { get; private set; }
-        internal bool ClearAfterRollback { get; private set; }
-        public FailureHandlingOptions SetFailuresPreprocessor(IFailuresPreprocessor preprocessor) { Preprocessor = preprocessor; return this; }
-        public FailureHandlingOptions SetClearAfterRollback(bool clear) { ClearAfterRollback = clear; return this; }
+        // No failure is ever posted here, so the options have nothing to act on.
+        public FailureHandlingOptions SetFailuresPreprocessor(IFailuresPreprocessor preprocessor) => this;
+        public FailureHandlingOptions SetClearAfterRollback(bool clear) => this;
         public FailureHandlingOptions SetDelayedMiniWarnings(bool delayed) => this;
         public FailureHandlingOptions SetForcedModalHandling(bool forced) => this;
     }

@@ -149,7 +149,7 @@ namespace Autodesk.Revit.DB
         internal override void CopyStateTo(Element copy) { base.CopyStateTo(copy); ((WallType)copy).Kind = Kind; }
     }
 
-    public class FloorType : HostObjAttributes { public bool IsFoundationSlab => false; }
+    public class FloorType : HostObjAttributes { }
     public class CeilingType : HostObjAttributes { }
     public class RoofType : HostObjAttributes { }
     public class HostObject : Element { }
