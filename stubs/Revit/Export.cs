@@ -1,6 +1,7 @@
 // Stand-in for the Revit API (RevitAPI.dll): custom export. CustomExporter plays Revit's part: it walks the
 // model elements a view shows and hands each one's material and mesh (made from the element's stored
-// geometry) to the export context. Revit can't be had here.
+// geometry) to the export context; a family instance's geometry comes in its own coordinates between
+// OnInstanceBegin, which gives its transform, and OnInstanceEnd. Revit can't be had here.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -10,6 +11,27 @@ namespace Autodesk.Revit.DB
     public enum DistributionOfNormals { AtEachPoint = 0, OnePerFace = 1, OnEachFacet = 2 }
 
     public class RenderNode { }
+
+    public class GroupNode : RenderNode
+    {
+        private readonly Transform _transform;
+        internal GroupNode(Transform transform) { _transform = transform; }
+        public Transform GetTransform() => new Transform(_transform);
+    }
+
+    public class InstanceNode : GroupNode
+    {
+        internal InstanceNode(Transform transform) : base(transform) { }
+    }
+
+    public class LinkNode : GroupNode
+    {
+        internal LinkNode(Transform transform) : base(transform) { }
+    }
+
+    public class FaceNode : RenderNode { }
+    public class RPCNode : RenderNode { }
+    public class LightNode : RenderNode { }
 
     public class ViewNode : RenderNode
     {
@@ -72,6 +94,14 @@ namespace Autodesk.Revit.DB
         void OnViewEnd(ElementId elementId);
         RenderNodeAction OnElementBegin(ElementId elementId);
         void OnElementEnd(ElementId elementId);
+        RenderNodeAction OnInstanceBegin(InstanceNode node);
+        void OnInstanceEnd(InstanceNode node);
+        RenderNodeAction OnLinkBegin(LinkNode node);
+        void OnLinkEnd(LinkNode node);
+        RenderNodeAction OnFaceBegin(FaceNode node);
+        void OnFaceEnd(FaceNode node);
+        void OnRPC(RPCNode node);
+        void OnLight(LightNode node);
         void OnMaterial(MaterialNode node);
         void OnPolymesh(PolymeshTopology node);
     }
@@ -116,21 +146,34 @@ namespace Autodesk.Revit.DB
 
         private void ExportElement(Element element)
         {
-            var meshes = Meshes(element.get_Geometry(new Options()) ?? new GeometryElement(new GeometryObject[0])).ToList();
-            if (meshes.Count == 0) return;
+            var geometry = element.get_Geometry(new Options());
+            if (geometry == null || !Meshes(geometry).Any()) return;
             if (_context.OnElementBegin(element.Id) == RenderNodeAction.Skip) return;
-            foreach (var group in meshes.GroupBy(m => m.MaterialElementId))
+            ExportGeometry(geometry, element);
+            _context.OnElementEnd(element.Id);
+        }
+
+        /// <summary>The geometry's own meshes, one material at a time, then each instance's symbol geometry between its begin and end.</summary>
+        private void ExportGeometry(GeometryElement geometry, Element element)
+        {
+            foreach (var group in OwnMeshes(geometry).GroupBy(m => m.MaterialElementId))
             {
                 _context.OnMaterial(new MaterialNode(_doc.GetElement(group.Key) as Material ?? DefaultMaterial(element)));
                 foreach (var mesh in group)
                     _context.OnPolymesh(new PolymeshTopology(mesh));
             }
-            _context.OnElementEnd(element.Id);
+            foreach (var instance in geometry.OfType<GeometryInstance>())
+            {
+                var node = new InstanceNode(instance.Transform);
+                if (_context.OnInstanceBegin(node) == RenderNodeAction.Skip) continue;
+                ExportGeometry(instance.GetSymbolGeometry(), element);
+                _context.OnInstanceEnd(node);
+            }
         }
 
         private Material DefaultMaterial(Element element) => element.Category?.Material;
 
-        private static IEnumerable<Mesh> Meshes(GeometryElement geometry)
+        private static IEnumerable<Mesh> OwnMeshes(GeometryElement geometry)
         {
             foreach (var o in geometry)
                 switch (o)
@@ -141,10 +184,10 @@ namespace Autodesk.Revit.DB
                     case Mesh m:
                         yield return m;
                         break;
-                    case GeometryInstance i:
-                        foreach (var m in Meshes(i.GetInstanceGeometry())) yield return m;
-                        break;
                 }
         }
+
+        private static IEnumerable<Mesh> Meshes(GeometryElement geometry) =>
+            OwnMeshes(geometry).Concat(geometry.OfType<GeometryInstance>().SelectMany(i => Meshes(i.GetSymbolGeometry())));
     }
 }

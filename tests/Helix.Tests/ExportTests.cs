@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -33,14 +35,24 @@ namespace Helix.Tests
         {
             Hub.Forget("revitexport");
             Hub.Forget("revittypes");
-            ProjectWithWallsAndFloor();
+            var doc = ProjectWithWallsAndFloor();
+            var wall = Revit.All<Wall>(doc).Single(w => ((LocationCurve)w.Location).Curve.GetEndPoint(0).X == 20);
+            FamilyInstance door;
+            using (var t = new Transaction(doc, "door"))
+            {
+                t.Start();
+                doc.LoadFamilySymbol(@"C:\Families\Single Door.rfa", "36\" x 84\"", out var symbol);
+                symbol.Activate();
+                door = doc.Create.NewFamilyInstance(new XYZ(20, 10, 0), symbol, wall, Revit.All<Level>(doc).Single(), StructuralType.NonStructural);
+                t.Commit();
+            }
 
             var dialogs = Revit.DialogsDuring(() => Revit.Press("Export Active View"));
 
             Assert.Equal("Export Complete!", dialogs.Single().MainInstruction);
             var scene = JObject.Parse(Hub.Get("projects/1/model/revitexport"));
             var objects = (JArray)scene["object"]["children"];
-            Assert.Equal(new[] { "Floors", "Walls", "Walls" }, objects.Select(o => (string)o["categoryName"]).OrderBy(c => c));
+            Assert.Equal(new[] { "Doors", "Floors", "Walls", "Walls" }, objects.Select(o => (string)o["categoryName"]).OrderBy(c => c));
             foreach (var o in objects)
             {
                 var data = scene["geometries"].Single(g => (string)g["uuid"] == (string)o["geometry"])["data"];
@@ -50,6 +62,11 @@ namespace Helix.Tests
                 Assert.All(data["faces"], f => Assert.InRange((int)f, 0, points - 1));
                 Assert.Contains(scene["materials"], m => (string)m["uuid"] == (string)o["material"]);
             }
+            // The door's corner (-1.5, -0.25, 0) in its family, turned with the wall and moved to (20, 10, 0), in inches.
+            var doorGeometry = (string)objects.Single(o => (string)o["uuid"] == door.UniqueId)["geometry"];
+            var doorVertices = scene["geometries"].Single(g => (string)g["uuid"] == doorGeometry)["data"]["vertices"].Select(v => (double)v).ToList();
+            Assert.Contains(Enumerable.Range(0, doorVertices.Count / 3), i =>
+                Math.Abs(doorVertices[3 * i] - 243) < 1e-6 && Math.Abs(doorVertices[3 * i + 1] - 102) < 1e-6 && Math.Abs(doorVertices[3 * i + 2]) < 1e-6);
             Assert.NotEmpty(JArray.Parse(Hub.Get("projects/1/mapping/revittypes")));
         }
 

@@ -10,7 +10,9 @@ namespace RalveZo.Helix.Revit.HelperClasses
     /// Fills a HelixExportContainer as the exporter walks a view: one Mesh object under the scene
     /// object per element, whose geometry holds the element's triangles (vertices in inches, as the
     /// hub's models are, three numbers a point; faces three point indices a triangle; normals one
-    /// per triangle) and whose materials are those the element is drawn with. An element that
+    /// per triangle) and whose materials are those the element is drawn with. Instances and links
+    /// hand their meshes in their own coordinates, so each point and normal is placed by the
+    /// transforms of the instances and links it lies in. An element that
     /// fails adds a line to ExportModelToHubCommand.ExportErrors and is left out.
     /// </summary>
     public class HelixExportContext : IExportContext
@@ -21,6 +23,8 @@ namespace RalveZo.Helix.Revit.HelperClasses
         private readonly HelixExportContainer container;
         private readonly Dictionary<string, HelixExportContainer.HelixExportMaterial> materialsByUuid =
             new Dictionary<string, HelixExportContainer.HelixExportMaterial>();
+
+        private readonly Stack<Transform> transforms = new Stack<Transform>(new[] { Transform.Identity });
 
         private Element currentElement;
         private HelixExportContainer.HelixExportGeometry currentGeometry;
@@ -85,6 +89,28 @@ namespace RalveZo.Helix.Revit.HelperClasses
             return RenderNodeAction.Proceed;
         }
 
+        public RenderNodeAction OnInstanceBegin(InstanceNode node) => PushTransform(node.GetTransform());
+
+        public void OnInstanceEnd(InstanceNode node) => transforms.Pop();
+
+        public RenderNodeAction OnLinkBegin(LinkNode node) => PushTransform(node.GetTransform());
+
+        public void OnLinkEnd(LinkNode node) => transforms.Pop();
+
+        public RenderNodeAction OnFaceBegin(FaceNode node) => RenderNodeAction.Proceed;
+
+        public void OnFaceEnd(FaceNode node) { }
+
+        public void OnRPC(RPCNode node) { }
+
+        public void OnLight(LightNode node) { }
+
+        private RenderNodeAction PushTransform(Transform transform)
+        {
+            transforms.Push(transforms.Peek().Multiply(transform));
+            return RenderNodeAction.Proceed;
+        }
+
         public void OnMaterial(MaterialNode node)
         {
             Guard(() =>
@@ -110,7 +136,8 @@ namespace RalveZo.Helix.Revit.HelperClasses
             {
                 var data = currentGeometry.data;
                 int offset = data.vertices.Count / 3;
-                foreach (XYZ point in node.GetPoints())
+                var transform = transforms.Peek();
+                foreach (XYZ point in node.GetPoints().Select(transform.OfPoint))
                 {
                     data.vertices.Add(point.X * InchesPerFoot);
                     data.vertices.Add(point.Y * InchesPerFoot);
@@ -122,7 +149,7 @@ namespace RalveZo.Helix.Revit.HelperClasses
                     data.faces.Add(offset + facet.V2);
                     data.faces.Add(offset + facet.V3);
                 }
-                foreach (XYZ normal in node.GetNormals())
+                foreach (XYZ normal in node.GetNormals().Select(transform.OfVector))
                 {
                     data.normals.Add(normal.X);
                     data.normals.Add(normal.Y);
