@@ -25,11 +25,12 @@ namespace RalveZo.Helix.UI.Views
 
         /// <summary>
         /// Any selection change runs the bound command with no parameter. If nothing is bound,
-        /// nothing happens.
+        /// nothing happens. A button raises Click before it runs its own command, so the bound
+        /// command is queued to run after it.
         /// </summary>
         private void ParameterValueSelection_OnSelectionChanged(object sender, RoutedEventArgs e)
         {
-            MappingChanged?.Execute(null);
+            Dispatcher.BeginInvoke(new System.Action(() => MappingChanged?.Execute(null)));
         }
     }
 }

@@ -94,6 +94,8 @@ namespace RalveZo.Helix.Revit.UI.ViewModels
             {
                 this.FilteredStatuses.Add(status);
             }
+            // The view's success count reads Statuses through a converter, which a collection change does not refresh.
+            this.OnPropertyChanged(nameof(this.Statuses));
         }
     }
 }
