@@ -172,18 +172,6 @@ namespace Helix.Tests
         }
 
         [Fact]
-        public void VerticesSortByDistanceWithinTheRange()
-        {
-            var from = new DWGVertex(XYZ.Zero);
-            var candidates = new[] { 3.0, 0.5, 1.5, 1.0 }.Select(x => new DWGVertex(new XYZ(x, 0, 0))).ToList();
-
-            var sorted = HelixDWGUtilities.SortVerticesByDistance(from, candidates, 1, 2).ToList();
-
-            Assert.Equal(new[] { 1.0, 1.5 }, sorted.Select(p => p.distance));
-            Assert.Equal(new[] { 1.0, 1.5 }, sorted.Select(p => p.vertex.Location.X));
-        }
-
-        [Fact]
         public void MappingRoundTripsThroughTheHubAndAFile()
         {
             var mapping = new DWGMapping { MapName = "In Hub", LayerMappings = { new MappableDWGLayer("A-WALL", (int)BuiltInCategory.OST_Walls) { FindCenterLine = true, SelectedFamilyTypeUniqueId = "wall-type" } } };

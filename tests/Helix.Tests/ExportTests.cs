@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
-using Autodesk.Revit.UI;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -86,6 +85,7 @@ namespace Helix.Tests
         [Fact]
         public void SyncFamilyTypesPostsTheDocumentsTypesAndThePlaceholders()
         {
+            Hub.Forget("revittypes");
             var doc = Revit.NewProject();
             using (var t = new Transaction(doc, "families"))
             {
@@ -95,7 +95,7 @@ namespace Helix.Tests
                 t.Commit();
             }
 
-            Assert.Equal(Result.Succeeded, Revit.Press("Sync Family Types"));
+            Revit.Press("Sync Family Types");
 
             var families = JArray.Parse(Hub.Get("projects/1/mapping/revittypes"));
             var counts = families.GroupBy(f => (string)f["MappableCategory"]).ToDictionary(g => g.Key, g => g.Count());

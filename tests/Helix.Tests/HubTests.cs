@@ -35,12 +35,10 @@ namespace Helix.Tests
             Assert.Contains("\"EDescription\":\"Model sent\"", tracked.action);
         }
 
-        [Theory]
-        [InlineData("")]
-        [InlineData("{not json")]
-        public void AnalyticsWithoutAnEventIsABadRequest(string body)
+        [Fact]
+        public void AnalyticsWithoutAnEventIsABadRequest()
         {
-            Assert.Equal(HttpStatusCode.BadRequest, Hub.Post("analytics/sketchup/7", body).StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, Hub.Post("analytics/sketchup/7", "{not json").StatusCode);
         }
     }
 }

@@ -24,6 +24,7 @@ namespace Helix.Tests
         [Fact]
         public void LoadModelBuildsTheHubModelAndReportsEachElement()
         {
+            Hub.Forget("revitimportstatus");
             PostModel(SampleModel());
             var doc = Revit.NewProject();
 

@@ -37,7 +37,11 @@ namespace Helix.Tests
 
             Assert.Equal(secondLoad.Count + 2, report.Statuses.Count);
             Assert.Equal(new[] { "Pipes", "Pipes" }, report.Statuses.Skip(secondLoad.Count).Select(s => s.Category));
-            Assert.Equal(report.Statuses.Select(s => s.Category).Distinct().Count() + 1, report.CategoryFilterOptions.Count);
+
+            report.CategoryFilterState = "Pipes";
+            Assert.Equal(report.Statuses.Skip(secondLoad.Count), report.FilteredStatuses);
+            report.CategoryFilterState = "All";
+            Assert.Equal(report.Statuses, report.FilteredStatuses);
         }
     }
 }
