@@ -16,9 +16,6 @@ namespace CSharpAnalytics
     {
         public string Action { get; set; }
         public string Category { get; set; }
-        public string Label { get; set; }
-        public int? Value { get; set; }
-        public bool NonInteraction { get; set; }
     }
 
     public class MeasurementAnalyticsClient
@@ -34,7 +31,7 @@ namespace CSharpAnalytics
         public void TrackEvent(string action, string category, string label = null, int? value = null, bool nonInteraction = false)
         {
             lock (tracked)
-                tracked.Add(new TrackedEvent { Action = action, Category = category, Label = label, Value = value, NonInteraction = nonInteraction });
+                tracked.Add(new TrackedEvent { Action = action, Category = category });
         }
     }
 

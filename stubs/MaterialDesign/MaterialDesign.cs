@@ -35,8 +35,6 @@ namespace MaterialDesignThemes.Wpf
     {
         private readonly Queue<object> messages = new Queue<object>();
 
-        public int Count { get { lock (messages) return messages.Count; } }
-
         public void Enqueue<TArgument>(object content, object actionContent, Action<TArgument> actionHandler,
             TArgument actionArgument, bool promote, bool neverConsiderToBeDuplicate, TimeSpan? durationOverride = null)
         {
@@ -71,15 +69,6 @@ namespace MaterialDesignColors
     /// <summary>A named colour with the colour to draw on it.</summary>
     public class Hue
     {
-        public Hue(string name, Color color, Color foreground)
-        {
-            Name = name;
-            Color = color;
-            Foreground = foreground;
-        }
-
-        public string Name { get; }
-        public Color Color { get; }
-        public Color Foreground { get; }
+        public Hue(string name, Color color, Color foreground) { }
     }
 }

@@ -7,9 +7,8 @@ namespace Autodesk.Revit.DB
 {
     public class BoundingBoxUV
     {
-        internal BoundingBoxUV(UV min, UV max) { Min = min; Max = max; }
+        internal BoundingBoxUV(UV min) { Min = min; }
         public UV Min { get; }
-        public UV Max { get; }
     }
 
     public partial class View
@@ -23,29 +22,24 @@ namespace Autodesk.Revit.DB.Analysis
 {
     public class AnalysisResultSchema
     {
-        public AnalysisResultSchema(string name, string description) { Name = name; Description = description; }
-        public string Name { get; }
-        public string Description { get; }
+        public AnalysisResultSchema(string name, string description) { }
     }
 
     public class ValueAtPoint
     {
-        public ValueAtPoint(IList<double> values) { Values = values.ToList(); }
-        internal IList<double> Values { get; }
+        public ValueAtPoint(IList<double> values) { }
     }
 
     public abstract class FieldDomainPoints { }
 
     public class FieldDomainPointsByUV : FieldDomainPoints
     {
-        public FieldDomainPointsByUV(IList<UV> points) { Points = points.ToList(); }
-        internal IList<UV> Points { get; }
+        public FieldDomainPointsByUV(IList<UV> points) { }
     }
 
     public class FieldValues
     {
-        public FieldValues(IList<ValueAtPoint> values) { Values = values.ToList(); }
-        internal IList<ValueAtPoint> Values { get; }
+        public FieldValues(IList<ValueAtPoint> values) { }
     }
 
     public class SpatialFieldManager : Element
@@ -56,13 +50,11 @@ namespace Autodesk.Revit.DB.Analysis
 
         internal SpatialFieldManager() { }
 
-        public int NumberOfMeasurements { get; private set; }
-
         public static SpatialFieldManager GetSpatialFieldManager(View view) => view.SpatialFieldManager;
 
         public static SpatialFieldManager CreateSpatialFieldManager(View view, int numberOfMeasurements)
         {
-            var sfm = view.Document.AddElement(new SpatialFieldManager { NumberOfMeasurements = numberOfMeasurements, OwnerViewId = view.Id });
+            var sfm = view.Document.AddElement(new SpatialFieldManager { OwnerViewId = view.Id });
             view.SpatialFieldManager = sfm;
             return sfm;
         }

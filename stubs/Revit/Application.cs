@@ -20,7 +20,7 @@ namespace Autodesk.Revit.ApplicationServices
         public string VersionBuild => "24.0.0.0";
 
         internal void RaiseFailuresProcessing(Document doc) =>
-            FailuresProcessing?.Invoke(this, new FailuresProcessingEventArgs(new FailuresAccessor(doc)));
+            FailuresProcessing?.Invoke(this, new FailuresProcessingEventArgs(new FailuresAccessor()));
 
         internal void RaiseDocumentClosing(Document doc) => DocumentClosing?.Invoke(this, new DocumentClosingEventArgs(doc));
 
@@ -34,8 +34,6 @@ namespace Autodesk.Revit.ApplicationServices
         internal readonly Dictionary<string, Document> SavedFamilies = new Dictionary<string, Document>(StringComparer.OrdinalIgnoreCase);
 
         public double ShortCurveTolerance => 1.0 / 256;
-
-        public Document NewProjectDocument(string templateFileName) => NewProjectDocument(UnitSystem.Imperial);
 
         /// <summary>A new project as Revit makes one: a level, a 3D view and a plan view, and the default types.</summary>
         public Document NewProjectDocument(UnitSystem unitSystem)

@@ -21,24 +21,11 @@ namespace Autodesk.Revit.Creation
     {
         internal Document(DB.Document doc) : base(doc) { }
 
-        public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, StructuralType structuralType) =>
-            FamilyInstance.Place(Doc, location, symbol, null, null, structuralType);
-
         public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, Level level, StructuralType structuralType) =>
-            FamilyInstance.Place(Doc, location, symbol, null, level, structuralType);
-
-        public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, Element host, StructuralType structuralType) =>
-            FamilyInstance.Place(Doc, location, symbol, host, Doc.GetElement(host.LevelId) as Level, structuralType);
+            FamilyInstance.Place(Doc, location, symbol, null, level);
 
         public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, Element host, Level level, StructuralType structuralType) =>
-            FamilyInstance.Place(Doc, location, symbol, host, level, structuralType);
-
-        public FamilyInstance NewFamilyInstance(Line line, FamilySymbol symbol, Level level, StructuralType structuralType)
-        {
-            var fi = FamilyInstance.Place(Doc, line.GetEndPoint(0), symbol, null, level, structuralType);
-            fi.Location = new LocationCurve(line);
-            return fi;
-        }
+            FamilyInstance.Place(Doc, location, symbol, host, level);
 
         /// <summary>A roof from a closed footprint on a level; the model curves of its sketch come back.</summary>
         public FootPrintRoof NewFootPrintRoof(CurveArray footPrint, Level level, RoofType roofType, out ModelCurveArray footPrintToModelCurvesMapping)

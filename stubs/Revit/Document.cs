@@ -15,12 +15,10 @@ namespace Autodesk.Revit.DB
         public static ElementId InvalidElementId => new ElementId(-1);
 
         public ElementId(int id) { IntegerValue = id; }
-        public ElementId(long id) { IntegerValue = (int)id; }
         public ElementId(BuiltInCategory category) { IntegerValue = (int)category; }
         public ElementId(BuiltInParameter parameter) { IntegerValue = (int)parameter; }
 
         public int IntegerValue { get; }
-        public long Value => IntegerValue;
 
         public bool Equals(ElementId other) => !(other is null) && other.IntegerValue == IntegerValue;
         public override bool Equals(object obj) => Equals(obj as ElementId);
@@ -29,12 +27,6 @@ namespace Autodesk.Revit.DB
         public override string ToString() => IntegerValue.ToString();
         public static bool operator ==(ElementId a, ElementId b) => a is null ? b is null : a.Equals(b);
         public static bool operator !=(ElementId a, ElementId b) => !(a == b);
-    }
-
-    public class Reference
-    {
-        public Reference(Element element) { ElementId = element.Id; }
-        public ElementId ElementId { get; }
     }
 
     public class Document
@@ -98,7 +90,6 @@ namespace Autodesk.Revit.DB
 
         public Element GetElement(ElementId id) => id != null && _elements.TryGetValue(id.IntegerValue, out var e) ? e : null;
         public Element GetElement(string uniqueId) => _elements.Values.FirstOrDefault(e => e.UniqueId == uniqueId);
-        public Element GetElement(Reference reference) => GetElement(reference.ElementId);
 
         /// <summary>Deletes the element and the elements that depend on it (hosted instances, a family's types and instances).</summary>
         public ICollection<ElementId> Delete(ElementId id)
@@ -122,21 +113,10 @@ namespace Autodesk.Revit.DB
             return deleted;
         }
 
-        public ICollection<ElementId> Delete(ICollection<ElementId> ids)
-        {
-            var deleted = new List<ElementId>();
-            foreach (var id in ids)
-                if (GetElement(id) != null)
-                    deleted.AddRange(Delete(id));
-            return deleted;
-        }
-
         public void Regenerate() { }
 
         public Units GetUnits() => Units;
         internal Units Units { get; set; } = new Units(UnitSystem.Imperial);
-
-        public void Save() { }
 
         /// <summary>Saving keeps the document under its path for this session: no file is written.</summary>
         public void SaveAs(string path)
@@ -148,25 +128,11 @@ namespace Autodesk.Revit.DB
 
         public void SaveAs(string path, SaveAsOptions options) => SaveAs(path);
 
-        public bool Close() => Close(true);
-
         public bool Close(bool saveModified)
         {
             Application.RaiseDocumentClosing(this);
             IsValidObject = false;
             Application.OpenDocuments.Remove(this);
-            return true;
-        }
-
-        /// <summary>Loads a family file: one saved from a family document of this session, else one made from the file's name.</summary>
-        public bool LoadFamily(string filename, out Family family) => LoadFamily(filename, null, out family);
-
-        public bool LoadFamily(string filename, IFamilyLoadOptions options, out Family family)
-        {
-            family = FindFamily(FileName(filename));
-            if (family != null && (options == null || !options.OnFamilyFound(true, out bool overwrite) || !overwrite))
-                return false;
-            family = Family.LoadInto(this, Application.FamilyDocumentFor(filename, null), FileName(filename), family);
             return true;
         }
 
@@ -187,8 +153,6 @@ namespace Autodesk.Revit.DB
         internal List<string> FamilyTypeNames { get; } = new List<string>();
 
         /// <summary>Loads this family document into another document, as a family named after this one.</summary>
-        public Family LoadFamily(Document targetDocument) => LoadFamily(targetDocument, null);
-
         public Family LoadFamily(Document targetDocument, IFamilyLoadOptions options)
         {
             string name = OwnerFamily.Name;
@@ -235,7 +199,7 @@ namespace Autodesk.Revit.DB
         public Categories Categories { get; }
     }
 
-    public enum TransactionStatus { Uninitialized = 0, Started = 1, RolledBack = 2, Committed = 3, Pending = 4, Error = 5, Proceed = 6 }
+    public enum TransactionStatus { Uninitialized = 0, Started = 1, RolledBack = 2, Committed = 3 }
 
     public class Transaction : IDisposable
     {
@@ -245,16 +209,13 @@ namespace Autodesk.Revit.DB
         internal readonly List<Element> Removed = new List<Element>();
 
         public Transaction(Document document) { _doc = document; }
-        public Transaction(Document document, string name) { _doc = document; Name = name; }
+        public Transaction(Document document, string name) { _doc = document; }
 
-        public string Name { get; private set; }
         public TransactionStatus Status { get; private set; } = TransactionStatus.Uninitialized;
-        public TransactionStatus GetStatus() => Status;
         public bool HasStarted() => Status == TransactionStatus.Started;
         public bool HasEnded() => Status == TransactionStatus.Committed || Status == TransactionStatus.RolledBack;
-        public bool IsValidObject => true;
 
-        public TransactionStatus Start(string name) { Name = name; return Start(); }
+        public TransactionStatus Start(string name) => Start();
 
         public TransactionStatus Start()
         {
@@ -304,14 +265,11 @@ namespace Autodesk.Revit.DB
         private readonly List<Element> _before;
 
         public TransactionGroup(Document document) { _doc = document; _before = document.Elements.ToList(); }
-        public TransactionGroup(Document document, string name) : this(document) { Name = name; }
+        public TransactionGroup(Document document, string name) : this(document) { }
 
-        public string Name { get; private set; }
         public TransactionStatus Status { get; private set; } = TransactionStatus.Uninitialized;
-        public TransactionStatus GetStatus() => Status;
-        public bool HasStarted() => Status == TransactionStatus.Started;
 
-        public TransactionStatus Start(string name) { Name = name; return Start(); }
+        public TransactionStatus Start(string name) => Start();
         public TransactionStatus Start() { Status = TransactionStatus.Started; _before.Clear(); _before.AddRange(_doc.Elements); return Status; }
         public TransactionStatus Commit() { Status = TransactionStatus.Committed; return Status; }
         public TransactionStatus Assimilate() => Commit();

@@ -113,8 +113,6 @@ namespace Autodesk.Revit.DB
         public ElementId Id { get; }
         public StorageType StorageType { get; }
         public bool IsReadOnly { get; internal set; }
-        public bool HasValue => _value != null;
-        public Guid GUID => Guid.Empty;
 
         internal object Value { get => _value; set => _value = value; }
 
@@ -154,8 +152,6 @@ namespace Autodesk.Revit.DB
     {
         private readonly List<Parameter> _parameters;
         internal ParameterSet(IEnumerable<Parameter> parameters) { _parameters = parameters.ToList(); }
-        public int Size => _parameters.Count;
-        public bool IsEmpty => _parameters.Count == 0;
         public IEnumerator<Parameter> GetEnumerator() => _parameters.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -199,7 +195,6 @@ namespace Autodesk.Revit.DB
         public Parameter LookupParameter(string name) => _parameters.FirstOrDefault(p => p.Definition.Name == name);
         public Parameter get_Parameter(BuiltInParameter parameterId) =>
             _parameters.FirstOrDefault(p => ((InternalDefinition)p.Definition).BuiltInParameter == parameterId);
-        public Parameter get_Parameter(Guid guid) => null;
 
         /// <summary>Declares a parameter of the element.</summary>
         internal Parameter AddParameter(string name, StorageType storageType, BuiltInParameter builtIn = BuiltInParameter.INVALID, object value = null, bool readOnly = false, ForgeTypeId dataType = null)
@@ -240,7 +235,7 @@ namespace Autodesk.Revit.DB
             return objects.Count == 0 ? null : new GeometryElement(objects);
         }
 
-        public BoundingBoxXYZ get_BoundingBox(View view) => get_Geometry(new Options { View = view })?.GetBoundingBox();
+        public BoundingBoxXYZ get_BoundingBox(View view) => get_Geometry(new Options())?.GetBoundingBox();
 
         /// <summary>The elements that depend on this one (hosted, typed or placed by it) and pass the filter.</summary>
         public IList<ElementId> GetDependentElements(ElementFilter filter) =>
@@ -281,25 +276,21 @@ namespace Autodesk.Revit.DB
         internal virtual void CopyStateTo(Element copy) { }
     }
 
-    public enum CategoryType { Invalid = 0, Model = 1, Annotation = 2, Internal = 4, AnalyticalModel = 5 }
-
     public class Category
     {
         private readonly Document _doc;
         private readonly Dictionary<GraphicsStyleType, GraphicsStyle> _styles = new Dictionary<GraphicsStyleType, GraphicsStyle>();
 
-        internal Category(Document doc, ElementId id, string name, Category parent)
+        internal Category(Document doc, ElementId id, string name)
         {
-            _doc = doc; Id = id; Name = name; Parent = parent;
+            _doc = doc; Id = id; Name = name;
             SubCategories = new CategoryNameMap();
         }
 
         public ElementId Id { get; }
         public string Name { get; set; }
-        public Category Parent { get; }
         public CategoryNameMap SubCategories { get; }
         public Material Material { get; set; }
-        public CategoryType CategoryType => CategoryType.Model;
         public BuiltInCategory BuiltInCategory => Enum.IsDefined(typeof(BuiltInCategory), Id.IntegerValue) ? (BuiltInCategory)Id.IntegerValue : BuiltInCategory.INVALID;
 
         /// <summary>The category's graphics style, made the first time it is asked for.</summary>
@@ -307,23 +298,18 @@ namespace Autodesk.Revit.DB
         {
             if (!_styles.TryGetValue(type, out var style))
             {
-                style = new GraphicsStyle { Name = Name, GraphicsStyleCategory = this, GraphicsStyleType = type };
+                style = new GraphicsStyle { Name = Name, GraphicsStyleCategory = this };
                 if (_doc.IsModifiable) _doc.AddElement(style); else _doc.AddInitialElement(style);
                 _styles[type] = style;
             }
             return style;
         }
-
-        public static Category GetCategory(Document document, BuiltInCategory categoryId) => document.Settings.Categories.get_Item(categoryId);
-        public static Category GetCategory(Document document, ElementId categoryId) => document.Settings.Categories.Find(categoryId);
     }
 
     public class CategoryNameMap : IEnumerable<Category>
     {
         private readonly List<Category> _categories = new List<Category>();
         internal void Add(Category c) => _categories.Add(c);
-        public int Size => _categories.Count;
-        public bool IsEmpty => _categories.Count == 0;
         public bool Contains(string name) => _categories.Any(c => c.Name == name);
         public Category get_Item(string name) => _categories.FirstOrDefault(c => c.Name == name);
         public IEnumerator<Category> GetEnumerator() => _categories.GetEnumerator();
@@ -341,7 +327,7 @@ namespace Autodesk.Revit.DB
             _doc = doc;
             foreach (BuiltInCategory bic in Enum.GetValues(typeof(BuiltInCategory)))
                 if (bic != BuiltInCategory.INVALID)
-                    _categories.Add(new Category(doc, new ElementId(bic), NameOf(bic), null));
+                    _categories.Add(new Category(doc, new ElementId(bic), NameOf(bic)));
         }
 
         private static string NameOf(BuiltInCategory bic)
@@ -367,9 +353,7 @@ namespace Autodesk.Revit.DB
             }
         }
 
-        public int Size => _categories.Count;
         public Category get_Item(BuiltInCategory category) => Find(new ElementId(category));
-        public Category get_Item(string name) => _categories.FirstOrDefault(c => c.Name == name);
 
         public Category Find(ElementId id) =>
             _categories.FirstOrDefault(c => c.Id == id) ?? _categories.SelectMany(c => c.SubCategories).FirstOrDefault(c => c.Id == id);
@@ -377,7 +361,7 @@ namespace Autodesk.Revit.DB
         /// <summary>The category an imported file's layers go under, named after the file.</summary>
         internal Category NewImportCategory(string name)
         {
-            var category = new Category(_doc, new ElementId(_nextSubcategoryId--), name, null);
+            var category = new Category(_doc, new ElementId(_nextSubcategoryId--), name);
             _categories.Add(category);
             return category;
         }
@@ -386,7 +370,7 @@ namespace Autodesk.Revit.DB
         {
             if (parentCategory.SubCategories.Contains(name))
                 throw new Exceptions.ArgumentException("The name is already in use for a subcategory of this category.");
-            var sub = new Category(_doc, new ElementId(_nextSubcategoryId--), name, parentCategory);
+            var sub = new Category(_doc, new ElementId(_nextSubcategoryId--), name);
             parentCategory.SubCategories.Add(sub);
             return sub;
         }
@@ -401,7 +385,6 @@ namespace Autodesk.Revit.DB
     {
         internal GraphicsStyle() { }
         public Category GraphicsStyleCategory { get; internal set; }
-        public GraphicsStyleType GraphicsStyleType { get; internal set; }
     }
 
     public abstract class Location
@@ -459,14 +442,6 @@ namespace Autodesk.Revit.DB
         internal override bool Passes(Element element) => _type.IsInstanceOfType(element);
     }
 
-    public class ElementCategoryFilter : ElementFilter
-    {
-        private readonly ElementId _category;
-        public ElementCategoryFilter(BuiltInCategory category) { _category = new ElementId(category); }
-        public ElementCategoryFilter(ElementId categoryId) { _category = categoryId; }
-        internal override bool Passes(Element element) => element.Category?.Id == _category;
-    }
-
     public class ElementMulticategoryFilter : ElementFilter
     {
         private readonly HashSet<int> _categories;
@@ -486,7 +461,6 @@ namespace Autodesk.Revit.DB
     {
         private readonly Outline _outline;
         private readonly double _tolerance;
-        public BoundingBoxIntersectsFilter(Outline outline) : this(outline, 0) { }
         public BoundingBoxIntersectsFilter(Outline outline, double tolerance) { _outline = outline; _tolerance = tolerance; }
 
         internal override bool Passes(Element element) =>

@@ -36,7 +36,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public enum ViewType { Undefined = 0, FloorPlan = 1, CeilingPlan = 2, Elevation = 3, ThreeD = 4, Schedule = 5, DrawingSheet = 6, Section = 117 }
+    public enum ViewType { FloorPlan = 1, ThreeD = 4 }
 
     public partial class View : Element
     {
@@ -44,8 +44,6 @@ namespace Autodesk.Revit.DB
 
         public ViewType ViewType { get; internal set; }
         public Level GenLevel => Document?.GetElement(LevelId) as Level;
-        public ViewDetailLevel DetailLevel { get; set; } = ViewDetailLevel.Medium;
-        public SketchPlane SketchPlane { get; set; }
 
         /// <summary>The elements the view shows: model elements, levels, and what is drawn in this view.</summary>
         private readonly List<ElementId> _isolated = new List<ElementId>();
@@ -84,7 +82,7 @@ namespace Autodesk.Revit.DB
 
     public enum WallKind { Unknown = -1, Basic = 0, Curtain = 1, Stacked = 2 }
 
-    public enum MaterialFunctionAssignment { None = 0, Structure = 1, Substrate = 2, Insulation = 3, Finish1 = 4, Finish2 = 5, Membrane = 100, StructuralDeck = 200 }
+    public enum MaterialFunctionAssignment { Structure = 1 }
 
     public class CompoundStructureLayer
     {
@@ -154,9 +152,9 @@ namespace Autodesk.Revit.DB
     public class RoofType : HostObjAttributes { }
     public class HostObject : Element { }
 
-    public enum WallFunction { Interior = 0, Exterior = 1, Foundation = 2, Retaining = 3, Soffit = 4, CoreShaft = 5 }
+    public enum WallFunction { Interior = 0, Exterior = 1 }
 
-    public enum WallLocationLine { WallCenterline = 0, CoreCenterline = 1, FinishFaceExterior = 2, FinishFaceInterior = 3, CoreExterior = 4, CoreInterior = 5 }
+    public enum WallLocationLine { WallCenterline = 0, FinishFaceExterior = 2 }
 
     public class Wall : HostObject
     {
@@ -181,8 +179,6 @@ namespace Autodesk.Revit.DB
                 return Flipped ? -o : o;
             }
         }
-
-        public CurtainGrid CurtainGrid => WallType?.Kind == WallKind.Curtain ? new CurtainGrid() : null;
 
         private static Wall NewWall(Document doc, ElementId wallTypeId, ElementId levelId, bool structural)
         {
@@ -259,11 +255,6 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class CurtainGrid
-    {
-        internal CurtainGrid() { }
-    }
-
     /// <summary>A floor, ceiling or roof: a sketched profile with a thickness from its type.</summary>
     public abstract class SketchedHost : HostObject
     {
@@ -301,7 +292,6 @@ namespace Autodesk.Revit.DB
     {
         internal Floor() { }
         internal override BuiltInParameter OffsetParameter => BuiltInParameter.FLOOR_HEIGHTABOVELEVEL_PARAM;
-        public FloorType FloorType => Document.GetElement(TypeId) as FloorType;
 
         public static Floor Create(Document document, IList<CurveLoop> profile, ElementId floorTypeId, ElementId levelId) =>
             new Floor().Setup<Floor>(document, BuiltInCategory.OST_Floors, profile, floorTypeId, levelId, "Height Offset From Level");
@@ -320,7 +310,6 @@ namespace Autodesk.Revit.DB
     {
         internal RoofBase() { }
         internal override BuiltInParameter OffsetParameter => BuiltInParameter.ROOF_LEVEL_OFFSET_PARAM;
-        public RoofType RoofType => Document.GetElement(TypeId) as RoofType;
     }
 
     public class FootPrintRoof : RoofBase
@@ -338,33 +327,20 @@ namespace Autodesk.Revit.DB
     public class SketchPlane : Element
     {
         internal SketchPlane() { }
-        public Plane GetPlane() => _plane;
-        private Plane _plane;
 
-        public static SketchPlane Create(Document document, Plane plane)
-        {
-            var sp = new SketchPlane { _plane = plane };
-            return document.AddElement(sp);
-        }
+        public static SketchPlane Create(Document document, Plane plane) => document.AddElement(new SketchPlane());
 
-        public static SketchPlane Create(Document document, ElementId levelId)
-        {
-            var level = (Level)document.GetElement(levelId);
-            var sp = new SketchPlane { _plane = Plane.CreateByNormalAndOrigin(XYZ.BasisZ, new XYZ(0, 0, level.Elevation)), LevelId = levelId };
-            return document.AddElement(sp);
-        }
+        public static SketchPlane Create(Document document, ElementId levelId) => document.AddElement(new SketchPlane { LevelId = levelId });
     }
 
     public class CurveElement : Element
     {
-        internal CurveElement() { }
         public Curve GeometryCurve => ((LocationCurve)Location).Curve;
-        public SketchPlane SketchPlane { get; internal set; }
         internal override IEnumerable<GeometryObject> BuildGeometry(Options options) { yield return GeometryCurve; }
 
         internal static T Make<T>(Document doc, Curve curve, SketchPlane plane, BuiltInCategory category, View view = null) where T : CurveElement, new()
         {
-            var e = new T { Location = new LocationCurve(curve), SketchPlane = plane, Category = doc.Settings.Categories.get_Item(category), OwnerViewId = view?.Id ?? ElementId.InvalidElementId, LevelId = plane?.LevelId ?? ElementId.InvalidElementId };
+            var e = new T { Location = new LocationCurve(curve), Category = doc.Settings.Categories.get_Item(category), OwnerViewId = view?.Id ?? ElementId.InvalidElementId, LevelId = plane?.LevelId ?? ElementId.InvalidElementId };
             return doc.AddElement(e);
         }
     }
@@ -377,8 +353,6 @@ namespace Autodesk.Revit.DB
     {
         private readonly List<ModelCurve> _curves = new List<ModelCurve>();
         internal void Append(ModelCurve curve) => _curves.Add(curve);
-        public int Size => _curves.Count;
-        public bool IsEmpty => _curves.Count == 0;
         public ModelCurve this[int index] => _curves[index];
         public IEnumerator<ModelCurve> GetEnumerator() => _curves.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
@@ -408,7 +382,6 @@ namespace Autodesk.Revit.DB
         public byte Red { get; }
         public byte Green { get; }
         public byte Blue { get; }
-        public bool IsValid => true;
     }
 
     public class DirectShape : Element
@@ -438,19 +411,12 @@ namespace Autodesk.Revit.DB
 
     public enum TessellatedShapeBuilderTarget { AnyGeometry = 0, Solid = 1, Mesh = 2 }
     public enum TessellatedShapeBuilderFallback { Abort = 0, Mesh = 1, Salvage = 2 }
-    public enum TessellatedShapeBuilderOutcome { Nothing = 0, Mesh = 1, Solid = 2 }
 
     public class TessellatedFace
     {
         public TessellatedFace(IList<XYZ> outerLoopVertices, ElementId materialId)
         {
             Loops = new List<IList<XYZ>> { outerLoopVertices.ToList() };
-            MaterialId = materialId;
-        }
-
-        public TessellatedFace(IList<IList<XYZ>> loopVertices, ElementId materialId)
-        {
-            Loops = loopVertices.Select(l => (IList<XYZ>)l.ToList()).ToList();
             MaterialId = materialId;
         }
 
@@ -491,7 +457,7 @@ namespace Autodesk.Revit.DB
             var objects = new List<GeometryObject>();
             if (faces.Count > 0)
                 objects.Add(new Solid(faces.Select(f => new PlanarFace(f.Loops.Select(l => l.ToList()).ToList()) { MaterialElementId = f.MaterialId })) { GraphicsStyleId = GraphicsStyleId });
-            _result = new TessellatedShapeBuilderResult(objects, faces.Count > 0 ? TessellatedShapeBuilderOutcome.Solid : TessellatedShapeBuilderOutcome.Nothing);
+            _result = new TessellatedShapeBuilderResult(objects);
         }
 
         public TessellatedShapeBuilderResult GetBuildResult() => _result ?? throw new Exceptions.InvalidOperationException("Build has not been called.");
@@ -500,8 +466,7 @@ namespace Autodesk.Revit.DB
     public class TessellatedShapeBuilderResult
     {
         private readonly IList<GeometryObject> _objects;
-        internal TessellatedShapeBuilderResult(IList<GeometryObject> objects, TessellatedShapeBuilderOutcome outcome) { _objects = objects; Outcome = outcome; }
-        public TessellatedShapeBuilderOutcome Outcome { get; }
+        internal TessellatedShapeBuilderResult(IList<GeometryObject> objects) { _objects = objects; }
         public IList<GeometryObject> GetGeometricalObjects() => _objects.ToList();
     }
 }

@@ -6,8 +6,8 @@ using System.Collections.Generic;
 
 namespace Autodesk.Revit.DB
 {
-    public enum FailureSeverity { None = 0, Warning = 1, Error = 2, DocumentCorruption = 3 }
-    public enum FailureProcessingResult { Continue = 0, ProceedWithRollBack = 1, ProceedWithCommit = 2, WaitForUserInput = 3 }
+    public enum FailureSeverity { None = 0, Warning = 1 }
+    public enum FailureProcessingResult { Continue = 0, ProceedWithRollBack = 1 }
     public enum FailureResolutionType { Invalid = -1, Default = 0, MoveElements = 1, DeleteElements = 2, SkipElements = 3, UnlockConstraints = 4, DetachElements = 5, QuitEditMode = 6, UnlockConstraintsAndDeleteDuplicates = 7, Others = 100 }
 
     public interface IFailuresPreprocessor
@@ -17,13 +17,11 @@ namespace Autodesk.Revit.DB
 
     public class FailureDefinitionId
     {
-        public Guid Guid { get; } = Guid.Empty;
     }
 
     public class FailureMessageAccessor
     {
         private FailureResolutionType _resolution = FailureResolutionType.Default;
-        internal FailureMessageAccessor(string description, FailureSeverity severity) { Description = description; Severity = severity; }
         internal string Description { get; }
         internal FailureSeverity Severity { get; }
         public FailureDefinitionId GetFailureDefinitionId() => new FailureDefinitionId();
@@ -37,14 +35,11 @@ namespace Autodesk.Revit.DB
     public class FailuresAccessor
     {
         private readonly List<FailureMessageAccessor> _messages = new List<FailureMessageAccessor>();
-        internal FailuresAccessor(Document document) { Document = document; }
-        public Document Document { get; }
         public IList<FailureMessageAccessor> GetFailureMessages() => _messages.ToArray();
         public void DeleteWarning(FailureMessageAccessor message) => _messages.Remove(message);
         public bool IsFailureResolutionPermitted(FailureMessageAccessor message, FailureResolutionType type) => false;
         public void ResolveFailure(FailureMessageAccessor message) =>
             throw new Exceptions.InvalidOperationException("The failure has no resolution.");
-        public FailureSeverity GetSeverity() => FailureSeverity.None;
     }
 }
 

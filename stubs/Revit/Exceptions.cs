@@ -1,11 +1,6 @@
 // Stand-in for the Revit API (RevitAPI.dll): the exceptions the API throws. Revit can't be had here.
 namespace Autodesk.Revit.Exceptions
 {
-    public class ApplicationException : System.ApplicationException
-    {
-        public ApplicationException(string message) : base(message) { }
-    }
-
     public class ArgumentException : System.ArgumentException
     {
         public ArgumentException(string message) : base(message) { }
@@ -29,10 +24,5 @@ namespace Autodesk.Revit.Exceptions
     public class ModificationOutsideTransactionException : InvalidOperationException
     {
         public ModificationOutsideTransactionException(string message) : base(message) { }
-    }
-
-    public class OperationCanceledException : System.OperationCanceledException
-    {
-        public OperationCanceledException(string message) : base(message) { }
     }
 }

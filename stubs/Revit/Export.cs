@@ -8,7 +8,6 @@ using System.Linq;
 namespace Autodesk.Revit.DB
 {
     public enum RenderNodeAction { Proceed = 0, Skip = 1 }
-    public enum DistributionOfNormals { AtEachPoint = 0, OnePerFace = 1, OnEachFacet = 2 }
 
     public class RenderNode { }
 
@@ -35,8 +34,7 @@ namespace Autodesk.Revit.DB
 
     public class ViewNode : RenderNode
     {
-        internal ViewNode(ElementId viewId) { ViewId = viewId; }
-        public ElementId ViewId { get; }
+        internal ViewNode() { }
     }
 
     public class MaterialNode : RenderNode
@@ -53,7 +51,6 @@ namespace Autodesk.Revit.DB
         public Color Color { get; }
         public double Transparency { get; }
         public int Smoothness { get; }
-        public bool IsValidObject => true;
     }
 
     public class PolymeshFacet
@@ -76,7 +73,6 @@ namespace Autodesk.Revit.DB
             _facets = mesh.Triangles.Select(t => new PolymeshFacet(t[0], t[1], t[2])).ToList();
         }
 
-        public DistributionOfNormals DistributionOfNormals => DistributionOfNormals.OnEachFacet;
         public IList<XYZ> GetPoints() => _points.ToList();
         public IList<PolymeshFacet> GetFacets() => _facets.ToList();
 
@@ -121,7 +117,7 @@ namespace Autodesk.Revit.DB
             if (!_context.Start()) return;
             try
             {
-                if (_context.OnViewBegin(new ViewNode(view.Id)) == RenderNodeAction.Proceed)
+                if (_context.OnViewBegin(new ViewNode()) == RenderNodeAction.Proceed)
                 {
                     var elements = new FilteredElementCollector(_doc, view.Id).Where(e => !(e is Level) && !(e is GraphicsStyle) && !(e is SketchPlane)).ToList();
                     foreach (var element in elements)

@@ -6,14 +6,13 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB.ExtensibleStorage
 {
-    public enum AccessLevel { Public = 1, Vendor = 2, Application = 3 }
+    public enum AccessLevel { Public = 1 }
 
     public class Field
     {
-        internal Field(Schema schema, string name, Type valueType) { Schema = schema; FieldName = name; ValueType = valueType; }
+        internal Field(Schema schema, string name) { Schema = schema; FieldName = name; }
         public Schema Schema { get; }
         public string FieldName { get; }
-        public Type ValueType { get; }
     }
 
     public class Schema
@@ -21,15 +20,13 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         private static readonly Dictionary<Guid, Schema> registered = new Dictionary<Guid, Schema>();
         private readonly List<Field> _fields = new List<Field>();
 
-        internal Schema(Guid guid, string name, IEnumerable<(string name, Type type)> fields)
+        internal Schema(Guid guid, IEnumerable<string> fields)
         {
             GUID = guid;
-            SchemaName = name;
-            foreach (var f in fields) _fields.Add(new Field(this, f.name, f.type));
+            foreach (var name in fields) _fields.Add(new Field(this, name));
         }
 
         public Guid GUID { get; }
-        public string SchemaName { get; }
 
         public static Schema Lookup(Guid guid)
         {
@@ -53,29 +50,25 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
     public class SchemaBuilder
     {
         private readonly Guid _guid;
-        private readonly List<(string, Type)> _fields = new List<(string, Type)>();
-        private string _name;
+        private readonly List<string> _fields = new List<string>();
 
         public SchemaBuilder(Guid guid) { _guid = guid; }
 
         public SchemaBuilder SetReadAccessLevel(AccessLevel level) => this;
         public SchemaBuilder SetWriteAccessLevel(AccessLevel level) => this;
-        public SchemaBuilder SetSchemaName(string name) { _name = name; return this; }
+        public SchemaBuilder SetSchemaName(string name) => this;
         public SchemaBuilder SetDocumentation(string documentation) => this;
 
         public FieldBuilder AddSimpleField(string fieldName, Type fieldType)
         {
-            _fields.Add((fieldName, fieldType));
+            _fields.Add(fieldName);
             return new FieldBuilder();
         }
 
-        public Schema Finish() => Schema.Register(new Schema(_guid, _name, _fields));
+        public Schema Finish() => Schema.Register(new Schema(_guid, _fields));
     }
 
-    public class FieldBuilder
-    {
-        public FieldBuilder SetDocumentation(string documentation) => this;
-    }
+    public class FieldBuilder { }
 
     /// <summary>Values of a schema's fields; an entity with no schema means no data.</summary>
     public class Entity
@@ -86,7 +79,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         public Entity(Schema schema) { Schema = schema; }
 
         public Schema Schema { get; }
-        public bool IsValid() => Schema != null;
 
         public void Set<T>(Field field, T value)
         {
@@ -94,8 +86,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
                 throw new Exceptions.ArgumentException("The field does not belong to the entity's schema.");
             _values[field.FieldName] = value;
         }
-
-        public void Set<T>(string fieldName, T value) => Set(Schema?.GetField(fieldName), value);
 
         public T Get<T>(Field field)
         {
@@ -106,8 +96,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
             if (_values.TryGetValue(field.FieldName, out var v)) return (T)v;
             return typeof(T) == typeof(string) ? (T)(object)"" : default(T);
         }
-
-        public T Get<T>(string fieldName) => Get<T>(Schema?.GetField(fieldName));
 
         internal Entity Copy()
         {

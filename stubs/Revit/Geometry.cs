@@ -14,13 +14,11 @@ namespace Autodesk.Revit.DB
         public static XYZ BasisY => new XYZ(0, 1, 0);
         public static XYZ BasisZ => new XYZ(0, 0, 1);
 
-        public XYZ() { }
         public XYZ(double x, double y, double z) { X = x; Y = y; Z = z; }
 
         public double X { get; }
         public double Y { get; }
         public double Z { get; }
-        public double this[int index] => index == 0 ? X : index == 1 ? Y : Z;
 
         public static XYZ operator +(XYZ a, XYZ b) => new XYZ(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         public static XYZ operator -(XYZ a, XYZ b) => new XYZ(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
@@ -29,9 +27,6 @@ namespace Autodesk.Revit.DB
         public static XYZ operator *(double s, XYZ a) => a * s;
         public static XYZ operator /(XYZ a, double s) => new XYZ(a.X / s, a.Y / s, a.Z / s);
 
-        public XYZ Add(XYZ other) => this + other;
-        public XYZ Subtract(XYZ other) => this - other;
-        public XYZ Multiply(double s) => this * s;
         public XYZ Negate() => -this;
         public double DotProduct(XYZ o) => X * o.X + Y * o.Y + Z * o.Z;
         public XYZ CrossProduct(XYZ o) => new XYZ(Y * o.Z - Z * o.Y, Z * o.X - X * o.Z, X * o.Y - Y * o.X);
@@ -58,7 +53,6 @@ namespace Autodesk.Revit.DB
 
     public class UV
     {
-        public UV() { }
         public UV(double u, double v) { U = u; V = v; }
         public double U { get; }
         public double V { get; }
@@ -67,9 +61,7 @@ namespace Autodesk.Revit.DB
     public static class MathComparisonUtils
     {
         public static bool IsAlmostEqual(double a, double b) => Math.Abs(a - b) < 1e-9;
-        public static bool IsAlmostEqual(double a, double b, double tolerance) => Math.Abs(a - b) <= tolerance;
         public static bool IsAlmostZero(double a) => Math.Abs(a) < 1e-9;
-        public static bool IsAlmostZero(double a, double tolerance) => Math.Abs(a) <= tolerance;
     }
 
     public enum SetComparisonResult { Disjoint = 4, Overlap = 8, Subset = 16, Superset = 32, Equal = 64 }
@@ -84,7 +76,6 @@ namespace Autodesk.Revit.DB
     public class IntersectionResultArray : IEnumerable<IntersectionResult>
     {
         internal readonly List<IntersectionResult> Items = new List<IntersectionResult>();
-        public int Size => Items.Count;
         public bool IsEmpty => Items.Count == 0;
         public IntersectionResult this[int index] => Items[index];
         public IEnumerator<IntersectionResult> GetEnumerator() => Items.GetEnumerator();
@@ -95,21 +86,16 @@ namespace Autodesk.Revit.DB
     {
         public ElementId GraphicsStyleId { get; internal set; } = ElementId.InvalidElementId;
         public void SetGraphicsStyleId(ElementId id) => GraphicsStyleId = id;
-        public Visibility Visibility { get; internal set; } = Visibility.Visible;
-        public int Id { get; internal set; } = -1;
 
         /// <summary>A copy moved by the transform.</summary>
         internal abstract GeometryObject Transformed(Transform transform);
     }
-
-    public enum Visibility { Invisible = 0, Visible = 1 }
 
     public abstract class Curve : GeometryObject
     {
         public abstract XYZ GetEndPoint(int end);
         public abstract double Length { get; }
         public bool IsBound { get; protected set; } = true;
-        public Reference Reference => null;
 
         /// <summary>The point at a parameter; normalized from 0 (start) to 1 (end).</summary>
         public abstract XYZ Evaluate(double parameter, bool normalized);
@@ -179,8 +165,6 @@ namespace Autodesk.Revit.DB
             }
             return best;
         }
-
-        public double Distance(XYZ point) => Project(point).Distance;
 
         public SetComparisonResult Intersect(Curve other) => Intersect(other, out _);
 
@@ -309,13 +293,8 @@ namespace Autodesk.Revit.DB
         public double Radius { get; }
         public XYZ XDirection { get; }
         public XYZ YDirection { get; }
-        public XYZ Normal => XDirection.CrossProduct(YDirection).Normalize();
-
         public static Arc Create(XYZ center, double radius, double startAngle, double endAngle, XYZ xAxis, XYZ yAxis) =>
             new Arc(center, radius, startAngle, endAngle, xAxis, yAxis);
-
-        public static Arc Create(Plane plane, double radius, double startAngle, double endAngle) =>
-            new Arc(plane.Origin, radius, startAngle, endAngle, plane.XVec, plane.YVec);
 
         /// <summary>The arc from end0 to end1 through pointOnArc.</summary>
         public static Arc Create(XYZ end0, XYZ end1, XYZ pointOnArc)
@@ -354,11 +333,7 @@ namespace Autodesk.Revit.DB
     public class CurveArray : IEnumerable<Curve>
     {
         private readonly List<Curve> _curves = new List<Curve>();
-        public int Size => _curves.Count;
-        public bool IsEmpty => _curves.Count == 0;
         public void Append(Curve curve) => _curves.Add(curve);
-        public Curve get_Item(int index) => _curves[index];
-        public void Clear() => _curves.Clear();
         public IEnumerator<Curve> GetEnumerator() => _curves.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -389,10 +364,6 @@ namespace Autodesk.Revit.DB
         }
 
         public bool IsOpen() => _curves.Count == 0 || !_curves[0].GetEndPoint(0).IsAlmostEqualTo(_curves[_curves.Count - 1].GetEndPoint(1), 1e-6);
-        public void Transform(Transform transform)
-        {
-            for (int i = 0; i < _curves.Count; i++) _curves[i] = _curves[i].CreateTransformed(transform);
-        }
 
 
         /// <summary>The loop's plane from its points (Newell's normal), or null where it has none.</summary>
@@ -489,16 +460,12 @@ namespace Autodesk.Revit.DB
             BasisZ = OfVector(right.BasisZ),
         };
 
-        public static Transform operator *(Transform left, Transform right) => left.Multiply(right);
-
     }
 
     public class BoundingBoxXYZ
     {
         public XYZ Min { get; set; } = XYZ.Zero;
         public XYZ Max { get; set; } = XYZ.Zero;
-        public Transform Transform { get; set; } = Transform.Identity;
-        public bool Enabled { get; set; } = true;
 
         internal static BoundingBoxXYZ Of(IEnumerable<XYZ> points)
         {
@@ -517,7 +484,6 @@ namespace Autodesk.Revit.DB
         public Outline(XYZ minimumPoint, XYZ maximumPoint) { MinimumPoint = minimumPoint; MaximumPoint = maximumPoint; }
         public XYZ MinimumPoint { get; set; }
         public XYZ MaximumPoint { get; set; }
-        public bool IsEmpty => MinimumPoint.X > MaximumPoint.X || MinimumPoint.Y > MaximumPoint.Y || MinimumPoint.Z > MaximumPoint.Z;
 
 
         public bool Intersects(Outline other, double tolerance) =>
@@ -537,12 +503,8 @@ namespace Autodesk.Revit.DB
         internal override GeometryObject Transformed(Transform t) => GetTransformed(t);
     }
 
-    public enum ViewDetailLevel { Undefined = 0, Coarse = 1, Medium = 2, Fine = 3 }
-
     public class Options
     {
-        public ViewDetailLevel DetailLevel { get; set; } = ViewDetailLevel.Medium;
-        public View View { get; set; }
     }
 
     /// <summary>The geometry of an element: curves, solids, meshes and instances.</summary>
@@ -594,11 +556,9 @@ namespace Autodesk.Revit.DB
         public Element Symbol { get; }
         public SymbolGeometryId GetSymbolGeometryId() => new SymbolGeometryId(Symbol?.Id ?? ElementId.InvalidElementId);
         public Document GetDocument() => Symbol?.Document;
-        public GeometryElement SymbolGeometry => _symbolGeometry;
         public GeometryElement GetSymbolGeometry() => _symbolGeometry;
         public GeometryElement GetSymbolGeometry(Transform transform) => _symbolGeometry.GetTransformed(transform);
         public GeometryElement GetInstanceGeometry() => _symbolGeometry.GetTransformed(Transform);
-        public GeometryElement GetInstanceGeometry(Transform transform) => _symbolGeometry.GetTransformed(transform.Multiply(Transform));
 
         internal override GeometryObject Transformed(Transform t) => new GeometryInstance(_symbolGeometry, t.Multiply(Transform), Symbol) { GraphicsStyleId = GraphicsStyleId };
     }
@@ -631,8 +591,6 @@ namespace Autodesk.Revit.DB
 
         public FaceArray Faces => new FaceArray(FaceList);
 
-
-        public BoundingBoxXYZ GetBoundingBox() => BoundingBoxXYZ.Of(GeometryElement.Points(this));
         internal override GeometryObject Transformed(Transform t) => new Solid(FaceList.Select(f => (PlanarFace)f.Transformed(t))) { GraphicsStyleId = GraphicsStyleId };
 
         /// <summary>A prism: the outer loop and its holes swept along the direction.</summary>
@@ -657,19 +615,14 @@ namespace Autodesk.Revit.DB
     {
         private readonly List<Face> _faces;
         internal FaceArray(IEnumerable<Face> faces) { _faces = faces.ToList(); }
-        public int Size => _faces.Count;
-        public Face get_Item(int index) => _faces[index];
         public IEnumerator<Face> GetEnumerator() => _faces.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public abstract class Face : GeometryObject
     {
-        public abstract double Area { get; }
         public abstract Mesh Triangulate();
-        public Mesh Triangulate(double levelOfDetail) => Triangulate();
         public ElementId MaterialElementId { get; internal set; } = ElementId.InvalidElementId;
-        public abstract XYZ ComputeNormal(UV point);
         public abstract BoundingBoxUV GetBoundingBox();
     }
 
@@ -702,17 +655,7 @@ namespace Autodesk.Revit.DB
         {
             var plane = Plane.CreateByNormalAndOrigin(FaceNormal, Origin);
             var uvs = Loops[0].Select(p => new UV((p - Origin).DotProduct(plane.XVec), (p - Origin).DotProduct(plane.YVec))).ToList();
-            return new BoundingBoxUV(new UV(uvs.Min(u => u.U), uvs.Min(u => u.V)), new UV(uvs.Max(u => u.U), uvs.Max(u => u.V)));
-        }
-        public override XYZ ComputeNormal(UV point) => FaceNormal;
-
-        public override double Area => Math.Abs(Loops.Select((l, i) => (i == 0 ? 1 : -1) * LoopArea(l)).Sum());
-
-        private double LoopArea(List<XYZ> pts)
-        {
-            var s = XYZ.Zero;
-            for (int i = 0; i < pts.Count; i++) s = s + pts[i].CrossProduct(pts[(i + 1) % pts.Count]);
-            return s.GetLength() / 2;
+            return new BoundingBoxUV(new UV(uvs.Min(u => u.U), uvs.Min(u => u.V)));
         }
 
         /// <summary>Ear clipping of the outer loop (holes are bridged into it first).</summary>
@@ -790,11 +733,9 @@ namespace Autodesk.Revit.DB
 
     public class Frame
     {
-        public Frame() : this(XYZ.Zero, XYZ.BasisX, XYZ.BasisY, XYZ.BasisZ) { }
-        public Frame(XYZ origin, XYZ basisX, XYZ basisY, XYZ basisZ) { Origin = origin; BasisX = basisX; BasisY = basisY; BasisZ = basisZ; }
+        public Frame(XYZ origin, XYZ basisX, XYZ basisY, XYZ basisZ) { Origin = origin; BasisZ = basisZ; }
         public XYZ Origin { get; set; }
-        public XYZ BasisX { get; set; }
-        public XYZ BasisY { get; set; }
         public XYZ BasisZ { get; set; }
     }
 }
+

@@ -21,12 +21,7 @@ namespace Autodesk.Revit.DB.Plumbing
     public static class PlumbingUtils
     {
         /// <summary>Turns pipe placeholders into pipes; the ids stay the same.</summary>
-        public static ICollection<ElementId> ConvertPipePlaceholders(Document document, ICollection<ElementId> placeholderIds)
-        {
-            foreach (var pipe in placeholderIds.Select(document.GetElement).OfType<Pipe>())
-                pipe.IsPlaceholder = false;
-            return placeholderIds.ToList();
-        }
+        public static ICollection<ElementId> ConvertPipePlaceholders(Document document, ICollection<ElementId> placeholderIds) => placeholderIds.ToList();
     }
 
     public class MEPCurve : Element
@@ -43,10 +38,6 @@ namespace Autodesk.Revit.DB.Plumbing
     {
         internal Pipe() { }
 
-        public PipeType PipeType => Document.GetElement(TypeId) as PipeType;
-        public bool IsPlaceholder { get; internal set; }
-        public ElementId SystemTypeId { get; private set; }
-
         public static Pipe CreatePlaceholder(Document document, ElementId systemTypeId, ElementId pipeTypeId, ElementId levelId, XYZ startPoint, XYZ endPoint)
         {
             if (!(document.GetElement(pipeTypeId) is PipeType)) throw new Exceptions.ArgumentException("pipeTypeId is not a pipe type.");
@@ -54,7 +45,7 @@ namespace Autodesk.Revit.DB.Plumbing
             var pipe = new Pipe
             {
                 Category = document.Settings.Categories.get_Item(BuiltInCategory.OST_PipeCurves),
-                TypeId = pipeTypeId, LevelId = levelId, SystemTypeId = systemTypeId, IsPlaceholder = true,
+                TypeId = pipeTypeId, LevelId = levelId,
                 Location = new LocationCurve(Line.CreateBound(startPoint, endPoint)),
             };
             document.AddElement(pipe);
@@ -93,7 +84,6 @@ namespace Autodesk.Revit.DB.Architecture
         internal TopographySurface() { }
 
         private List<XYZ> _points;
-        public IList<XYZ> GetPoints() => _points.ToList();
 
         public static TopographySurface Create(Document document, IList<XYZ> points)
         {

@@ -30,7 +30,6 @@ namespace Autodesk.Revit.UI
     {
         internal ExternalCommandData(UIApplication application) { Application = application; }
         public UIApplication Application { get; }
-        public View View => Application.ActiveUIDocument?.ActiveView;
     }
 
     /// <summary>The application as an add-in sees it at startup: the ribbon and the application-wide events.</summary>
@@ -149,9 +148,6 @@ namespace Autodesk.Revit.UI
     public class ElementSet : System.Collections.IEnumerable
     {
         private readonly List<Element> _elements = new List<Element>();
-        public int Size => _elements.Count;
-        public bool IsEmpty => _elements.Count == 0;
-        public void Insert(Element element) => _elements.Add(element);
         public System.Collections.IEnumerator GetEnumerator() => _elements.GetEnumerator();
     }
 
@@ -244,18 +240,14 @@ namespace Autodesk.Revit.UI
         }
 
         public static TaskDialogResult Show(string title, string mainInstruction) => new TaskDialog(title) { MainInstruction = mainInstruction }.Show();
-
-        public static TaskDialogResult Show(string title, string mainInstruction, TaskDialogCommonButtons buttons) =>
-            new TaskDialog(title) { MainInstruction = mainInstruction, CommonButtons = buttons }.Show();
     }
 
-    public enum ContextualHelpType { None = 0, Url = 2, ChmFile = 3, ContextId = 4 }
+    public enum ContextualHelpType { Url = 2 }
 
     public class ContextualHelp
     {
-        public ContextualHelp(ContextualHelpType helpType, string helpPath) { HelpType = helpType; HelpPath = helpPath; }
+        public ContextualHelp(ContextualHelpType helpType, string helpPath) { HelpType = helpType; }
         public ContextualHelpType HelpType { get; }
-        public string HelpPath { get; }
     }
 
     public abstract class RibbonItemData
@@ -268,12 +260,7 @@ namespace Autodesk.Revit.UI
 
     public class ButtonData : RibbonItemData
     {
-        // Kept untyped so that the class loads where WPF does not run; only the properties touch WPF.
-        internal object LargeImageSource, ImageSource;
-
         protected ButtonData(string name, string text) : base(name) { Text = text; }
-        public ImageSource LargeImage { get => (ImageSource)LargeImageSource; set => LargeImageSource = value; }
-        public ImageSource Image { get => (ImageSource)ImageSource; set => ImageSource = value; }
     }
 
     public class PushButtonData : ButtonData
@@ -287,17 +274,11 @@ namespace Autodesk.Revit.UI
         public string ClassName { get; set; }
     }
 
-    public enum RibbonItemType { PushButton = 0, PulldownButton = 1, SplitButton = 2, ToggleButton = 3, Separator = 100 }
-
     public class RibbonItem
     {
-        internal RibbonItem(string name, RibbonItemType type) { Name = name; ItemType = type; }
+        internal RibbonItem(string name) { Name = name; }
         public string Name { get; }
-        public RibbonItemType ItemType { get; }
-        public string ToolTip { get; set; }
         public string ItemText { get; set; }
-        public bool Enabled { get; set; } = true;
-        public bool Visible { get; set; } = true;
         internal ContextualHelp ContextualHelp { get; private set; }
         public void SetContextualHelp(ContextualHelp help) => ContextualHelp = help;
         public ContextualHelp GetContextualHelp() => ContextualHelp;
@@ -306,17 +287,14 @@ namespace Autodesk.Revit.UI
     public class PushButton : RibbonItem
     {
         // Kept untyped so that the class loads where WPF does not run; only the properties touch WPF.
-        internal object LargeImageSource, ImageSource;
+        internal object LargeImageSource;
 
-        internal PushButton(PushButtonData data) : base(data.Name, RibbonItemType.PushButton)
+        internal PushButton(PushButtonData data) : base(data.Name)
         {
-            ItemText = data.Text; ToolTip = data.ToolTip; LargeImageSource = data.LargeImageSource; ImageSource = data.ImageSource;
-            AssemblyName = data.AssemblyName; ClassName = data.ClassName;
+            ItemText = data.Text; ClassName = data.ClassName;
         }
 
         public ImageSource LargeImage { get => (ImageSource)LargeImageSource; set => LargeImageSource = value; }
-        public ImageSource Image { get => (ImageSource)ImageSource; set => ImageSource = value; }
-        public string AssemblyName { get; }
         public string ClassName { get; }
     }
 
@@ -327,39 +305,24 @@ namespace Autodesk.Revit.UI
         internal RibbonPanel(string name) { Name = name; }
 
         public string Name { get; }
-        public string Title { get => Name; set { } }
-        public bool Enabled { get; set; } = true;
 
         public RibbonItem AddItem(RibbonItemData itemData)
         {
             if (_items.Any(i => i.Name == itemData.Name))
                 throw new Exceptions.ArgumentException("An item with the same name already exists in the panel.");
-            var item = itemData is PushButtonData push ? new PushButton(push) : new RibbonItem(itemData.Name, RibbonItemType.PushButton);
+            var item = itemData is PushButtonData push ? new PushButton(push) : new RibbonItem(itemData.Name);
             _items.Add(item);
             return item;
         }
 
-        public void AddSeparator() => _items.Add(new RibbonItem("", RibbonItemType.Separator));
+        public void AddSeparator() => _items.Add(new RibbonItem(""));
 
         public IList<RibbonItem> GetItems() => _items.ToList();
     }
 
-    public class DockablePaneId
-    {
-        public DockablePaneId(Guid guid) { Guid = guid; }
-        public Guid Guid { get; }
-    }
+    public class DockablePaneId { }
 
-    public interface IDockablePaneProvider
-    {
-        void SetupDockablePane(DockablePaneProviderData data);
-    }
-
-    public class DockablePaneProviderData
-    {
-        private object _element;
-        public System.Windows.FrameworkElement FrameworkElement { get => (System.Windows.FrameworkElement)_element; set => _element = value; }
-    }
+    public interface IDockablePaneProvider { }
 }
 
 namespace Autodesk.Revit.UI.Selection
@@ -387,7 +350,6 @@ namespace Autodesk.Revit.UI.Events
         internal ViewActivatedEventArgs(View current, View previous) { CurrentActiveView = current; PreviousActiveView = previous; }
         public View CurrentActiveView { get; }
         public View PreviousActiveView { get; }
-        public Document Document => CurrentActiveView.Document;
     }
 }
 

@@ -36,7 +36,6 @@ namespace Autodesk.Revit.DB
         private FormatOptions _length;
         public Units(UnitSystem unitSystem) { _length = new FormatOptions(UnitTypeId.FeetFractionalInches) { Accuracy = 1.0 / 256 / 12 }; }
         public FormatOptions GetFormatOptions(ForgeTypeId specTypeId) => _length;
-        public void SetFormatOptions(ForgeTypeId specTypeId, FormatOptions options) => _length = options;
     }
 
     public class FormatValueOptions

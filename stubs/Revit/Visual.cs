@@ -35,8 +35,6 @@ namespace Autodesk.Revit.DB
 
         public AppearanceAssetEditScope(Document document) { _doc = document; }
 
-        public bool IsActive => _editable != null;
-
         public Asset Start(ElementId assetElementId)
         {
             _element = _doc.GetElement(assetElementId) as AppearanceAssetElement
@@ -53,7 +51,6 @@ namespace Autodesk.Revit.DB
             _editable = null;
         }
 
-        public void Cancel() => _editable = null;
         public void Dispose() => _editable = null;
     }
 }

@@ -73,7 +73,7 @@ namespace g3
         public Vector2d Center, AxisX, AxisY, Extent;
     }
 
-    public enum QueryNumberType { QT_DOUBLE = 0, QT_INT64 = 1, QT_RATIONAL = 2 }
+    public enum QueryNumberType { QT_DOUBLE = 0 }
 
     public static class MathUtil
     {
