@@ -1,5 +1,8 @@
+using System;
+using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using Xunit;
 
 namespace Helix.Tests
@@ -10,6 +13,10 @@ namespace Helix.Tests
         public void VersionAnswers281()
         {
             Assert.Equal("2.8.1", Hub.Get("version"));
+
+            var foreign = new HttpRequestMessage(HttpMethod.Get, "version");
+            foreign.Headers.Add("Origin", "http://example.com");
+            Assert.False(Hub.Client.SendAsync(foreign).Result.Headers.Contains("Access-Control-Allow-Origin"));
         }
 
         [Fact]
@@ -24,15 +31,31 @@ namespace Helix.Tests
         }
 
         [Fact]
+        public void DataThatCannotBeWrittenIsNotReportedAsStored()
+        {
+            Hub.Forget("revitlevels");
+            var blocked = Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "RalveZo", "Helix", "revitlevels.hlx"));
+            try
+            {
+                Assert.False(Hub.Post("projects/1/model/levels", "[]").IsSuccessStatusCode);
+            }
+            finally
+            {
+                blocked.Delete();
+            }
+        }
+
+        [Fact]
         public void SketchUpAnalyticsEventReachesTheClient()
         {
             var response = Hub.Post("analytics/sketchup/7",
-                "{\"AppName\":\"Helix\",\"AppVersion\":\"2.8\",\"ProgramName\":\"SketchUp\",\"ProgramVersion\":\"2023\",\"Category\":\"Export\",\"Description\":\"Model sent\",\"IsButton\":true}");
+                "{\"AppName\":\"Helix\",\"AppVersion\":\"2.8\",\"ProgramName\":\"SketchUp\",\"ProgramVersion\":\"2023\",\"Category\":\"Export\",\"Description\":\"Model sent: true\",\"IsButton\":true}");
 
             Assert.Equal("\"7\"", response.Content.ReadAsStringAsync().Result);
             var tracked = Hub.LastAnalyticsEvent;
             Assert.Equal("Export", tracked.category);
-            Assert.Contains("\"EDescription\":\"Model sent\"", tracked.action);
+            Assert.Contains("\"EDescription\":\"Model sent: true\"", tracked.action);
+            Assert.Contains("\"IsButtonPress\":\"true\"", tracked.action);
         }
 
         [Fact]

@@ -3,6 +3,7 @@ namespace RestApi
     public class AnalyzedEvent
     {
         private string GoogleAnalyticsAppId => "UA-XXXXXXXXX-X";
+        private static readonly object SessionLock = new object();
         public string AppName { get; set; }
         public string AppVersion { get; set; }
         public string ProgramName { get; set; }
@@ -13,9 +14,13 @@ namespace RestApi
 
         public void Trigger()
         {
-            if (AnalyticsSession.CurrentAnalytics == null)
+            // Requests run on several threads: only one of them starts the session.
+            lock (SessionLock)
             {
-                AnalyticsSession.CurrentAnalytics = new EvolveAnalytics(GoogleAnalyticsAppId, AppName, AppVersion, ProgramName, ProgramVersion);
+                if (AnalyticsSession.CurrentAnalytics == null)
+                {
+                    AnalyticsSession.CurrentAnalytics = new EvolveAnalytics(GoogleAnalyticsAppId, AppName, AppVersion, ProgramName, ProgramVersion);
+                }
             }
 
             AnalyticsSession.CurrentAnalytics.TriggerAnalyticsEvent(Category, Description, IsButton, null, 0);

@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -53,9 +54,11 @@ namespace RestApi
 
         protected string SerializeEvent()
         {
-            string jsonValue = JsonConvert.SerializeObject(this);
-            jsonValue = FindAndReplaceStrings(jsonValue, "true", "\"true\"");
-            jsonValue = FindAndReplaceStrings(jsonValue, "false", "\"false\"");
+            // Boolean values are written as strings, leaving the text of string values as it is.
+            var json = JObject.FromObject(this);
+            foreach (var property in json.Properties().Where(p => p.Value.Type == JTokenType.Boolean))
+                property.Value = (bool)property.Value ? "true" : "false";
+            string jsonValue = json.ToString(Formatting.None);
             jsonValue = FindAndReplaceStrings(jsonValue, "#", ""); // The `#` char breaks Google Analytics.
 
             return jsonValue;

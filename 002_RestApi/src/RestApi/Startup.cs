@@ -1,4 +1,6 @@
 using Owin;
+using System.Threading.Tasks;
+using System.Web.Cors;
 using System.Web.Http;
 using Microsoft.Owin.Cors;
 
@@ -10,7 +12,11 @@ namespace RestApi
         // parameter in the WebApp.Start method.
         public void Configuration(IAppBuilder app)
         {
-            app.UseCors(CorsOptions.AllowAll);
+            // Only pages served from this machine's hub may read its answers across origins.
+            var policy = new CorsPolicy { AllowAnyHeader = true, AllowAnyMethod = true };
+            policy.Origins.Add("http://localhost:5000");
+            policy.Origins.Add("http://127.0.0.1:5000");
+            app.UseCors(new CorsOptions { PolicyProvider = new CorsPolicyProvider { PolicyResolver = request => Task.FromResult(policy) } });
             // Configure Web API for self-host. 
             HttpConfiguration config = ConfigureApi();
 

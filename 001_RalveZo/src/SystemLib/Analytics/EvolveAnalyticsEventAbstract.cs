@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace RalveZo.SystemLib.Analytics
 {
@@ -56,13 +57,14 @@ namespace RalveZo.SystemLib.Analytics
 			DateTime = DateTime.UtcNow.ToLocalTime();
 		}
 
-		// Required because the client refuses to track non-strings. Have to manually "true" into a true string by replacing each occurance with a double quoted word //
+		// Required because the client refuses to track non-strings: boolean values are written as the strings "true" and "false".
 		protected string SerializeEvent()
 		{
-			string output = JsonConvert.SerializeObject(this);
-			// Example: {"IsButtonPress":true} becomes {"IsButtonPress":"true"}.
-			output = FindAndReplaceStrings(output, "true", "\"true\"");
-			output = FindAndReplaceStrings(output, "false", "\"false\"");
+			// Example: {"IsButtonPress":true} becomes {"IsButtonPress":"true"}; the text of string values stays as it is.
+			var json = JObject.FromObject(this);
+			foreach (var property in json.Properties().Where(p => p.Value.Type == JTokenType.Boolean))
+				property.Value = (bool)property.Value ? "true" : "false";
+			string output = json.ToString(Formatting.None);
 			// Every "#" is removed, including any inside string values.
 			output = FindAndReplaceStrings(output, "#", "");
 			return output;

@@ -184,7 +184,10 @@ namespace Helix.Hub
                 File.WriteAllText(filepath, content);
             }
             catch
-            { }
+            {
+                // A write error fails the request, so the client is not told the data was stored.
+                throw;
+            }
         }
 
         private async Task<string> ReadStringFromHelixFile(string filename)
