@@ -18,8 +18,12 @@ namespace RalveZo.BIM
             Points = points.ToList();
         }
 
+        /// <summary>
+        /// Setting the segments, as JSON does, restores the points from their starts.
+        /// </summary>
         public IEnumerable<LinearPath> Segments
         {
+            set => Points = value.Select(s => s.Start).ToList();
             get
             {
                 // Yields one segment per point, with the last one closing back to the first. Three

@@ -95,14 +95,16 @@ namespace RalveZo.JobFinishNotifier
             //Wait for release
             retVal.Item1.WaitOne();
 
-            // The notifier replaced the tuple, so the result is found again by semaphore identity.
-            retVal = BlockWaits[id].Single(x => x.Item1 == retVal.Item1);
-
-            retVal.Item1.Dispose();
             lock (BlockWaits)
             {
-                BlockWaits.Remove(id);
+                // The notifier replaced the tuple, so the result is found again by semaphore
+                // identity. Each waiter removes only its own entry; the last one removes the id.
+                retVal = BlockWaits[id].Single(x => x.Item1 == retVal.Item1);
+                BlockWaits[id].Remove(retVal);
+                if (BlockWaits[id].Count == 0)
+                    BlockWaits.Remove(id);
             }
+            retVal.Item1.Dispose();
 
             // An exception from the job is rethrown on the waiting thread.
             if (retVal.Item3 != null)

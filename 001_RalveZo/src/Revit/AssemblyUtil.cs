@@ -16,7 +16,7 @@ namespace RalveZo.Revit
 			var resource = resourcePath + resourceName;
 			// The resource must exist. An unknown name returns a null stream, and reading Length
 			// then throws.
-			var stream = a.GetManifestResourceStream(resource);
+			using var stream = a.GetManifestResourceStream(resource);
 
 			if (!Directory.Exists(pathToStreamTo)) Directory.CreateDirectory(pathToStreamTo);
 			// Adds a separator so the file name is appended inside the folder.
@@ -57,7 +57,7 @@ namespace RalveZo.Revit
 
 		#region Get Assembly Version
 
-		public static string GetAssemblyVersionStr() => GetAssemblyVersion().ToString();
+		public static string GetAssemblyVersionStr() => GetAssemblyVersion(Assembly.GetCallingAssembly()).ToString();
 
 		public static string GetAssemblyVersionStr(Assembly a) => GetAssemblyVersion(a).ToString();
 

@@ -58,7 +58,7 @@ namespace RalveZo.Revit {
         }
 
         public static double ParseFeetFromFracFeetInches(string size, double precision = 1d/16d) {
-            FormatValueOptions opts = new FormatValueOptions();
+            ValueParsingOptions opts = new ValueParsingOptions();
             FormatOptions options = opts.GetFormatOptions();
             options.UseDefault = false;
             options.Accuracy = precision; //16th inch
@@ -67,7 +67,7 @@ namespace RalveZo.Revit {
             
             // A successful parse returns feet. On failure, the plain-number and zero fallback
             // below applies.
-            bool isSuccess = UnitFormatUtils.TryParse(imperialUnits, SpecTypeId.Length, size, out double res);
+            bool isSuccess = UnitFormatUtils.TryParse(imperialUnits, SpecTypeId.Length, size, opts, out double res);
             if (isSuccess) return res;
             else {
                 bool isSuccess2 = double.TryParse(size, out double res2);

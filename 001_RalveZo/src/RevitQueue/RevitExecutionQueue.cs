@@ -38,6 +38,7 @@ namespace RalveZo.RevitQueue
             // ExternalEvent.Create has to run in a valid Revit API context, so Instance must first
             // be touched on Revit's thread.
             ExternalEvent = ExternalEvent.Create(this);
+            RevitThreadId = Thread.CurrentThread.ManagedThreadId;
         }
 
         private static IEnumerable<ThreadRouter> ProcessAndRelease(Guid id, IEnumerable<ThreadRouter> threadRouters)
@@ -69,7 +70,15 @@ namespace RalveZo.RevitQueue
             Guid id = Guid.NewGuid();
 
             Action[] jbs = jobs.ToArray();
+            // On Revit's thread, waiting would block the very thread Execute needs, so the jobs
+            // run inline; with no jobs nothing would ever notify the wait.
+            if (RevitThreadId == Thread.CurrentThread.ManagedThreadId || jbs.Length == 0)
+            {
+                foreach (var job in jbs) job();
+                return;
+            }
             bool[] done = new bool[jbs.Length];
+            Exception error = null;
 
             for (int i = 0; i < jbs.Length; i++ )
             {
@@ -87,16 +96,22 @@ namespace RalveZo.RevitQueue
                     {
                         jbs[index]();
                     }
+                    catch (Exception ex)
+                    {
+                        // Handed to the waiter, so the other queued jobs still run.
+                        error = ex;
+                    }
                     finally
                     {
                         lock(done)
                         {
                             done[index] = true;
                             // Whichever job finishes last, in any order, is the one that wakes the
-                            // waiter.
+                            // waiter, with the exception of a job that threw.
                             if (!done.Where(d => !d).Any())
                             {
-                                JobNotifier.NotifyReturn(id);
+                                if (error != null) JobNotifier.NotifyException(id, error);
+                                else JobNotifier.NotifyReturn(id);
                             }
                         }
                     }
@@ -145,8 +160,15 @@ namespace RalveZo.RevitQueue
         public static void EnqueueWait(Guid id, MethodInfo job, object invokeObject, params object[] invokeParams)
         {
             // The return type picks the handling: an iterator is queued step by step, a returned
-            // Action is run, and any other result goes to the waiter.
-            if (job.ReturnType == typeof(IEnumerable<ThreadRouter>))
+            // Action is run, and any other result goes to the waiter. On Revit's thread the wait
+            // would block the thread Execute runs on, so the job runs inline.
+            if (RevitThreadId == Thread.CurrentThread.ManagedThreadId)
+            {
+                var result = job.Invoke(invokeObject, invokeParams);
+                if (result is IEnumerable<ThreadRouter> steps) foreach (var _ in steps) { }
+                else if (job.ReturnType == typeof(Action)) ((Action)result)();
+            }
+            else if (job.ReturnType == typeof(IEnumerable<ThreadRouter>))
             {
                 Enqueue(ProcessAndRelease(id, (IEnumerable<ThreadRouter>)job.Invoke(invokeObject, invokeParams)));
             }
@@ -184,7 +206,8 @@ namespace RalveZo.RevitQueue
                 },
                 ThreadRouter.Main);
             }
-            JobNotifier.WaitOnReturn(id);
+            if (RevitThreadId != Thread.CurrentThread.ManagedThreadId)
+                JobNotifier.WaitOnReturn(id);
         }
 
         /// <summary>
@@ -243,8 +266,8 @@ namespace RalveZo.RevitQueue
         }
 
         /// <summary>
-        /// Zero until the first Execute; set there so EnqueueWait can tell when it is already on
-        /// Revit's thread.
+        /// Set when the queue is made, on Revit's thread, and again by each Execute, so EnqueueWait
+        /// can tell when it is already on Revit's thread.
         /// </summary>
         static int RevitThreadId { get; set; }
 

@@ -102,7 +102,7 @@ namespace RalveZo.Helix.Revit
                 #region 5.0 - Cleanup / Close Transaction / Post Status Report back to SketchUp
 
                 // Statuses are posted to the hub before the local report is updated.
-                HubService.PostImportStatus("1", statuses);
+                HubService.PostImportStatus(id, statuses);
                 StatusReportViewModel.Instance.UpdateStatuses(statuses);
 
                 #endregion

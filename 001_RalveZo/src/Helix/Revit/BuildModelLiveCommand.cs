@@ -78,7 +78,7 @@ namespace RalveZo.Helix.Revit
                             // The build is queued and not awaited, and the previous values are
                             // updated at once. A build that fails is only retried after the hub
                             // content changes again.
-                            RevitTask.RunAsync(() => BuildModelCommand.CreateModelByProjectId(uidoc, doc, "1"));
+                            RevitTask.RunAsync(() => BuildModelCommand.CreateModelByProjectId(uidoc, doc, id));
                             previousJson = json;
                             previousMappingJson = mappingJson;
                         }

@@ -198,6 +198,8 @@ namespace RalveZo.Helix.Revit
             catch
             {
                 Analytics.TriggerEvent(HelixApp.Instance, "Build Pipe System (DWG) Events", $"Build System - Issue Occurred", true, "Pipe Systems");
+                // The report shows that the layer's pipes were not all built.
+                helixElementStatuses.Add(new HelixElementStatus { Category = "Pipes", Status = HelixCreationStatus.Failed, Message = "Error with pipe." });
             }
 
             return (helixElements, helixElementStatuses);

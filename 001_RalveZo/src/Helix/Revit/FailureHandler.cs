@@ -49,6 +49,7 @@ namespace RalveZo.Helix.Revit
 						{
 							if (failuresAccessor.IsFailureResolutionPermitted(failureMessageAccessor, FailureResolutionType.MoveElements))
 							{
+								failureMessageAccessor.SetCurrentResolutionType(FailureResolutionType.MoveElements);
 								failuresAccessor.ResolveFailure(failureMessageAccessor);
 							}
 							else

@@ -110,7 +110,7 @@ namespace RalveZo.Helix.Revit
         }
 
 
-        public static int schemaId;
+        public static int schemaId = -1;
 
 
         /// <summary>

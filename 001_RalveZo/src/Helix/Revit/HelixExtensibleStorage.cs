@@ -75,6 +75,8 @@ namespace RalveZo.Helix.Revit
             if (field is null) return "";
 
             var entity = element.GetEntity(HelixExtensibleStorageSchema);
+            // An element without Helix data returns an entity whose Schema is null, and gives "".
+            if (entity.Schema == null) return "";
             return entity.Get<string>(field); ;
         }
 

@@ -207,8 +207,9 @@ namespace RalveZo.Helix.Revit
                     {
                         finalLines.Remove(collinearLine);
 
-                        var minXYZ = GetLeftOrBottomMostPoint(initialLine.GetEndPoint(0), collinearLine.GetEndPoint(0));
-                        var maxXYZ = GetRightOrTopMostPoint(initialLine.GetEndPoint(1), collinearLine.GetEndPoint(1));
+                        // Each match widens the span merged so far, so all matched lines stay covered.
+                        var minXYZ = GetLeftOrBottomMostPoint(finalLine.GetEndPoint(0), collinearLine.GetEndPoint(0));
+                        var maxXYZ = GetRightOrTopMostPoint(finalLine.GetEndPoint(1), collinearLine.GetEndPoint(1));
                         // A combined span of 0.03125 or less keeps the longer of the incoming line
                         // and the longest matching kept line.
                         if (minXYZ.DistanceTo(maxXYZ) > shortCurveTolerance)
@@ -255,9 +256,10 @@ namespace RalveZo.Helix.Revit
                 }
 
                 var bbox = GetBoundingBox(vertices);
-                // Endpoints are ordered by distance from the group's bounding-box minimum. Each
-                // line adds two points, so the count is always even.
-                var orderedVertices = vertices.OrderBy(v => v.DistanceTo(bbox.Min)).ToList();
+                // Endpoints are ordered along the group's direction from the bounding-box minimum,
+                // which keeps their order on lines running either way. Each line adds two points,
+                // so the count is always even.
+                var orderedVertices = vertices.OrderBy(v => lineGroup[0].Direction.DotProduct(v - bbox.Min)).ToList();
 
                 var chunk = new List<XYZ>();
                 chunk.Add(orderedVertices[0]);
@@ -1981,7 +1983,7 @@ namespace RalveZo.Helix.Revit
                 {
                     case (-2000011): //Walls
                         var baseLevelId = new FilteredElementCollector(doc).OfClass(typeof(Level)).FirstElementId();
-                        if (baseLevelId != null)
+                        if (baseLevelId != ElementId.InvalidElementId)
                         {
                             gElem = Wall.Create(doc, Line.CreateBound(XYZ.Zero, new XYZ(0, 20, 0)), baseLevelId, false);
                         }
@@ -1989,7 +1991,7 @@ namespace RalveZo.Helix.Revit
                         break;
                     case (-2000175): // Railing
                         var railingLevelId = new FilteredElementCollector(doc).OfClass(typeof(Level)).FirstElementId();
-                        if (railingLevelId != null)
+                        if (railingLevelId != ElementId.InvalidElementId)
                         {
                             var railingPath = CurveLoop.Create(new List<Curve>() { Line.CreateBound(XYZ.Zero, new XYZ(0, 20, 0)) });
                             gElem = Railing.Create(doc, railingPath, familyType.Id, railingLevelId);
@@ -2000,7 +2002,7 @@ namespace RalveZo.Helix.Revit
                         var pipeLevelId = new FilteredElementCollector(doc).OfClass(typeof(Level)).FirstElementId();
                         var pipeLine = Line.CreateBound(XYZ.Zero, new XYZ(0,20,0));
                         var pipeSystemId = new FilteredElementCollector(doc).OfClass(typeof(PipingSystemType)).FirstElementId();
-                        if (pipeLevelId != null && pipeSystemId !=  null)
+                        if (pipeLevelId != ElementId.InvalidElementId && pipeSystemId != ElementId.InvalidElementId)
                         {
                             var placeholder = Pipe.CreatePlaceholder(doc, pipeSystemId, familyType.Id, pipeLevelId, pipeLine.GetEndPoint(0), pipeLine.GetEndPoint(1));
                             // The placeholder is converted so the parameters read are those of a
@@ -2123,7 +2125,7 @@ namespace RalveZo.Helix.Revit
             IList<Autodesk.Revit.DB.Parameter> instanceParams;
             if (instanceId != null)
             {
-                var elem = doc.GetElement(instanceId) as FamilyInstance;
+                var elem = doc.GetElement(instanceId);
                 instanceParams = elem?.GetOrderedParameters();
             }
             else

@@ -12,8 +12,8 @@ using System.Net;
 namespace RalveZo.Helix.Revit
 {
 	/// <summary>
-	/// Blocking wrappers over the local hub's HTTP API. Each call builds its own HttpClient and
-	/// waits for the reply before returning.
+	/// Blocking wrappers over the local hub's HTTP API. Each call builds its own HttpClient,
+	/// waits for the reply before returning and disposes the client.
 	/// </summary>
 	public static class HubService
 	{
@@ -25,7 +25,7 @@ namespace RalveZo.Helix.Revit
 		/// </summary>
 		public static string GetHubVersion()
 		{
-			var client = new HttpClient
+			using var client = new HttpClient
 			{
 				BaseAddress = new Uri(HubURI),
 			};
@@ -57,7 +57,7 @@ namespace RalveZo.Helix.Revit
 
 		public static void RevitFamilyTypesToHub(List<MappableRevitFamily> mappableRevitFamilies, string id)
 		{
-			var client = new HttpClient
+			using var client = new HttpClient
 			{
 				BaseAddress = new Uri(HubURI)
 			};
@@ -81,14 +81,16 @@ namespace RalveZo.Helix.Revit
 
 		public static void DWGMappingToHub(DWGMapping mapping, string id = "1")
 		{
-			var client = new HttpClient
+			using var client = new HttpClient
 			{
 				BaseAddress = new Uri(HubURI)
 			};
 			try
 			{
 				var stringPayload = JsonConvert.SerializeObject(mapping);
-				client.PostAsync("/projects/" + id + "/mapping/dwg", new StringContent(stringPayload));
+				var response = client.PostAsync("/projects/" + id + "/mapping/dwg", new StringContent(stringPayload));
+				// Waiting lets a failed post reach the catch below.
+				response.Wait();
 			}
 			catch
 			{
@@ -98,7 +100,7 @@ namespace RalveZo.Helix.Revit
 
 		public static string GetDWGMappingString(string id)
 		{
-			var client = new HttpClient
+			using var client = new HttpClient
 			{
 				BaseAddress = new Uri(HubURI),
 			};
@@ -127,7 +129,7 @@ namespace RalveZo.Helix.Revit
 		public static string GetCurrentUser()
 		{
 			Task<HttpResponseMessage> getCurrentUser;
-			var client = new HttpClient
+			using var client = new HttpClient
 			{
 				BaseAddress = new Uri(HubURI),
 			};
@@ -160,7 +162,7 @@ namespace RalveZo.Helix.Revit
 		/// </summary>
 		public static string ModelJsonStringByProjectId(string id)
 		{
-			var client = new HttpClient
+			using var client = new HttpClient
 			{
 				BaseAddress = new Uri(HubURI),
 			};
@@ -188,7 +190,7 @@ namespace RalveZo.Helix.Revit
 
 		public static string GetMappingJsonStringByProjectId(string id)
 		{
-			var client = new HttpClient
+			using var client = new HttpClient
 			{
 				BaseAddress = new Uri(HubURI),
 			};
@@ -216,7 +218,7 @@ namespace RalveZo.Helix.Revit
 
 		public static void PostExportData(string id, string modelString)
 		{
-			var client = new HttpClient
+			using var client = new HttpClient
 			{
 				BaseAddress = new Uri(HubURI)
 			};
@@ -235,7 +237,7 @@ namespace RalveZo.Helix.Revit
 
 		public static string GetImportStatus(string id)
 		{
-			var client = new HttpClient
+			using var client = new HttpClient
 			{
 				BaseAddress = new Uri(HubURI),
 			};
@@ -260,7 +262,7 @@ namespace RalveZo.Helix.Revit
 
 		public static void PostRevitLevels(string id, List<HelixLevel> helixLevels)
 		{
-			var client = new HttpClient
+			using var client = new HttpClient
 			{
 				BaseAddress = new Uri(HubURI)
 			};
@@ -279,7 +281,7 @@ namespace RalveZo.Helix.Revit
 
 		public static void PostImportStatus(string id, List<HelixElementStatus> revitExportStatuses)
 		{
-			var client = new HttpClient
+			using var client = new HttpClient
 			{
 				BaseAddress = new Uri(HubURI)
 			};

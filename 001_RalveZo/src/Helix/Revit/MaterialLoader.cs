@@ -104,13 +104,14 @@ namespace RalveZo.Helix.Revit
 
 				foreach (Material helixMaterial in materialsToCreate)
 				{
+					ElementId materialId = null;
 					try
 					{
 						// name safe
 						string name = HelixUtilities.NameDxfSafe( helixMaterial.Name );
 
 						// CREATE Revit Material
-						ElementId materialId = Autodesk.Revit.DB.Material.Create( doc, name );
+						materialId = Autodesk.Revit.DB.Material.Create( doc, name );
 						Autodesk.Revit.DB.Material revitMaterial = doc.GetElement( materialId ) as Autodesk.Revit.DB.Material;
 
 						// set color / transparency
@@ -154,15 +155,6 @@ namespace RalveZo.Helix.Revit
 							revitMaterial.AppearanceAssetId = assetElement.Id;
 						}
 
-						statuses.Add( new HelixElementStatus
-						{
-							Status = HelixCreationStatus.Success,
-							Message = "Material Element is created.",
-							RevitElementId = $"{revitMaterial.Id}",
-							SketchupPersistentId = helixMaterial.Name ?? "",
-							Category = "Material"
-						} );
-
 						// Colour and transparency are passed again so the rendering asset matches
 						// the material's shading values.
 						HelixUtilities.UpdateAppearanceAsset(
@@ -173,15 +165,26 @@ namespace RalveZo.Helix.Revit
 							helixMaterial.TextureHeight,
 							helixMaterial.GetRevitColor(),
 							helixMaterial.GetRevitTransparency() );
+
+						// Reported only once the appearance is set, so a material gets one status.
+						statuses.Add( new HelixElementStatus
+						{
+							Status = HelixCreationStatus.Success,
+							Message = "Material Element is created.",
+							RevitElementId = $"{revitMaterial.Id}",
+							SketchupPersistentId = helixMaterial.Name ?? "",
+							Category = "Material"
+						} );
 					}
 					catch (Exception)
 					{
-						// A failed entry carries no RevitElementId because no usable material id
-						// is available.
+						// A failed entry carries the material's id when the material itself was
+						// created.
 						statuses.Add( new HelixElementStatus()
 						{
 							Status = HelixCreationStatus.Failed,
 							Message = "Material Element was not created.",
+							RevitElementId = materialId?.ToString(),
 							SketchupPersistentId = helixMaterial.Name ?? "",
 							Category = "Material"
 						} );
@@ -206,9 +209,11 @@ namespace RalveZo.Helix.Revit
 				.OfClass( typeof( Autodesk.Revit.DB.Material ) )
 				.Cast<Autodesk.Revit.DB.Material>().ToList();
 
-			// Keys are lower-cased so Revit names match incoming names regardless of case.
+			// Keys are lower-cased so Revit names match incoming names regardless of case; names
+			// that meet on one key keep the first material.
 			Dictionary<string, Material> dxfMaterialsDictionary = allDxfMaterials
-				.ToDictionary<Material, string>( m => HelixUtilities.NameDxfSafe( m.Name ).ToLower() );
+				.GroupBy( m => HelixUtilities.NameDxfSafe( m.Name ).ToLower() )
+				.ToDictionary( g => g.Key, g => g.First() );
 
 			var mappableAdditions = new List<MappableSketchupEntity>();
 
@@ -221,7 +226,8 @@ namespace RalveZo.Helix.Revit
 			var mappingDictionary = mapping
 				.Where( m => m.EntityType == MappableSketchupEntityType.Material )
 				.Where( m => m.MappedBy == HelixMappedBy.Unmapped )
-				.ToDictionary( x => HelixUtilities.NameDxfSafe( x.EntityName ).ToLower() );
+				.GroupBy( x => HelixUtilities.NameDxfSafe( x.EntityName ).ToLower() )
+				.ToDictionary( g => g.Key, g => g.First() );
 
 			foreach (Autodesk.Revit.DB.Material revitMaterial in revitMaterialsValid)
 			{

@@ -457,16 +457,16 @@ namespace RalveZo.Helix.Revit
                 }
                 if (pipeType == null)
                 {
-                    // First throws when the document holds no pipe types, and nothing in
-                    // AssignTypes catches it. This collector runs once per pipe.
+                    // With no pipe types in the document the pipe keeps none, and building it
+                    // reports the failure. This collector runs once per pipe.
                     pipeType = new FilteredElementCollector(doc)
                     .OfClass(typeof(PipeType))
-                    .First() as PipeType;
+                    .FirstOrDefault() as PipeType;
                 }
                 helixPipe.RevitPipeType = pipeType;
-                // GetDefaultHelixMEPSystemType must return a type here, since a null result throws
-                // on .Id.
-                helixPipe.RevitPipeSystemId = doc.GetDefaultHelixMEPSystemType().Id;
+                // Without a piping system type the pipe keeps no system, and building it reports
+                // the failure.
+                helixPipe.RevitPipeSystemId = doc.GetDefaultHelixMEPSystemType()?.Id;
             }
             foreach (HelixGenericElement genericElement in helixModel.GenericElements)
             {
@@ -710,13 +710,12 @@ namespace RalveZo.Helix.Revit
                     return false;
                 default:
                     {
-                        // Every vertex's absolute Z must be within 0.01 of the first vertex's
-                        // absolute Z. Example: Z values 3.000 and 3.005 pass, while 3.000 and 3.02
-                        // fail.
+                        // Every vertex's Z must be within 0.01 of the first vertex's Z. Example: Z
+                        // values 3.000 and 3.005 pass, while 3.000 and 3.02, or 3 and -3, fail.
                         var firstVertex = faceElement.OuterLoop.First();
                         foreach (var v in faceElement.OuterLoop)
                         {
-                            var distance = Math.Abs(Math.Abs(firstVertex.Z) - Math.Abs(v.Z));
+                            var distance = Math.Abs(firstVertex.Z - v.Z);
                             if (distance > 0.01)
                             {
                                 return false;
@@ -741,7 +740,8 @@ namespace RalveZo.Helix.Revit
                 }
                 if (!ParallelTo(edgeDirections[index], edgeDirections[num]))
                 {
-                    filteredVertices.Add(faceElement.OuterLoop[index]);
+                    // Edge num starts at the corner where the direction changes.
+                    filteredVertices.Add(faceElement.OuterLoop[num]);
                     index = num;
                 }
                 if (num == 0)
@@ -750,6 +750,7 @@ namespace RalveZo.Helix.Revit
                 }
                 num++;
             }
+            faceElement.OuterLoop = filteredVertices;
             return faceElement;
         }
 
@@ -788,9 +789,9 @@ namespace RalveZo.Helix.Revit
 
         private static void MapComponentsToHosts(List<HelixWall> walls, List<HelixComponentElement> doorsOrWindows)
         {
-            try
+            foreach (HelixComponentElement element in doorsOrWindows)
             {
-                foreach (HelixComponentElement element in doorsOrWindows)
+                try
                 {
                     Vector3 location = element.GetLocation();
                     List<HelixWall> bestHostWalls = new List<HelixWall>();
@@ -843,12 +844,12 @@ namespace RalveZo.Helix.Revit
                         element.Host = bestWall;
                     }
                 }
-            }
-            catch (Exception e)
-            {
-                // An exception stops matching for all remaining doors and windows; those already
-                // matched keep their host.
-                Debug.WriteLine("Error while trying to associated doors and/or windows to best host wall: " + e.Message);
+                catch (Exception e)
+                {
+                    // An exception leaves only this door or window without a host; the others are
+                    // still matched.
+                    Debug.WriteLine("Error while trying to associated doors and/or windows to best host wall: " + e.Message);
+                }
             }
         }
 

@@ -65,6 +65,11 @@ namespace RalveZo.Helix.Revit
                                     ((DwgToRevitWindowViewModel)DwgToRevitWindow.DataContext).SelectedLinkName = importInstance?.Category.Name;
                                     ((DwgToRevitWindowViewModel)DwgToRevitWindow.DataContext).LinkIsSelected = true;
                                 }
+                                else
+                                {
+                                    ((DwgToRevitWindowViewModel)DwgToRevitWindow.DataContext).SelectedLinkName = "";
+                                    ((DwgToRevitWindowViewModel)DwgToRevitWindow.DataContext).LinkIsSelected = false;
+                                }
                             }
                         }
                         else

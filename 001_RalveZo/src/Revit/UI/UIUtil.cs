@@ -97,7 +97,7 @@ namespace RalveZo.Revit.UI
         {
 
             var paramName = newParam.Definition.Name;
-            var type = oldParameter.GetType();
+            var type = oldParameter?.GetType();
             var debugMsg = $"Parameter {paramName} needs input of {newParam.StorageType}. Input value was {oldParameter} of type {type}.";
             UIUtil.ShowRevitDialogMessage("Parameter Not Set", "The input value to the parameter was not valid.", debugMsg);
             return false;

@@ -135,8 +135,8 @@ namespace RalveZo.Helix.Revit.Models
         public void AddFamilyMapper(MapperEvaluator MapperEvaluator, string input = null)
         {
 
-            // With no selectable family types this is null, and SaveFamilyMapperSet will then
-            // throw on that row.
+            // With no selectable family types this is null, and SaveFamilyMapperSet saves that row
+            // with no family type id.
             var firstFamilyType = SelectableFamilyTypesForFiltering.FirstOrDefault();
 
             var filterViewModel = new FamilyMapperViewModel(this)
@@ -152,13 +152,12 @@ namespace RalveZo.Helix.Revit.Models
         public HelixMapperSet SaveFamilyMapperSet()
         {
             var helixMappers = new List<HelixMapper>();
-            // Every row must have a selected family type, including the default row, or reading
-            // UniqueId throws.
+            // A row without a selected family type is saved with no family type id.
             foreach (var vm in FamilyMapperOrFamilyMapperSets)
             {
                 helixMappers.Add(new HelixMapper()
                 {
-                    FamilyTypeUniqueId = vm.SelectedFamilyType.UniqueId,
+                    FamilyTypeUniqueId = vm.SelectedFamilyType?.UniqueId,
                     Evaluator = vm.CurrentFilterEval,
                     Input = vm.CurrentUserInput
                 });

@@ -87,8 +87,9 @@ namespace RalveZo.Helix.Revit.Models
                 innerCurveLoops.Add(innerCurveLoop);
             }
 
-            // The inner loops are returned twice, once for each orientation.
-            var firstCCWCurveLoop = OrderCurveLoopByBasisZParallelCurveFirst(innerCurveLoops, false);
+            // The inner loops are returned twice, once for each orientation; the first set is made
+            // from copies, as ordering flips loops in place.
+            var firstCCWCurveLoop = OrderCurveLoopByBasisZParallelCurveFirst(innerCurveLoops.Select(CurveLoop.CreateViaCopy).ToList(), false);
             var firstCWCurveLoop = OrderCurveLoopByBasisZParallelCurveFirst(innerCurveLoops, true);
 
             return (curveLoop, firstCCWCurveLoop, firstCWCurveLoop);

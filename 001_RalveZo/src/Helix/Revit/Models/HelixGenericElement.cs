@@ -155,14 +155,14 @@ namespace RalveZo.Helix.Revit.Models
                             VisibleLayersOnly = false,
                             ThisViewOnly = false,
                             ReferencePoint = XYZ.Zero,
-                            Placement = ImportPlacement.Centered,
+                            Placement = ImportPlacement.Origin,
                             ColorMode = ImportColorMode.Preserved,
                             CustomScale = 1,
                             Unit = ImportUnit.Foot
                         };
 
-                        // The OBJ is read in feet at scale 1 and centred, so its geometry arrives
-                        // near the family origin.
+                        // The OBJ is read in feet at scale 1 at its own coordinates, where the
+                        // element stands in the model; the steps below bring it to the family origin.
                         ElementId importID = df.Import(objPath, campusUserOption, null);
 
                         // Command #2 Set the Pinned property of the ImportInstance to false

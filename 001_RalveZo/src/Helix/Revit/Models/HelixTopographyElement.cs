@@ -28,7 +28,8 @@ namespace RalveZo.Helix.Revit.Models
                     string coordString = $"{v.Position.X}-{v.Position.Y}";
                     if (heightDictionary.ContainsKey(coordString))
                     {
-                        if (heightDictionary[coordString].Z < v.Position.Z)
+                        // Stored points are in feet, vertices in inches.
+                        if (heightDictionary[coordString].Z < v.Position.Z / 12.0)
                         {
                             // Stored points are converted from inches to feet.
                             heightDictionary[coordString] = v.Position.ToXYZ() / 12.0;

@@ -32,6 +32,8 @@ namespace RalveZo.Helix.UI.ValueConverters
         {
             // Values that are not strings are passed back unchanged.
             if(!(value is string stringValue)) return new object[] { value, parameterViewModel };
+            // Convert never had a view model to parse with, so the view keeps its state.
+            if(parameterViewModel == null) return null;
 
             bool result = UnitFormatUtils.TryParse(DocumentUnits, parameterViewModel.UnitTypeId, stringValue,
                 out var outValue);

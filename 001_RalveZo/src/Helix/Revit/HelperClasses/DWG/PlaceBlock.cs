@@ -57,10 +57,12 @@ namespace RalveZo.Helix.Revit.HelperClasses.DWG
         public override void Place(DWGBlock block)
         {
             //There is a HOST element near where the block is placed
-            var bbBase = new Outline(transform.OfPoint(block.PlacementPoint - new XYZ(0.25,0.25,0)), transform.OfPoint(block.PlacementPoint + new XYZ(0.25,0.25,1)));
-            // The outline spans 0.5 ft by 0.5 ft around the block point and 1 ft upward. For
-            // example, point (10,20,0) gives (9.75,19.75,0) to (10.25,20.25,1) before the
-            // transform. The 0.25 tolerance widens the search further.
+            var placedPoint = transform.OfPoint(block.PlacementPoint);
+            var bbBase = new Outline(placedPoint - new XYZ(0.25,0.25,0), placedPoint + new XYZ(0.25,0.25,1));
+            // The outline spans 0.5 ft by 0.5 ft around the placed block point and 1 ft upward,
+            // so a turned drawing keeps its minimum below its maximum. For example, point
+            // (10,20,0) gives (9.75,19.75,0) to (10.25,20.25,1). The 0.25 tolerance widens the
+            // search further.
             var intersects = new BoundingBoxIntersectsFilter(bbBase, 0.25);
 
             // Only walls are considered as hosts. When several walls match, the first one

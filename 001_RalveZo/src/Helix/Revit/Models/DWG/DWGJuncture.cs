@@ -136,7 +136,7 @@ namespace RalveZo.Helix.Revit.Models.DWG
                 // Ok, now try to find the parallel line again, now with the list updated with the lines from the nearest Vertex...
                 parallelLine = possibleLinesFromOtherVertex.FirstOrDefault(l =>
                     HelixUtilities.AreParallel(
-                        lineFromVertexToSearchNear.RevitLine.Direction, l.RevitLine.Direction, parallelTolerance));
+                        lineFromVertexToSearchNear.RevitLine.Direction, l.RevitLine.Direction, parallelTolerance) && !l.Equals(lineFromVertexToSearchNear));
 
                 // Revit line directions are unit vectors, so the cross product length is the sine
                 // of the angle between them. This takes the most nearly parallel candidate even
@@ -144,6 +144,7 @@ namespace RalveZo.Helix.Revit.Models.DWG
                 if (parallelLine == null)
                 {
                     parallelLine = possibleLinesFromOtherVertex
+                        .Where(l => !l.Equals(lineFromVertexToSearchNear))
                         .OrderBy(l =>
                             l.RevitLine.Direction.CrossProduct(
                                 lineFromVertexToSearchNear.RevitLine.Direction).GetLength())
@@ -188,8 +189,9 @@ namespace RalveZo.Helix.Revit.Models.DWG
 
         public override bool Equals(object obj)
         {
-            // Compares hash sums only, so swapping Vertex1 and Vertex2 gives an equal juncture.
-            return (obj as DWGJuncture)?.GetHashCode().Equals(this.GetHashCode()) ?? false;
+            // Compares the vertices, so swapping Vertex1 and Vertex2 gives an equal juncture.
+            return obj is DWGJuncture other && ((other.Vertex1.Equals(Vertex1) && other.Vertex2.Equals(Vertex2)) ||
+                (other.Vertex1.Equals(Vertex2) && other.Vertex2.Equals(Vertex1)));
 
         }
 

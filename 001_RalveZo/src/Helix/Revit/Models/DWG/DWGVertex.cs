@@ -9,16 +9,19 @@ namespace RalveZo.Helix.Revit.Models.DWG
 
         private readonly int hash;
 
+        private readonly (int x, int y, int z) inches;
+
         public DWGVertex(XYZ location)
         {
             Location = location;
 
-            // Rounds to 3 decimals, then the cast truncates toward zero: 1.0833 ft → 12.9996 →
-            // 13.0 → 13, but 1.08 ft → 12.96 → 12.
-            var xFormatted = (int)Math.Round(this.Location.X * 12, 3);
-            var yFormatted = (int)Math.Round(this.Location.Y * 12, 3);
-            var zFormatted = (int)Math.Round(this.Location.Z * 12, 3);
+            // Rounds to the nearest whole inch: 1.0833 ft → 12.9996 → 13, and 1.08 ft → 12.96 →
+            // 13.
+            var xFormatted = (int)Math.Round(this.Location.X * 12);
+            var yFormatted = (int)Math.Round(this.Location.Y * 12);
+            var zFormatted = (int)Math.Round(this.Location.Z * 12);
 
+            inches = (xFormatted, yFormatted, zFormatted);
             hash = HelixUtilities.HashByCoordinates(xFormatted, yFormatted, zFormatted);
         }
 
@@ -47,12 +50,12 @@ namespace RalveZo.Helix.Revit.Models.DWG
         }
 
         /// <summary>
-        /// Dictionary lookups keyed by vertex go by this hash, not by AlmostEquals, so two close
-        /// points either side of a whole inch can fail to match.
+        /// Dictionary lookups keyed by vertex go by the coordinates rounded to whole inches, not by
+        /// AlmostEquals, so two close points either side of a half inch can fail to match.
         /// </summary>
         public override bool Equals(object obj)
         {
-            return (obj as DWGVertex)?.GetHashCode().Equals(this.GetHashCode()) ?? false;
+            return (obj as DWGVertex)?.inches.Equals(this.inches) ?? false;
 
         }
 

@@ -28,8 +28,8 @@ namespace RalveZo.Helix.Revit.UI.ValueConverters
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // Returning UnsetValue means unchecking a button never writes back to the source mode.
-            return DependencyProperty.UnsetValue;
+            // Checking a button writes its mode back; unchecking one writes nothing.
+            return value is true && parameter is FamilyTypeSelectionMode buttonMode ? buttonMode : DependencyProperty.UnsetValue;
         }
     }
 }

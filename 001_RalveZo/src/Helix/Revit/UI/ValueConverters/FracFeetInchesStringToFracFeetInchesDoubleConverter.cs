@@ -18,9 +18,9 @@ namespace RalveZo.Helix.Revit.UI.ValueConverters
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // A null value is passed through as null text; the precision here is given as 1/16 in
-            // inches, not converted to feet.
-            var feet = UnitUtil.ParseFeetFromFracFeetInches(value?.ToString(), 1.0/16.0);
+            // A null value is passed through as null text; the precision is 1/16 in, in feet as in
+            // Convert.
+            var feet = UnitUtil.ParseFeetFromFracFeetInches(value?.ToString(), InToFt(1.0/16.0));
             return feet;
         }
 

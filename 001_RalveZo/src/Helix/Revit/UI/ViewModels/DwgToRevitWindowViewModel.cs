@@ -124,16 +124,16 @@ namespace RalveZo.Helix.Revit.UI.ViewModels
                 // True only for a non-null doc that differs from the remembered one, or when the
                 // remembered one is no longer valid. A null doc never resets the lists.
                 var isNewDocument = doc != null && (currentDocument == null || !currentDocument.IsValidObject || !doc.Equals(currentDocument));
-                currentDocument = doc;
 
                 var tupleLayers = HelixUtilities.BlocksAndLayerNamesByImportInstance(doc, importInstance);
                 var layers = tupleLayers.Item2;
-                // currentDocument is already updated here, so a later call for the same document
-                // is not treated as new and will not reload the mapping from the hub.
+                // The document is remembered only once its lists are rebuilt below, so an import
+                // without layers leaves a new document still to be treated as new.
                 if (layers.Count == 0)
                 {
                     return;
                 }
+                currentDocument = doc;
 
                 IEnumerable<DWGLayerViewModel> possibleDwgLayers;
 
@@ -311,6 +311,9 @@ namespace RalveZo.Helix.Revit.UI.ViewModels
                 };
 
                 mappedLayerVM.UpdateOptionsOnCategoryChanged(mappableDwgLayer.SelectedFamilyTypeUniqueId, mappableDwgLayer.SelectedParameterSettings);
+                // The sizes of a pipe type share its UniqueId, so the saved width picks the size.
+                mappedLayerVM.SelectedFamilyType = mappedLayerVM.FamilyTypes.FirstOrDefault(f => f.UniqueId == mappableDwgLayer.SelectedFamilyTypeUniqueId && f.Width == mappableDwgLayer.SelectedWidth)
+                    ?? mappedLayerVM.SelectedFamilyType;
 
                 mappedLayerVM.DisplayedSelectionFamilyTypeMode = mappableDwgLayer.SelectFamilyTypeMode;
                 // The mapper set is built after the options update, so it uses the FamilyTypes of

@@ -97,13 +97,18 @@ namespace RalveZo.Helix.Revit.UI.ViewModels
             this.UpdatedStatusReportsByFilter(this.FilteredMappableFamilyViewSource, CategoryFilterState);
         }
 
+        private FilterEventHandler categoryFilterHandler;
+
         private void UpdatedStatusReportsByFilter(CollectionViewSource filteredMappableRevitFamilies, string categoryFilter)
         {
-            filteredMappableRevitFamilies.Filter += (s, e) =>
+            // The new filter replaces the previous one instead of running beside it.
+            filteredMappableRevitFamilies.Filter -= categoryFilterHandler;
+            categoryFilterHandler = (s, e) =>
             {
                 var mappableRevitFamily = e.Item as MappableRevitFamily;
                 e.Accepted = categoryFilter == "All" || mappableRevitFamily.MappableCategory == categoryFilter;
             };
+            filteredMappableRevitFamilies.Filter += categoryFilterHandler;
         }
 
         /// <summary>
