@@ -1,5 +1,7 @@
 using System.Linq;
 using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Architecture;
+using Autodesk.Revit.DB.Plumbing;
 using Autodesk.Revit.UI;
 using Newtonsoft.Json.Linq;
 using RalveZo.Helix.Revit;
@@ -47,6 +49,7 @@ namespace Helix.Tests
             var family = cabinet.Symbol.Family;
             Assert.Equal("1", family.GetSketchupProjectIdSchemaField());
             Assert.Equal(family.UniqueId, family.GetRevitUniqueIdSchemaField());
+            Assert.Equal("", Revit.All<Level>(doc).Single(l => l.Name == "Level 1").GetSketchupProjectIdSchemaField());
 
             // one status per element (two levels, four walls, door, window, roof, floor, two generic) and one for the material
             var statuses = JArray.Parse(Hub.Get("projects/1/model/revitimport/status"));
@@ -83,6 +86,63 @@ namespace Helix.Tests
             Assert.Equal(2, removed.Count);
             var statuses = JArray.Parse(Hub.Get("projects/1/model/revitimport/status"));
             Assert.DoesNotContain(statuses, s => (string)s["SketchupPersistentId"] == "61" || (string)s["SketchupPersistentId"] == "13");
+        }
+
+        private static JObject Point(double x, double y, double z) => new JObject { ["X"] = x, ["Y"] = y, ["Z"] = z };
+
+        [Fact]
+        public void OddInputStillLoads()
+        {
+            var model = SampleModel();
+            var identity = JArray.Parse("[[1,0,0,0],[0,1,0,0],[0,0,1,0],[0,0,0,1]]");
+            // the floor's loop starts halfway along an edge
+            var floorFace = ((JArray)model["face_elements"]).Single(f => (int)f["persistentId"] == 21);
+            floorFace["outerLoop"] = new JArray(Point(120, 0, 0), Point(240, 0, 0), Point(240, 240, 0), Point(0, 240, 0), Point(0, 0, 0));
+            // the cabinet's material differs from the table's only in case
+            var components = (JArray)model["component_elements"];
+            components.Single(c => (int)c["persistentId"] == 62)["representation"][0]["frontFaceMaterial"] = new JObject { ["name"] = "oak", ["color"] = new JArray(150, 110, 60, 255) };
+            // terrain with two heights at one plan position, the higher first
+            var vertices = new[] { Point(0, 0, 120), Point(0, 0, 60), Point(240, 0, 0), Point(0, 240, 0) }
+                .Select((p, i) => new JObject { ["index"] = i, ["position"] = p });
+            components.Add(new JObject { ["category"] = 9, ["persistentId"] = 81, ["projectId"] = "1", ["transform"] = identity,
+                ["representation"] = new JArray(new JObject { ["meshVertices"] = new JArray(vertices), ["face"] = JArray.Parse("[[0,2,3]]") }) });
+            // a pipe, in a document without piping system types
+            model["line_elements"] = new JArray(new JObject { ["category"] = 10, ["persistentId"] = 71, ["projectId"] = "1", ["transform"] = identity,
+                ["startPoint"] = Point(0, 120, 100), ["endPoint"] = Point(240, 120, 100) });
+            Hub.Forget("revitimportstatus");
+            PostModel(model);
+            var doc = Revit.NewProject();
+            using (var t = new Transaction(doc, "no piping systems"))
+            {
+                t.Start();
+                foreach (var system in Revit.All<PipingSystemType>(doc)) doc.Delete(system.Id);
+                t.Commit();
+            }
+
+            Revit.Press("Load Model");
+
+            var statuses = JArray.Parse(Hub.Get("projects/1/model/revitimport/status"));
+            Assert.Equal((int)HelixCreationStatus.Failed, (int)statuses.Single(s => (string)s["SketchupPersistentId"] == "71")["Status"]);
+            Assert.Contains(statuses, s => (string)s["SketchupPersistentId"] == "oak");
+            var floor = Assert.Single(Revit.All<Floor>(doc)).get_Geometry(new Options()).OfType<Solid>().Single();
+            Assert.Equal(6, floor.Faces.Count());
+            Assert.Contains(floor.Faces.SelectMany(f => f.Triangulate().Vertices), v => v.X == 0 && v.Y == 0);
+            var terrain = Assert.Single(Revit.All<TopographySurface>(doc)).get_Geometry(new Options()).OfType<Mesh>().Single();
+            Assert.Equal(10, terrain.Vertices.Max(v => v.Z), 6);
+        }
+
+        [Fact]
+        public void AWallOpeningIsOfferedInBothOrientations()
+        {
+            var wall = new JObject { ["category"] = 1, ["persistentId"] = 15, ["projectId"] = "1", ["normal"] = Point(0, -1, 0),
+                ["outerLoop"] = new JArray(Point(0, 0, 0), Point(240, 0, 0), Point(240, 0, 120), Point(0, 0, 120)),
+                ["innerLoops"] = new JArray { new JArray(Point(60, 0, 30), Point(120, 0, 30), Point(120, 0, 90), Point(60, 0, 90)) } };
+            var face = (HelixFaceElement)HelixUtilities.ParseModel(new JObject { ["face_elements"] = new JArray(wall) }.ToString()).Elements.Single();
+
+            var (_, first, second) = face.GetProfile();
+
+            var normal = face.Normal.ToXYZ();
+            Assert.NotEqual(first.Single().IsCounterclockwise(normal), second.Single().IsCounterclockwise(normal));
         }
 
         [Fact]
