@@ -461,7 +461,13 @@ namespace Autodesk.Revit.DB
     {
         private readonly Outline _outline;
         private readonly double _tolerance;
-        public BoundingBoxIntersectsFilter(Outline outline, double tolerance) { _outline = outline; _tolerance = tolerance; }
+        public BoundingBoxIntersectsFilter(Outline outline, double tolerance)
+        {
+            if (outline.MinimumPoint.X > outline.MaximumPoint.X || outline.MinimumPoint.Y > outline.MaximumPoint.Y || outline.MinimumPoint.Z > outline.MaximumPoint.Z)
+                throw new Exceptions.ArgumentException("The outline is empty.");
+            _outline = outline;
+            _tolerance = tolerance;
+        }
 
         internal override bool Passes(Element element) =>
             element.get_BoundingBox(null) is BoundingBoxXYZ box && _outline.Intersects(new Outline(box.Min, box.Max), _tolerance);

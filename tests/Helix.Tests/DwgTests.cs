@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -119,6 +120,26 @@ namespace Helix.Tests
         }
 
         [Fact]
+        public void ATurnedDrawingStillHostsItsDoors()
+        {
+            var doc = ProjectWithDrawing();
+            using (var t = new Transaction(doc, "turn"))
+            {
+                t.Start();
+                ElementTransformUtils.RotateElement(doc, Revit.All<ImportInstance>(doc).Single().Id, Line.CreateBound(XYZ.Zero, XYZ.BasisZ), Math.PI / 2);
+                t.Commit();
+            }
+            DwgToRevitWindowViewModel.UIApplication = Revit.Host.UIApplication;
+            var walls = Row("A-WALL", "Walls", row => row.SelectedFamilyType = Type(row, "Generic - 8\""));
+
+            new ElementsByImportInstanceLayerCommand().Execute(Revit.Host.UIApplication, Mapping(walls, Row("A-DOOR", "Doors")), (_, __) => { });
+
+            var door = Revit.All<FamilyInstance>(doc).Single(f => f.Category.BuiltInCategory == BuiltInCategory.OST_Doors);
+            Assert.True(((LocationPoint)door.Location).Point.IsAlmostEqualTo(new XYZ(-Wall8 / 2, 10, 0), 1e-6));
+            Assert.NotNull(door.Host);
+        }
+
+        [Fact]
         public void ChangingARowsCategoryListsItsFamilyTypes()
         {
             ProjectWithDrawing();
@@ -129,6 +150,25 @@ namespace Helix.Tests
 
             Assert.True(Revit.PumpUntil(() => row.FamilyTypes.Count == 1));
             Assert.Equal("36\" x 84\"", row.FamilyTypes.Single().Name);
+        }
+
+        [Fact]
+        public void AWallRowListsTheParametersOfAPlacedWall()
+        {
+            var doc = ProjectWithDrawing();
+            DwgToRevitWindowViewModel.UIApplication = Revit.Host.UIApplication;
+            var row = Row("A-WALL", "Walls");
+            using (var t = new Transaction(doc, "wall"))
+            {
+                t.Start();
+                Wall.Create(doc, Line.CreateBound(XYZ.Zero, new XYZ(10, 0, 0)), row.SelectedFamilyType.ElementId, Revit.All<Level>(doc).First().Id, 10, 0, false, false);
+                t.Commit();
+            }
+
+            var listing = row.UpdateOptionsOnCategoryChanged(row.SelectedFamilyType.UniqueId);
+
+            Assert.True(Revit.PumpUntil(() => listing.IsCompleted));
+            Assert.Contains(row.AvailableParameters, p => p.Name == "Unconnected Height");
         }
 
         [Fact]
@@ -148,6 +188,20 @@ namespace Helix.Tests
             Assert.True(center.RevitLine.GetEndPoint(0).IsAlmostEqualTo(new XYZ(0, 0.25, 0)) && center.RevitLine.GetEndPoint(1).IsAlmostEqualTo(new XYZ(10, 0.25, 0)));
             Assert.Empty(tooNarrow);
             Assert.Empty(tooWide);
+        }
+
+        [Fact]
+        public void CollinearLinesJoinOverTheirWholeSpan()
+        {
+            Line L(double x0, double y0, double x1, double y1) => Line.CreateBound(new XYZ(x0, y0, 0), new XYZ(x1, y1, 0));
+
+            var overTwo = HelixUtilities.JoinCollinearLinesFromUnorderedList(new List<Line> { L(0, 0, 4, 0), L(6, 0, 10, 0), L(3, 0, 7, 0) }, 0.035, (_, __) => { });
+            var downToTheRight = HelixUtilities.JoinNearbyCollinearLines(new List<Line> { L(0, 10, 4, 6), L(5, 5, 10, 0) }, 2);
+
+            var joined = Assert.Single(overTwo);
+            Assert.True(joined.GetEndPoint(0).IsAlmostEqualTo(XYZ.Zero) && joined.GetEndPoint(1).IsAlmostEqualTo(new XYZ(10, 0, 0)));
+            var diagonal = Assert.Single(downToTheRight);
+            Assert.Equal(new[] { 0.0, 10.0 }, diagonal.Tessellate().Select(p => Math.Round(p.X, 6)).OrderBy(x => x));
         }
 
         [Fact]
@@ -177,6 +231,7 @@ namespace Helix.Tests
             var mapping = new DWGMapping { MapName = "In Hub", LayerMappings = { new MappableDWGLayer("A-WALL", (int)BuiltInCategory.OST_Walls) { FindCenterLine = true, SelectedFamilyTypeUniqueId = "wall-type" } } };
             var file = Path.Combine(Path.GetTempPath(), "helix-mapping-" + Guid.NewGuid().ToString("N") + ".json");
 
+            Hub.EnsureStarted();
             Hub.Forget("dwgmapping");
             Assert.Empty(HelixDWGUtilities.GetCurrentMappingFromHub().LayerMappings);
             RalveZo.Helix.Revit.HubService.DWGMappingToHub(mapping);
@@ -189,6 +244,33 @@ namespace Helix.Tests
                 var layer = Assert.Single(copy.LayerMappings);
                 Assert.Equal(("A-WALL", (int)BuiltInCategory.OST_Walls, true, "wall-type"), (layer.LayerName, layer.SelectedCategory, layer.FindCenterLine, layer.SelectedFamilyTypeUniqueId));
             }
+
+            var hub = RalveZo.Helix.Revit.HubService.HubURI;
+            RalveZo.Helix.Revit.HubService.HubURI = "http://localhost:5999";
+            try
+            {
+                Assert.ThrowsAny<Exception>(() => RalveZo.Helix.Revit.HubService.DWGMappingToHub(mapping));
+            }
+            finally
+            {
+                RalveZo.Helix.Revit.HubService.HubURI = hub;
+            }
+        }
+
+        [Fact]
+        public void SavedRowsComeBackWithTheirChoices()
+        {
+            ProjectWithDrawing();
+            DwgToRevitWindowViewModel.UIApplication = Revit.Host.UIApplication;
+            var pipes = Row("P-PIPE", "Pipes", row => row.SelectedFamilyType = row.FamilyTypes.Single(f => f.Name == "Default - 2\""));
+            var window = new DwgToRevitWindowViewModel();
+            window.PossibleDWGLayers.Add(new DWGLayerViewModel("P-PIPE"));
+
+            typeof(DwgToRevitWindowViewModel).GetMethod("UpdateMappingInView", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(window, new object[] { Mapping(pipes) });
+            var unchosen = new FamilyMapperSetViewModel(new ObservableCollection<ElementViewModel>()).SaveFamilyMapperSet();
+
+            Assert.Equal("Default - 2\"", window.MappedDWGLayers.Single().SelectedFamilyType.Name);
+            Assert.Null(Assert.Single(unchosen.HelixMappers).FamilyTypeUniqueId);
         }
 
         private static IEnumerable<XYZ> Ends(Wall wall) => ((LocationCurve)wall.Location).Curve.Tessellate();
