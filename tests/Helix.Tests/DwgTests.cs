@@ -205,6 +205,18 @@ namespace Helix.Tests
         }
 
         [Fact]
+        public void AJunctureNeverPairsALineWithItself()
+        {
+            var (a, b, c) = (new DWGVertex(XYZ.Zero), new DWGVertex(new XYZ(0, 0.5, 0)), new DWGVertex(new XYZ(0.5, 0, 0)));
+            var stub = new DWGLine(Line.CreateBound(XYZ.Zero, new XYZ(0.5, 0, 0)), 0.5);
+            var linesAtVertices = new Dictionary<DWGVertex, IList<DWGLine>> { [a] = new List<DWGLine> { stub }, [b] = new List<DWGLine>(), [c] = new List<DWGLine> { stub } };
+
+            var pairs = new DWGJuncture(a, b, 0.5).GetParallelLinePairsAtJuncture(linesAtVertices, 0.035, 0.25, 1);
+
+            Assert.DoesNotContain(pairs, p => p.line1.Equals(p.line2));
+        }
+
+        [Fact]
         public void GapsCloseOnlyWhereABlockSits()
         {
             var lines = new List<DWGLine>

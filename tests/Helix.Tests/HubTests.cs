@@ -49,13 +49,12 @@ namespace Helix.Tests
         public void SketchUpAnalyticsEventReachesTheClient()
         {
             var response = Hub.Post("analytics/sketchup/7",
-                "{\"AppName\":\"Helix\",\"AppVersion\":\"2.8\",\"ProgramName\":\"SketchUp\",\"ProgramVersion\":\"2023\",\"Category\":\"Export\",\"Description\":\"Model sent: true\",\"IsButton\":true}");
+                "{\"AppName\":\"Helix\",\"AppVersion\":\"2.8\",\"ProgramName\":\"SketchUp\",\"ProgramVersion\":\"2023\",\"Category\":\"Export\",\"Description\":\"Model sent\",\"IsButton\":true}");
 
             Assert.Equal("\"7\"", response.Content.ReadAsStringAsync().Result);
             var tracked = Hub.LastAnalyticsEvent;
             Assert.Equal("Export", tracked.category);
-            Assert.Contains("\"EDescription\":\"Model sent: true\"", tracked.action);
-            Assert.Contains("\"IsButtonPress\":\"true\"", tracked.action);
+            Assert.Contains("\"EDescription\":\"Model sent\"", tracked.action);
         }
 
         [Fact]

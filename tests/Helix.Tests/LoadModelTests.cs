@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
@@ -129,6 +131,31 @@ namespace Helix.Tests
             Assert.Contains(floor.Faces.SelectMany(f => f.Triangulate().Vertices), v => v.X == 0 && v.Y == 0);
             var terrain = Assert.Single(Revit.All<TopographySurface>(doc)).get_Geometry(new Options()).OfType<Mesh>().Single();
             Assert.Equal(10, terrain.Vertices.Max(v => v.Z), 6);
+        }
+
+        [Fact]
+        public void AnObjElementStandsWhereItWasDrawn()
+        {
+            // a one-foot cube drawn at (10, 10, 0) ft, where the element stands
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "helix-obj-" + Guid.NewGuid().ToString("N"))).FullName;
+            var obj = Path.Combine(folder, "Crate.obj");
+            File.WriteAllText(obj, "v 10 10 0\nv 11 10 0\nv 11 11 0\nv 10 11 0\nv 10 10 1\nv 11 10 1\nv 11 11 1\nv 10 11 1\n" +
+                "f 1 3 2\nf 1 4 3\nf 5 6 7\nf 5 7 8\nf 1 2 6\nf 1 6 5\nf 2 3 7\nf 2 7 6\nf 3 4 8\nf 3 8 7\nf 4 1 5\nf 4 5 8\n");
+            var model = SampleModel();
+            var crate = (JObject)((JArray)model["component_elements"]).Single(c => (int)c["persistentId"] == 62).DeepClone();
+            crate["persistentId"] = 63;
+            crate["name"] = "Crate";
+            crate["export_option"] = (int)ExportOption.Obj;
+            crate["file_path"] = obj;
+            crate["transform"] = JArray.Parse("[[1,0,0,0],[0,1,0,0],[0,0,1,0],[120,120,0,1]]");
+            ((JArray)model["component_elements"]).Add(crate);
+            PostModel(model);
+            var doc = Revit.NewProject();
+
+            Revit.Press("Load Model");
+
+            var placed = Revit.All<FamilyInstance>(doc).Single(f => f.Symbol.Family.Name.StartsWith("Crate")).get_BoundingBox(null);
+            Assert.True(placed.Min.IsAlmostEqualTo(new XYZ(10, 10, 0), 1e-6) && placed.Max.IsAlmostEqualTo(new XYZ(11, 11, 1), 1e-6));
         }
 
         [Fact]
