@@ -173,6 +173,16 @@ namespace Helix.Tests
         }
 
         [Fact]
+        public void ABoundaryRoundTripsThroughJson()
+        {
+            var boundary = new RalveZo.BIM.ClosedPolyLinePath(new[] { new RalveZo.BIM.Vector3(0, 0, 0), new RalveZo.BIM.Vector3(240, 0, 0), new RalveZo.BIM.Vector3(240, 240, 0) });
+
+            var copy = Newtonsoft.Json.JsonConvert.DeserializeObject<RalveZo.BIM.ClosedPolyLinePath>(Newtonsoft.Json.JsonConvert.SerializeObject(boundary));
+
+            Assert.Equal(new[] { 0.0, 240, 240 }, copy.Points.Select(p => p.X));
+        }
+
+        [Fact]
         public void AnEmptyModelShowsTheDialogAndBuildsNothing()
         {
             Hub.Post("projects/1/model", "");

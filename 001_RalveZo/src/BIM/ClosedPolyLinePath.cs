@@ -19,8 +19,9 @@ namespace RalveZo.BIM
         }
 
         /// <summary>
-        /// Setting the segments, as JSON does, restores the points from their starts.
+        /// Setting the segments, as JSON does with a new list, restores the points from their starts.
         /// </summary>
+        [JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Replace)]
         public IEnumerable<LinearPath> Segments
         {
             set => Points = value.Select(s => s.Start).ToList();
