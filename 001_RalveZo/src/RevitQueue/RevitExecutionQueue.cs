@@ -107,7 +107,7 @@ namespace RalveZo.RevitQueue
                         {
                             done[index] = true;
                             // Whichever job finishes last, in any order, is the one that wakes the
-                            // waiter, with the exception of a job that threw.
+                            // waiter, handing it the exception of a job that threw.
                             if (!done.Where(d => !d).Any())
                             {
                                 if (error != null) JobNotifier.NotifyException(id, error);
