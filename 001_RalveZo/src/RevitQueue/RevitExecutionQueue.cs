@@ -167,8 +167,9 @@ namespace RalveZo.RevitQueue
                 var result = job.Invoke(invokeObject, invokeParams);
                 if (result is IEnumerable<ThreadRouter> steps) foreach (var _ in steps) { }
                 else if (job.ReturnType == typeof(Action)) ((Action)result)();
+                return;
             }
-            else if (job.ReturnType == typeof(IEnumerable<ThreadRouter>))
+            if (job.ReturnType == typeof(IEnumerable<ThreadRouter>))
             {
                 Enqueue(ProcessAndRelease(id, (IEnumerable<ThreadRouter>)job.Invoke(invokeObject, invokeParams)));
             }
@@ -206,8 +207,7 @@ namespace RalveZo.RevitQueue
                 },
                 ThreadRouter.Main);
             }
-            if (RevitThreadId != Thread.CurrentThread.ManagedThreadId)
-                JobNotifier.WaitOnReturn(id);
+            JobNotifier.WaitOnReturn(id);
         }
 
         /// <summary>

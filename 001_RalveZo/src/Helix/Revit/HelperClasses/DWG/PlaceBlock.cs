@@ -97,7 +97,7 @@ namespace RalveZo.Helix.Revit.HelperClasses.DWG
 
                     // The new instance takes the host wall's level.
                     var level = doc.GetElement(hostElement.LevelId) as Level;
-                    var tFami = doc.Create.NewFamilyInstance(transform.OfPoint(block.PlacementPoint), familyType, hostElement, level, StructuralType.NonStructural);
+                    var tFami = doc.Create.NewFamilyInstance(placedPoint, familyType, hostElement, level, StructuralType.NonStructural);
                     HelixUtilities.SetElementParametersFromMapping(tFami, block.ParameterSettings);
 
                     transaction.Commit();
