@@ -36,7 +36,7 @@ namespace RestApi
 
         public void TriggerAnalyticsEvent(string category, string description, bool isButton, string elemProcessedType = null, int elemProcessedCount = 0)
         {
-            var thisEvent = new EvolveAnalyticsEvent(this, category, description, isButton, elemProcessedType, elemProcessedCount);
+            new EvolveAnalyticsEvent(this, category, description, isButton, elemProcessedType, elemProcessedCount);
         }
 
         public static void IncreaseStaticMemberCounter(int amountToAdd = 1)
@@ -59,10 +59,10 @@ namespace RestApi
             if (String.IsNullOrEmpty(value))
                 return String.Empty;
 
-            using (var SHA256 = new SHA256Managed())
+            using (var sha256 = new SHA256Managed())
             {
                 var textData = Encoding.UTF8.GetBytes(value);
-                var hash = SHA256.ComputeHash(textData);
+                var hash = sha256.ComputeHash(textData);
                 return BitConverter.ToString(hash).Replace("-", String.Empty);
             }
         }
@@ -88,20 +88,19 @@ namespace RestApi
 
                 var gaConfig = new MeasurementConfiguration(googleAnalyticsAppId, AppName + " | " + ProgramVersion + " |", AppVersion);
 
-                var tSpanX = new TimeSpan(0, 0, 5);
+                var uploadInterval = new TimeSpan(0, 0, 5);
 
                 // https://stackoverflow.com/questions/53953125/cant-send-user-ip-to-google-analytics
                 gaConfig.AnonymizeIp = false;
 
                 await Task.Run(() =>
                 {
-                    WfAutoMeasure.Start(gaConfig, User, tSpanX);
+                    WfAutoMeasure.Start(gaConfig, User, uploadInterval);
                 });
             }
             catch (Exception e)
             {
-                string loadEx = "loading analytics for hub: " + e.Message;
-                Debug.WriteLine(loadEx);
+                Debug.WriteLine("loading analytics for hub: " + e.Message);
             }
         }
 

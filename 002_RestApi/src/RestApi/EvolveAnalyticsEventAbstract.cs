@@ -64,10 +64,10 @@ namespace RestApi
             return jsonValue;
         }
 
-        private string FindAndReplaceStrings(string inputString, string strToReplace, string srtNew)
+        private string FindAndReplaceStrings(string inputString, string strToReplace, string strNew)
         {
             List<string> outputList = inputString.Split(new string[] { strToReplace }, StringSplitOptions.None).ToList();
-            return string.Join(srtNew, outputList);
+            return string.Join(strNew, outputList);
         }
     }
 }

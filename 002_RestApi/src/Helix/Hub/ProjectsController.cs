@@ -57,7 +57,7 @@ namespace Helix.Hub
         }
 
         [HttpGet, Route("projects/{id}/model/revitimport/status")]
-        public async Task<HttpResponseMessage> GetRevitExportStatus(int id, HttpRequestMessage request)
+        public async Task<HttpResponseMessage> GetRevitImportStatus(int id, HttpRequestMessage request)
         {
             HttpResponseMessage resp = new HttpResponseMessage();
             resp.Content = new StringContent(await ReadStringFromHelixFile("revitimportstatus"), Encoding.UTF8, "application/json");
@@ -66,7 +66,7 @@ namespace Helix.Hub
         }
 
         [HttpPost, Route("projects/{id}/model/revitimport/status")]
-        public async Task<string> PostRevitExportstatus(int id, HttpRequestMessage request)
+        public async Task<string> PostRevitImportStatus(int id, HttpRequestMessage request)
         {
             var body = await request.Content.ReadAsStringAsync();
             WriteStringToHelixFile("revitimportstatus", body);
@@ -84,7 +84,7 @@ namespace Helix.Hub
         }
 
         [HttpPost, Route("projects/{id}/model/sketchupimport/status")]
-        public async Task<string> PostSketchupImportstatus(int id, HttpRequestMessage request)
+        public async Task<string> PostSketchupImportStatus(int id, HttpRequestMessage request)
         {
             var body = await request.Content.ReadAsStringAsync();
             WriteStringToHelixFile("sketchupimportstatus", body);
@@ -194,13 +194,11 @@ namespace Helix.Hub
         {
             var appData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
             var filepath = Path.Combine(appData, "RalveZo", "Helix", filename + ".hlx");
-            string body = "";
             try
             {
                 using (var reader = new StreamReader(filepath))
                 {
-                    body = await reader.ReadToEndAsync();
-                    return body;
+                    return await reader.ReadToEndAsync();
                 }
             }
             catch

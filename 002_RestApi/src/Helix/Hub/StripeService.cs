@@ -8,8 +8,6 @@ namespace Helix.Hub
     {
         public static CustomerData CreateCustomer(string email, string name = "")
         {
-            CustomerData customerData;
-
             var client = new RestClient(StripeServiceURI + "/customers");
             client.Timeout = -1;
             var request = new RestRequest(Method.POST);
@@ -21,11 +19,10 @@ namespace Helix.Hub
             request.AddParameter("application/json", JsonConvert.SerializeObject(newCustomer), ParameterType.RequestBody);
             IRestResponse result = client.Execute(request);
 
-            customerData = JsonConvert.DeserializeObject<CustomerData>(result.Content, new JsonSerializerSettings
+            return JsonConvert.DeserializeObject<CustomerData>(result.Content, new JsonSerializerSettings
             {
                 MissingMemberHandling = MissingMemberHandling.Ignore
             });
-            return customerData;
         }       
         public static void AddSubscription(string id)
         {
@@ -39,7 +36,7 @@ namespace Helix.Hub
 
             CustomerData customerData = new CustomerData() { Id = id};
             request.AddParameter("application/json", JsonConvert.SerializeObject(customerData), ParameterType.RequestBody);
-            IRestResponse result = client.Execute(request);
+            client.Execute(request);
         }
 
         public static string StripeServiceURI = "https://subscription-service.example";

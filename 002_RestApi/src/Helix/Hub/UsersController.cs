@@ -59,7 +59,6 @@ namespace Helix.Hub
             StripeList<Subscription> subscriptionList = subscriptionService.List(
               listOptions
             );
-            HelixSubscriptionStatus helixSubscriptionStatus;
             string status = "";
             string trialEnd = "";
             foreach (var subscription in subscriptionList)
@@ -87,8 +86,7 @@ namespace Helix.Hub
                     break;
                 }
             }
-            helixSubscriptionStatus = new HelixSubscriptionStatus(status, trialEnd);
-            return helixSubscriptionStatus;
+            return new HelixSubscriptionStatus(status, trialEnd);
         }
 
         private Customer GetCustomerById(string id)
@@ -121,9 +119,9 @@ namespace Helix.Hub
             string userId = "";
             if (customer == null)
             {              
-                var custommerData = StripeService.CreateCustomer(email);
-                StripeService.AddSubscription(custommerData.Id);
-                userId = custommerData.Id;
+                var customerData = StripeService.CreateCustomer(email);
+                StripeService.AddSubscription(customerData.Id);
+                userId = customerData.Id;
             }
             else
             {
@@ -192,10 +190,10 @@ namespace Helix.Hub
             string value = "";
             if (key != null)
             {
-                var object_value = key.GetValue(keyName);
-                if (object_value != null)
+                var storedValue = key.GetValue(keyName);
+                if (storedValue != null)
                 {
-                    value = object_value.ToString();
+                    value = storedValue.ToString();
                 }
                 key.Close();
             }
