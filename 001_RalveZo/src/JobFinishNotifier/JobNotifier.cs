@@ -20,22 +20,22 @@ namespace RalveZo.JobFinishNotifier
 
         public static void NotifyReturn(Guid id, object retVal)
         {
-            List<Tuple<Semaphore, object, Exception>> ptrs;
+            List<Tuple<Semaphore, object, Exception>> waiters;
             lock (BlockWaits)
             {
-                if (BlockWaits.TryGetValue(id, out ptrs))
+                if (BlockWaits.TryGetValue(id, out waiters))
                 {
                     // Tuples are immutable, so each entry is rebuilt with the result, keeping the
                     // waiter's semaphore; the release happens outside the lock.
-                    ptrs = ptrs.Select(x => new Tuple<Semaphore, object, Exception>(x.Item1, retVal, null)).ToList();
-                    BlockWaits[id] = ptrs;
+                    waiters = waiters.Select(x => new Tuple<Semaphore, object, Exception>(x.Item1, retVal, null)).ToList();
+                    BlockWaits[id] = waiters;
                 }
                 else
                 {
                     return; //return if no other thread to notify
                 }
             }
-            foreach (var s in ptrs)
+            foreach (var s in waiters)
             {
                 s.Item1.Release();
             }
@@ -43,20 +43,20 @@ namespace RalveZo.JobFinishNotifier
 
         public static void NotifyException(Guid id, Exception excep)
         {
-            List<Tuple<Semaphore, object, Exception>> ptrs;
+            List<Tuple<Semaphore, object, Exception>> waiters;
             lock (BlockWaits)
             {
-                if (BlockWaits.TryGetValue(id, out ptrs))
+                if (BlockWaits.TryGetValue(id, out waiters))
                 {
-                    ptrs = ptrs.Select(x => new Tuple<Semaphore, object, Exception>(x.Item1, null, excep)).ToList();
-                    BlockWaits[id] = ptrs;
+                    waiters = waiters.Select(x => new Tuple<Semaphore, object, Exception>(x.Item1, null, excep)).ToList();
+                    BlockWaits[id] = waiters;
                 }
                 else
                 {
                     return; //return if no other thread to notify
                 }
             }
-            foreach (var s in ptrs)
+            foreach (var s in waiters)
             {
                 s.Item1.Release();
             }
@@ -64,11 +64,9 @@ namespace RalveZo.JobFinishNotifier
 
         public static T WaitOnReturn<T>(Guid id)
         {
-
-            var val = WaitOnReturn(id);
             // Unboxing a null result to a value-type T throws, which is what jobs notified without
             // a value deliver.
-            return (T)val;
+            return (T)WaitOnReturn(id);
         }
 
         public static object WaitOnReturn(Guid id)

@@ -86,8 +86,7 @@ namespace RalveZo.Revit
 			// UIControlledApplication offers no public UIApplication, so it is read by reflection.
 			// A missing field leaves fieldInfo null and the next line throws.
 			var fieldInfo = uiControlledApplication.GetType().GetField(fieldName, BindingFlags.Instance | BindingFlags.NonPublic);
-			var uiApplication = (Autodesk.Revit.UI.UIApplication)fieldInfo.GetValue(uiControlledApplication);
-			return uiApplication;
+			return (Autodesk.Revit.UI.UIApplication)fieldInfo.GetValue(uiControlledApplication);
 		}
 
 		public Autodesk.Revit.UI.Result OnShutdown(Autodesk.Revit.UI.UIControlledApplication application)

@@ -106,9 +106,8 @@ namespace RalveZo.Revit
                     // TriggerAnalyticsEvent.
                     a.WfAutoMeasure.Client.TrackEvent(SerializeEvent(), ECategory, User);
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                    string errMsg = e.Message;
                 }
                 // Runs after the send attempt whether it succeeded or not, so each event covers
                 // only elements counted since the previous one.
@@ -176,15 +175,14 @@ namespace RalveZo.Revit
                 var configuration = new MeasurementConfiguration(googleAnalyticsAppId, appName + " | " + RevitVersion, appVersion);
                 
                 // Five-second interval handed to Start.
-                TimeSpan threadBeatInterval = new TimeSpan(0, 0, 5);
+                TimeSpan uploadInterval = new TimeSpan(0, 0, 5);
 
                 configuration.AnonymizeIp = false;
-                WfAutoMeasure.Start(configuration, CurrentUser, threadBeatInterval);
+                WfAutoMeasure.Start(configuration, CurrentUser, uploadInterval);
 
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string errMsg = e.Message;
             }
         }
     }

@@ -50,8 +50,8 @@ namespace RalveZo.Revit {
                 // If the text is not a measurement, it is read as a plain number in the current
                 // culture and returned unchanged, so it counts as feet: "2" gives 2.0. Text that
                 // is neither, including null, gives 0.
-                bool isSuccess2 = double.TryParse(size, out double res2);
-                if (isSuccess2) return res2;
+                bool isNumber = double.TryParse(size, out double number);
+                if (isNumber) return number;
                 return 0;
             }
             
@@ -70,8 +70,8 @@ namespace RalveZo.Revit {
             bool isSuccess = UnitFormatUtils.TryParse(imperialUnits, SpecTypeId.Length, size, opts, out double res);
             if (isSuccess) return res;
             else {
-                bool isSuccess2 = double.TryParse(size, out double res2);
-                if (isSuccess2) return res2;
+                bool isNumber = double.TryParse(size, out double number);
+                if (isNumber) return number;
                 return 0;
             }
         }

@@ -69,23 +69,23 @@ namespace RalveZo.RevitQueue
         {
             Guid id = Guid.NewGuid();
 
-            Action[] jbs = jobs.ToArray();
+            Action[] jobArray = jobs.ToArray();
             // On Revit's thread, waiting would block the very thread Execute needs, so the jobs
             // run inline; with no jobs nothing would ever notify the wait.
-            if (RevitThreadId == Thread.CurrentThread.ManagedThreadId || jbs.Length == 0)
+            if (RevitThreadId == Thread.CurrentThread.ManagedThreadId || jobArray.Length == 0)
             {
-                foreach (var job in jbs) job();
+                foreach (var job in jobArray) job();
                 return;
             }
-            bool[] done = new bool[jbs.Length];
+            bool[] done = new bool[jobArray.Length];
             Exception error = null;
 
-            for (int i = 0; i < jbs.Length; i++ )
+            for (int i = 0; i < jobArray.Length; i++ )
             {
                 done[i] = false;
             }
 
-            for (int i = 0; i < jbs.Length; i++)
+            for (int i = 0; i < jobArray.Length; i++)
             { 
                 // The for variable is shared by all iterations; without this copy every closure
                 // would read the final i and index past the array.
@@ -94,7 +94,7 @@ namespace RalveZo.RevitQueue
                 {
                     try
                     {
-                        jbs[index]();
+                        jobArray[index]();
                     }
                     catch (Exception ex)
                     {
@@ -310,7 +310,7 @@ namespace RalveZo.RevitQueue
                                 ExecutionQueue.Enqueue(jobState);
                                 // Raised from the pool so the next step comes in a new Execute
                                 // call, letting Revit run in between.
-                                ThreadPool.QueueUserWorkItem(_2 =>
+                                ThreadPool.QueueUserWorkItem(_ =>
                                 {
                                     Process();
                                 });

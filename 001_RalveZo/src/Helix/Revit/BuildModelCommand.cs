@@ -112,13 +112,12 @@ namespace RalveZo.Helix.Revit
             {
                 #region Error Dialog
 
-                string mainInstruction = $"{"RalveZo Helix - Error"}";
                 string expandedBanner = ex.Message;
-                string detailedNotes = $"{ex.StackTrace.ToString()}{Environment.NewLine}";
+                string detailedNotes = $"{ex.StackTrace}{Environment.NewLine}";
                 detailedNotes += $"{Environment.NewLine}Inner Exception: {Environment.NewLine}{ex.InnerException?.ToString()}";
                 detailedNotes += $"{Environment.NewLine}Stack Trace: {Environment.NewLine}{ex.StackTrace}";
 
-                TaskDialog dialog = new TaskDialog($"{"RalveZo Helix - Error"}")
+                TaskDialog dialog = new TaskDialog("RalveZo Helix - Error")
                 {
                     MainInstruction = "Helix has encoutnered an error while importing the SketchUp model.",
                     MainContent = expandedBanner,

@@ -32,13 +32,13 @@ namespace RalveZo.Helix.Revit
         /// </summary>
         private void ExportLevels(Document document)
         {
-            Analytics.TriggerEvent(HelixApp.Instance, "Export to Hub Events", $"Export Levels To Hub - Started", true);
+            Analytics.TriggerEvent(HelixApp.Instance, "Export to Hub Events", "Export Levels To Hub - Started", true);
 
             try
             {
                 if (!(document.ActiveView is View3D))
                 {
-                    Analytics.TriggerEvent(HelixApp.Instance, "Export to Hub Events", $"Export Levels To Hub - Exception - Not a 3D view", true);
+                    Analytics.TriggerEvent(HelixApp.Instance, "Export to Hub Events", "Export Levels To Hub - Exception - Not a 3D view", true);
                     throw new HelixExceptionWithDialog("To export your Revit levels, your active view must be a 3D view.");
                 }
 
@@ -49,7 +49,7 @@ namespace RalveZo.Helix.Revit
 
                 if (!levels.Any())
                 {
-                    Analytics.TriggerEvent(HelixApp.Instance, "Export to Hub Events", $"Export Levels To Hub - Exception - No Levels in current view", true);
+                    Analytics.TriggerEvent(HelixApp.Instance, "Export to Hub Events", "Export Levels To Hub - Exception - No Levels in current view", true);
                     throw new HelixExceptionWithDialog("No Levels to export!");
                 }
 
@@ -68,12 +68,10 @@ namespace RalveZo.Helix.Revit
                 // polls.
                 HubService.PostRevitLevels("1", helixLevels);
                 var dialog = new Autodesk.Revit.UI.TaskDialog("Helix - Levels Export");
-                var mainInstruction = "Levels - Export To Hub - Complete!";
-                var contentText = $"{helixLevels.Count} Levels Synced";
-                dialog.MainInstruction = mainInstruction;
-                dialog.MainContent = contentText;
+                dialog.MainInstruction = "Levels - Export To Hub - Complete!";
+                dialog.MainContent = $"{helixLevels.Count} Levels Synced";
                 dialog.Show();
-                Analytics.TriggerEvent(HelixApp.Instance, "Export to Hub Events", $"Export Levels To Hub - Completed", true);
+                Analytics.TriggerEvent(HelixApp.Instance, "Export to Hub Events", "Export Levels To Hub - Completed", true);
             }
             catch (Exception e)
             {

@@ -78,7 +78,7 @@ namespace RalveZo.Helix.Revit
                 if (ExportErrors.Any())
                 {
                     // The error count comes first, then a blank line, then one error per line.
-                    taskDialog.ExpandedContent = ExportErrors.Count().ToString()
+                    taskDialog.ExpandedContent = ExportErrors.Count.ToString()
                         + System.Environment.NewLine + System.Environment.NewLine
                         + string.Join(System.Environment.NewLine, ExportErrors);
                 }

@@ -22,11 +22,9 @@ namespace RalveZo.Helix.Revit
 
 		public FailureProcessingResult PreprocessFailures(FailuresAccessor failuresAccessor)
 		{
-			IList<FailureMessageAccessor> faileMessages = failuresAccessor.GetFailureMessages();
-			foreach (FailureMessageAccessor failureMessageAccessor in faileMessages)
+			IList<FailureMessageAccessor> failureMessages = failuresAccessor.GetFailureMessages();
+			foreach (FailureMessageAccessor failureMessageAccessor in failureMessages)
 			{
-				var failureID = failureMessageAccessor.GetFailureDefinitionId();
-
 				try
 				{
 					ErrorMessage = failureMessageAccessor.GetDescriptionText();

@@ -141,7 +141,7 @@ namespace RalveZo.Helix.Revit
             // after the ribbon is built.
             SyncModelToHubPushButton = new RibbonHelper.RibbonButton<BuildModelLiveCommand>()
 			{
-				Text = $"Live Sync\nModel",
+				Text = "Live Sync\nModel",
 				Tooltip = "Actively loads and creates the current Helix Model",
 				IconName = "Resources.SyncModel_32x32px.png",
 				HelpUrl = "https://forum.example/t/load-model"
@@ -151,7 +151,7 @@ namespace RalveZo.Helix.Revit
 			{
 				new RibbonHelper.RibbonButton<BuildModelCommand>()
 				{
-					Text = $"Load Model",
+					Text = "Load Model",
 					Tooltip = "Load and create the current Helix Model",
 					IconName = "Resources.DownModel_32x32px.png",
 					HelpUrl = "https://forum.example/t/load-model"
@@ -174,7 +174,7 @@ namespace RalveZo.Helix.Revit
 			{
 				new RibbonHelper.RibbonButton<OpenDWGToRevitCommand>()
 				{
-					Text = $"Map / Load \nDWG",
+					Text = "Map / Load \nDWG",
 					Tooltip = "Allows a user to map a DWG to build Revit elements from layers",
 					IconName = "Resources.DownDWG_32x32px.png",
 					HelpUrl = "https://forum.example/t/map-dwg"

@@ -20,7 +20,7 @@ namespace RalveZo.Helix.Revit
         private const string SchemaName = "HelixExtensibleStorageSchema100";
         private const string Documentation = "A cache of the Helix data which was used to create this object; saved to support change detection.";
         internal const string SketchupProjectFieldName = "SketchupProjectField";
-        internal const string SketchupEntitityFieldName = "SketchupEntityField";
+        internal const string SketchupEntityFieldName = "SketchupEntityField";
         internal const string RevitIdFieldName = "RevitIdField";
         
         private static Schema? _helixExtensibleStorageSchema;
@@ -42,7 +42,7 @@ namespace RalveZo.Helix.Revit
                     builder.SetSchemaName(SchemaName);
                     builder.SetDocumentation(Documentation);
                     builder.AddSimpleField(SketchupProjectFieldName, typeof(String));
-                    builder.AddSimpleField(SketchupEntitityFieldName, typeof(String));
+                    builder.AddSimpleField(SketchupEntityFieldName, typeof(String));
                     builder.AddSimpleField(RevitIdFieldName, typeof(String));
 
                     // Once data has been saved, the field names and types must stay the same, or
@@ -60,7 +60,7 @@ namespace RalveZo.Helix.Revit
 
         public static string GetSketchupEntitySchemaField(this Element element)
         {
-            return element.GetHelixSchemaFieldValue(SketchupEntitityFieldName);
+            return element.GetHelixSchemaFieldValue(SketchupEntityFieldName);
         }
 
         public static string GetSketchupProjectIdSchemaField(this Element element)
@@ -77,7 +77,7 @@ namespace RalveZo.Helix.Revit
             var entity = element.GetEntity(HelixExtensibleStorageSchema);
             // An element without Helix data returns an entity whose Schema is null, and gives "".
             if (entity.Schema == null) return "";
-            return entity.Get<string>(field); ;
+            return entity.Get<string>(field);
         }
 
         public static Element SetSchemaEntity(this Element element, List<(string fieldName, string fieldValue)> fieldValuePairs)
@@ -87,9 +87,9 @@ namespace RalveZo.Helix.Revit
             // transaction.
             var entity = new Entity(HelixExtensibleStorageSchema);
 
-            foreach (var schemaFiedValue in fieldValuePairs)
+            foreach (var schemaFieldValue in fieldValuePairs)
             {
-                entity.Set(HelixExtensibleStorageSchema.GetField(schemaFiedValue.fieldName), schemaFiedValue.fieldValue);
+                entity.Set(HelixExtensibleStorageSchema.GetField(schemaFieldValue.fieldName), schemaFieldValue.fieldValue);
             }
 
             element.SetEntity(entity);
@@ -103,7 +103,7 @@ namespace RalveZo.Helix.Revit
             return element;
         }
 
-        public static bool IsTrackedbyHelix(this Element element)
+        public static bool IsTrackedByHelix(this Element element)
         {
             var entity = element.GetEntity(HelixExtensibleStorageSchema);
             // An element without Helix data returns an entity whose Schema is null.

@@ -45,14 +45,13 @@ namespace RalveZo.Helix.Revit
 			{
 				// Any failure, including the AggregateException from Wait, becomes this message
 				// and the original exception is dropped.
-				throw new Exception($"Cannot connect to hub.");
+				throw new Exception("Cannot connect to hub.");
 			}
 
 			// The body is returned as sent, whatever the status code.
 			var content = Task.Run(() => response.Content.ReadAsStringAsync());
 			content.Wait();
-			var myContent = content.Result;
-			return myContent;
+			return content.Result;
 		}
 
 		public static void RevitFamilyTypesToHub(List<MappableRevitFamily> mappableRevitFamilies, string id)
@@ -69,7 +68,6 @@ namespace RalveZo.Helix.Revit
 				response.Wait();
 				// Waiting makes the post finish before returning, and a non-success status still
 				// returns normally.
-				var results = response.Result;
 			}
 			catch
 			{
@@ -116,13 +114,12 @@ namespace RalveZo.Helix.Revit
 			}
 			catch
 			{
-				throw new Exception($"Cannot connect to hub. Please ensure hub service is active to retrieve the mapping.");
+				throw new Exception("Cannot connect to hub. Please ensure hub service is active to retrieve the mapping.");
 			}
 
 			var content = Task.Run(() => response.Content.ReadAsStringAsync());
 			content.Wait();
-			var myContent = content.Result;
-			return myContent;
+			return content.Result;
 		}
 
 
@@ -183,9 +180,7 @@ namespace RalveZo.Helix.Revit
 
 			var content = response.Content.ReadAsStringAsync();
 			content.Wait();
-			var myContent = content.Result;
-
-			return myContent;
+			return content.Result;
 		}
 
 		public static string GetMappingJsonStringByProjectId(string id)
@@ -211,9 +206,7 @@ namespace RalveZo.Helix.Revit
 
 			var content = response.Content.ReadAsStringAsync();
 			content.Wait();
-			var myContent = content.Result;
-
-			return myContent;
+			return content.Result;
 		}
 
 		public static void PostExportData(string id, string modelString)
@@ -227,7 +220,6 @@ namespace RalveZo.Helix.Revit
 				// StringContent without a media type is sent as text/plain with UTF-8.
 				var response = client.PostAsync("/projects/" + id + "/model/revitexport", new StringContent(modelString));
 				response.Wait();
-				var results = response.Result;
 			}
 			catch
 			{
@@ -256,8 +248,7 @@ namespace RalveZo.Helix.Revit
 
 			var content = response.Content.ReadAsStringAsync();
 			content.Wait();
-			var myContent = content.Result;
-			return myContent;
+			return content.Result;
 		}
 
 		public static void PostRevitLevels(string id, List<HelixLevel> helixLevels)
@@ -271,7 +262,6 @@ namespace RalveZo.Helix.Revit
 				var stringPayload = JsonConvert.SerializeObject(helixLevels);
 				var response = client.PostAsync("/projects/" + id + "/model/levels", new StringContent(stringPayload));
 				response.Wait();
-				var results = response.Result;
 			}
 			catch
 			{
@@ -279,7 +269,7 @@ namespace RalveZo.Helix.Revit
 			}
 		}
 
-		public static void PostImportStatus(string id, List<HelixElementStatus> revitExportStatuses)
+		public static void PostImportStatus(string id, List<HelixElementStatus> importStatuses)
 		{
 			using var client = new HttpClient
 			{
@@ -287,10 +277,9 @@ namespace RalveZo.Helix.Revit
 			};
 			try
 			{
-				var stringPayload = JsonConvert.SerializeObject(revitExportStatuses);
+				var stringPayload = JsonConvert.SerializeObject(importStatuses);
 				var response = client.PostAsync("/projects/" + id + "/model/revitimport/status", new StringContent(stringPayload));
 				response.Wait();
-				var results = response.Result;
 			}
 			catch
 			{

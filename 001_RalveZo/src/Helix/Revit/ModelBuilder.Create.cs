@@ -65,7 +65,7 @@ namespace RalveZo.Helix.Revit
 						element.SetSchemaEntity( new List<(string, string)>
 						{
 							( HelixExtensibleStorage.SketchupProjectFieldName, helixElement.ProjectId ),
-							( HelixExtensibleStorage.SketchupEntitityFieldName, helixElement.ExtensibleStorageRepresentation ),
+							( HelixExtensibleStorage.SketchupEntityFieldName, helixElement.ExtensibleStorageRepresentation ),
 							( HelixExtensibleStorage.RevitIdFieldName, element.UniqueId )
 						} );
 

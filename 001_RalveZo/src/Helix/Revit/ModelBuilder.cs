@@ -73,7 +73,7 @@ namespace RalveZo.Helix.Revit
 			// elements, are left out.
 			var allValidRevitElements = helixElementCollector
 				// HELIX Signature Revit Element extensible storage AND not deleted
-				.Where( element => element.IsTrackedbyHelix() )
+				.Where( element => element.IsTrackedByHelix() )
 				.Where( e => e.UniqueId == e.GetRevitUniqueIdSchemaField() )
 				.Where( e => projectId == e.GetSketchupProjectIdSchemaField() )
 				.ToList();
@@ -86,7 +86,7 @@ namespace RalveZo.Helix.Revit
 					.Cast<FamilySymbol>()
 					.Select( s => s.Family )
 					.Distinct()
-					.Where( f => f.IsTrackedbyHelix() )
+					.Where( f => f.IsTrackedByHelix() )
 					.Cast<Element>()
 					.ToList() );
 

@@ -660,7 +660,7 @@ namespace RalveZo.Helix.Revit
             // Families are reached through their symbols, so a family with no types is never
             // found. Only families tracked in Helix storage with the same project id are kept.
             List<Autodesk.Revit.DB.Element> revitElements = (from f in new FilteredElementCollector(doc).OfClass(typeof(FamilySymbol)).ToElements().Cast<FamilySymbol>().Select((FamilySymbol s) => s.Family).Distinct()
-                                                             where HelixExtensibleStorage.IsTrackedbyHelix(f)
+                                                             where HelixExtensibleStorage.IsTrackedByHelix(f)
                                                              where HelixExtensibleStorage.GetSketchupProjectIdSchemaField(f) == projectId
                                                              select f).Cast<Autodesk.Revit.DB.Element>().ToList<Autodesk.Revit.DB.Element>();
             return HelixUtilities.LookupByTrackedElements(revitElements);

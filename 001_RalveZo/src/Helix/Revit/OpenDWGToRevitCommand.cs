@@ -38,7 +38,7 @@ namespace RalveZo.Helix.Revit
             // API access is handed to RevitTask.RunAsync and is never awaited.
             ThreadPool.QueueUserWorkItem(_ =>
             {
-                ICollection<ElementId> SelectionCache = new List<ElementId>();
+                ICollection<ElementId> selectionCache = new List<ElementId>();
                 while(DwgToRevitWindow.IsVisible)
                 {
                     RevitTask.RunAsync(() =>
@@ -53,9 +53,9 @@ namespace RalveZo.Helix.Revit
                             // Refreshes only when the selection holds an id that was not cached.
                             // For example, with cache {A,B}, selecting {A} does nothing, but
                             // selecting {A,C} refreshes.
-                            if(newSelection.Except(SelectionCache).Any())
+                            if(newSelection.Except(selectionCache).Any())
                             {
-                                SelectionCache = newSelection;
+                                selectionCache = newSelection;
                                 // Only the first selected element is checked for being an
                                 // ImportInstance.
                                 Element? active = uidoc.Document.GetElement(newSelection.First());
@@ -76,7 +76,7 @@ namespace RalveZo.Helix.Revit
                         {
                             // Clearing the cache means that reselecting the same drawing later
                             // triggers a refresh again.
-                            SelectionCache.Clear();
+                            selectionCache.Clear();
                             ((DwgToRevitWindowViewModel)DwgToRevitWindow.DataContext).SelectedLinkName = "";
                             ((DwgToRevitWindowViewModel)DwgToRevitWindow.DataContext).LinkIsSelected = false;
                         }

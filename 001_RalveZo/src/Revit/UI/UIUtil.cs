@@ -45,9 +45,7 @@ namespace RalveZo.Revit.UI
 
             td.CommonButtons = TaskDialogCommonButtons.Yes | TaskDialogCommonButtons.No;
             td.DefaultButton = defaultChoice;
-            var result = td.Show();
-
-           return result;
+            return td.Show();
         }
 
         /// <summary>
@@ -105,13 +103,13 @@ namespace RalveZo.Revit.UI
 
         public static void ShowRevitDialogExceptionError(Exception e)
         {
-            TaskDialog TaskDialog = new TaskDialog("Error!")
+            TaskDialog errorDialog = new TaskDialog("Error!")
             {
                 TitleAutoPrefix = false,
                 MainContent = e.Message + Environment.NewLine + "Stack trace:" + Environment.NewLine + e.StackTrace
             };
 
-            TaskDialog.Show();
+            errorDialog.Show();
         }
 
         /// <summary>

@@ -38,8 +38,8 @@ namespace RalveZo.SystemLib.Analytics
 		/// <param name="elemProcessedCount">OPTIONAL, but requires that elemProcessedType is also passed to be populated with data on the Analytics event</param>
 		public void TriggerAnalyticsEvent(string category, string description, bool isButton, string elemProcessedType = null, int elemProcessedCount = 0)
 		{
-			// Building the event sends it, so the local variable is not used again.
-			var ea = new EvolveAnalyticsEvent(this, category, description, isButton, elemProcessedType, elemProcessedCount);
+			// Building the event sends it.
+			new EvolveAnalyticsEvent(this, category, description, isButton, elemProcessedType, elemProcessedCount);
 		}
 
 		/// <summary>
@@ -79,13 +79,12 @@ namespace RalveZo.SystemLib.Analytics
 				// The second argument is the app name plus a separator, e.g. "Tool" gives "Tool |
 				// ".
 				var configuration = new MeasurementConfiguration(googleAnalyticsAppId, $"{appName} | ", appVersion);
-				var timeSpan = new TimeSpan(0, 0, 5);
+				var uploadInterval = new TimeSpan(0, 0, 5);
 				configuration.AnonymizeIp = false;
-				WfAutoMeasure.Start(configuration, User, timeSpan);
+				WfAutoMeasure.Start(configuration, User, uploadInterval);
 			}
-			catch (System.Exception err)
+			catch (System.Exception)
 			{
-				var message = err.Message;
 			}
 		}
 	}

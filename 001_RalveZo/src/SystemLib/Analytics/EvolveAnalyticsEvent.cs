@@ -30,9 +30,8 @@ namespace RalveZo.SystemLib.Analytics
 				// tracking cannot interrupt the caller.
 				analytics.WfAutoMeasure.Client.TrackEvent(SerializeEvent(), ECategory, User, 1, false);
 			}
-			catch (System.Exception err)
+			catch (System.Exception)
 			{
-				var message = err.Message;
 			}
 			// This sits after the try/catch, so the shared counter is cleared even when sending
 			// fails.

@@ -70,11 +70,11 @@ namespace RalveZo.SystemLib.Analytics
 			return output;
 		}
 
-		private string FindAndReplaceStrings(string inputString, string strToReplace, string srtNew)
+		private string FindAndReplaceStrings(string inputString, string strToReplace, string strNew)
 		{
 			// Replaces every occurrence. Example: "a#b#" with "#" and "" gives "ab".
 			List<string> outputList = inputString.Split(new string[] { strToReplace }, StringSplitOptions.None).ToList();
-			return string.Join(srtNew, outputList);
+			return string.Join(strNew, outputList);
 		}
 
 	}

@@ -227,7 +227,7 @@ namespace RalveZo.Helix.Revit.Models
 
                     List<(string, string)> fieldNameValuePairs = new List<(string, string)>() 
                     {
-                        ( HelixExtensibleStorage.SketchupEntitityFieldName, FamilyExtensibleStorageRepresentation),
+                        ( HelixExtensibleStorage.SketchupEntityFieldName, FamilyExtensibleStorageRepresentation),
                         ( HelixExtensibleStorage.RevitIdFieldName, family.UniqueId ),
                         ( HelixExtensibleStorage.SketchupProjectFieldName, ProjectId ) 
                     };
@@ -353,7 +353,7 @@ namespace RalveZo.Helix.Revit.Models
 
                     List<(string, string)> fieldNameValuePairs = new List<(string, string)>() 
                     {
-                        ( HelixExtensibleStorage.SketchupEntitityFieldName, FamilyExtensibleStorageRepresentation),
+                        ( HelixExtensibleStorage.SketchupEntityFieldName, FamilyExtensibleStorageRepresentation),
                         ( HelixExtensibleStorage.RevitIdFieldName, targetFamily.UniqueId ),
                         ( HelixExtensibleStorage.SketchupProjectFieldName, ProjectId ) 
                     };
