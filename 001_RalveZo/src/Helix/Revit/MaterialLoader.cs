@@ -269,11 +269,11 @@ namespace RalveZo.Helix.Revit
 				var rgb = material.Color;
 				// A channel outside 0–255 makes Convert.ToByte throw, and the catch below returns
 				// white.
-				byte R = Convert.ToByte( rgb[0] );
-				byte G = Convert.ToByte( rgb[1] );
-				byte B = Convert.ToByte( rgb[2] );
+				byte red = Convert.ToByte( rgb[0] );
+				byte green = Convert.ToByte( rgb[1] );
+				byte blue = Convert.ToByte( rgb[2] );
 
-				return new Color( R, G, B );
+				return new Color( red, green, blue );
 			}
 			catch
 			{

@@ -29,9 +29,7 @@ namespace RalveZo.Helix.Revit
 					helixModel.HelixElements.FirstOrDefault( e => e.ProjectId != null )?.ProjectId );
 			ClearInvalidHelixElements(doc, trackedElements.Values.ToList());
 			DeleteRemovedOrUpdatedHelixElements(doc, trackedElements, helixModel.HelixElements);
-			var statuses = CreateNewHelixElements(doc, uidoc, trackedElements, helixModel.HelixElements);
-
-			return statuses;
+			return CreateNewHelixElements(doc, uidoc, trackedElements, helixModel.HelixElements);
 		}
 
 		public static Dictionary<string, Element> GetTrackedElementsByRevitDocument(Document doc, string projectId)

@@ -27,7 +27,7 @@ namespace RalveZo.Helix.Revit
             AssignLevels(helixModel);
             AssignTypes(helixModel, doc, mapping);
             // Doors and windows are joined so both are matched against the walls in one pass.
-            List<HelixComponentElement> doorsAndWindows = helixModel.Doors.Concat<HelixComponentElement>(helixModel.Windows).ToList<HelixComponentElement>();
+            List<HelixComponentElement> doorsAndWindows = helixModel.Doors.Concat<HelixComponentElement>(helixModel.Windows).ToList();
             MapComponentsToHosts(helixModel.Walls, doorsAndWindows);
             RemoveUnneededInnerLoops(helixModel);
             Analytics.TriggerEvent(HelixApp.Instance, "Load Model Events", "HelixModel load - Completed", false, "Generic Elements", helixModel.GenericElements.Count);
@@ -41,7 +41,7 @@ namespace RalveZo.Helix.Revit
         {
             try
             {
-                var elements = new List<FaceElement>(model.Elements.Where((Element element) => element is FaceElement).Cast<FaceElement>().Select((FaceElement faceElement) =>
+                var elements = new List<FaceElement>(model.Elements.Where(element => element is FaceElement).Cast<FaceElement>().Select(faceElement =>
                     SimplifyOuterLoop(faceElement)));
             }
             catch { }
@@ -57,30 +57,30 @@ namespace RalveZo.Helix.Revit
         {
             return new HelixModel
             {
-                Levels = new List<HelixLevel>(from e in model.Elements.Where((Element e) => e.Category == BimType.Levels).Cast<HelixComponentElement>()
+                Levels = new List<HelixLevel>(from e in model.Elements.Where(e => e.Category == BimType.Levels).Cast<HelixComponentElement>()
                                               select HelixLevel.ByHelixComponentElement(e)),
-                Roofs = new List<HelixRoof>(from e in model.Elements.Where((Element e) => e.Category == BimType.Roofs).Cast<HelixFaceElement>()
+                Roofs = new List<HelixRoof>(from e in model.Elements.Where(e => e.Category == BimType.Roofs).Cast<HelixFaceElement>()
                                             where IsValidPlanarFace(e)
                                             select HelixRoof.ByHelixFaceElement(e)),
-                Ceilings = new List<HelixCeiling>(from e in model.Elements.Where((Element e) => e.Category == BimType.Ceilings).Cast<HelixFaceElement>()
+                Ceilings = new List<HelixCeiling>(from e in model.Elements.Where(e => e.Category == BimType.Ceilings).Cast<HelixFaceElement>()
                                                   where IsValidPlanarFaceZAxis(e)
                                                   select HelixCeiling.ByHelixFaceElement(e)),
-                Floors = new List<HelixFloor>(from e in model.Elements.Where((Element e) => e.Category == BimType.Floors).Cast<HelixFaceElement>()
+                Floors = new List<HelixFloor>(from e in model.Elements.Where(e => e.Category == BimType.Floors).Cast<HelixFaceElement>()
                                               where IsValidPlanarFaceZAxis(e)
                                               select HelixFloor.ByHelixFaceElement(e)),
-                Walls = new List<HelixWall>(from e in model.Elements.Where((Element e) => e.Category == BimType.Walls).Cast<HelixFaceElement>()
+                Walls = new List<HelixWall>(from e in model.Elements.Where(e => e.Category == BimType.Walls).Cast<HelixFaceElement>()
                                             select HelixWall.ByHelixFaceElement(e)),
-                Doors = new List<HelixDoor>(from e in model.Elements.Where((Element e) => e.Category == BimType.Doors).Cast<HelixComponentElement>()
+                Doors = new List<HelixDoor>(from e in model.Elements.Where(e => e.Category == BimType.Doors).Cast<HelixComponentElement>()
                                             select HelixDoor.ByHelixComponentElement(e)),
-                Windows = new List<HelixWindow>(from e in model.Elements.Where((Element e) => e.Category == BimType.Windows).Cast<HelixComponentElement>()
+                Windows = new List<HelixWindow>(from e in model.Elements.Where(e => e.Category == BimType.Windows).Cast<HelixComponentElement>()
                                                 select HelixWindow.ByHelixComponentElement(e)),
-                CurtainWalls = new List<HelixCurtainWall>(from e in model.Elements.Where((Element e) => e.Category == BimType.CurtainWalls).Cast<HelixFaceElement>()
+                CurtainWalls = new List<HelixCurtainWall>(from e in model.Elements.Where(e => e.Category == BimType.CurtainWalls).Cast<HelixFaceElement>()
                                                           select HelixCurtainWall.ByHelixFaceElement(e)),
-                GenericElements = new List<HelixGenericElement>(from e in model.Elements.Where((Element e) => e.Category == BimType.GenericElements).Cast<HelixComponentElement>()
+                GenericElements = new List<HelixGenericElement>(from e in model.Elements.Where(e => e.Category == BimType.GenericElements).Cast<HelixComponentElement>()
                                                                 select HelixGenericElement.ByHelixComponentElement(e)),
-                TopographyElements = new List<HelixTopographyElement>(from e in model.Elements.Where((Element e) => e.Category == BimType.Topography).Cast<HelixComponentElement>()
+                TopographyElements = new List<HelixTopographyElement>(from e in model.Elements.Where(e => e.Category == BimType.Topography).Cast<HelixComponentElement>()
                                                                       select HelixTopographyElement.ByHelixComponentElement(e)),
-                Pipes = new List<HelixPipe>(from e in model.Elements.Where((Element e) => e.Category == BimType.Pipes).Cast<LineElement>().Cast<HelixLineElement>()
+                Pipes = new List<HelixPipe>(from e in model.Elements.Where(e => e.Category == BimType.Pipes).Cast<LineElement>().Cast<HelixLineElement>()
                                             select HelixPipe.ByHelixLineElement(e))
             };
         }
@@ -101,7 +101,7 @@ namespace RalveZo.Helix.Revit
             // and generic elements, one element at a time.
             try
             {
-                if (!helixModel.Levels.Any<HelixLevel>())
+                if (!helixModel.Levels.Any())
                 {
                     // Guarantees at least one level, so base-level lookups never see an empty
                     // list.
@@ -115,65 +115,65 @@ namespace RalveZo.Helix.Revit
                 }
                 foreach (HelixWall helixWall in helixModel.Walls)
                 {
-                    if (helixWall.Profile == null || !helixWall.Profile.Any<Vector3>())
+                    if (helixWall.Profile == null || !helixWall.Profile.Any())
                     {
                         continue;
                     }
-                    double min = helixWall.Profile.Min((Vector3 vertex) => vertex.Z);
-                    double max = helixWall.Profile.Max((Vector3 vertex) => vertex.Z);
-                    HelixLevel baseLevel = helixModel.Levels.GetLevelBelow(min, 0.0003255208333333333);
+                    double min = helixWall.Profile.Min(vertex => vertex.Z);
+                    double max = helixWall.Profile.Max(vertex => vertex.Z);
+                    HelixLevel baseLevel = helixModel.Levels.GetLevelBelow(min);
                     // Leaving out the base level forces the top level to differ from it. Example:
                     // with levels 0 and 10 and a wall from Z 0 to 8, the base is 0. The only
                     // candidate left is 10, which is above 8, so the fallback picks it as the top.
                     // With a single level the candidate set is empty and the top level is null.
-                    HelixLevel topLevel = helixModel.Levels.Where((HelixLevel level) => level != baseLevel).GetLevelBelow(max, 0.0003255208333333333);
+                    HelixLevel topLevel = helixModel.Levels.Where(level => level != baseLevel).GetLevelBelow(max);
                     helixWall.BaseLevel = baseLevel;
                     helixWall.TopLevel = topLevel;
                 }
                 foreach (HelixCurtainWall helixCurtainWall in helixModel.CurtainWalls)
                 {
-                    if (helixCurtainWall.Profile == null || !helixCurtainWall.Profile.Any<Vector3>())
+                    if (helixCurtainWall.Profile == null || !helixCurtainWall.Profile.Any())
                     {
                         continue;
                     }
-                    double min = helixCurtainWall.Profile.Min((Vector3 vertex) => vertex.Z);
-                    double max = helixCurtainWall.Profile.Max((Vector3 vertex) => vertex.Z);
-                    HelixLevel baseLevel = helixModel.Levels.GetLevelBelow(min, 0.0003255208333333333);
-                    HelixLevel topLevel = helixModel.Levels.Where((HelixLevel level) => level != baseLevel).GetLevelBelow(max, 0.0003255208333333333);
+                    double min = helixCurtainWall.Profile.Min(vertex => vertex.Z);
+                    double max = helixCurtainWall.Profile.Max(vertex => vertex.Z);
+                    HelixLevel baseLevel = helixModel.Levels.GetLevelBelow(min);
+                    HelixLevel topLevel = helixModel.Levels.Where(level => level != baseLevel).GetLevelBelow(max);
                     helixCurtainWall.BaseLevel = baseLevel;
                     helixCurtainWall.TopLevel = topLevel;
                 }
                 foreach (HelixRoof helixRoof in helixModel.Roofs)
                 {
-                    if (helixRoof.RoofProfile == null || !helixRoof.RoofProfile.Any<Vector3>())
+                    if (helixRoof.RoofProfile == null || !helixRoof.RoofProfile.Any())
                     {
                         continue;
                     }
-                    double min = helixRoof.RoofProfile.Min((Vector3 vertex) => vertex.Z);
-                    double max = helixRoof.RoofProfile.Max((Vector3 vertex) => vertex.Z);
-                    HelixLevel baseLevel = helixModel.Levels.GetLevelBelow(min, 0.0003255208333333333);
+                    double min = helixRoof.RoofProfile.Min(vertex => vertex.Z);
+                    double max = helixRoof.RoofProfile.Max(vertex => vertex.Z);
+                    HelixLevel baseLevel = helixModel.Levels.GetLevelBelow(min);
                     helixRoof.BaseLevel = baseLevel;
                 }
                 foreach (HelixCeiling helixCeiling in helixModel.Ceilings)
                 {
-                    if (helixCeiling.CeilingProfile == null || !helixCeiling.CeilingProfile.Any<Vector3>())
+                    if (helixCeiling.CeilingProfile == null || !helixCeiling.CeilingProfile.Any())
                     {
                         continue;
                     }
-                    double min = helixCeiling.CeilingProfile.Min((Vector3 vertex) => vertex.Z);
-                    double max = helixCeiling.CeilingProfile.Max((Vector3 vertex) => vertex.Z);
-                    HelixLevel baseLevel = helixModel.Levels.GetLevelBelow(min, 0.0003255208333333333);
+                    double min = helixCeiling.CeilingProfile.Min(vertex => vertex.Z);
+                    double max = helixCeiling.CeilingProfile.Max(vertex => vertex.Z);
+                    HelixLevel baseLevel = helixModel.Levels.GetLevelBelow(min);
                     helixCeiling.BaseLevel = baseLevel;
                 }
                 foreach (HelixFloor helixFloor in helixModel.Floors)
                 {
-                    if (helixFloor.FloorProfile == null || !helixFloor.FloorProfile.Any<Vector3>())
+                    if (helixFloor.FloorProfile == null || !helixFloor.FloorProfile.Any())
                     {
                         continue;
                     }
-                    double min = helixFloor.FloorProfile.Min((Vector3 vertex) => vertex.Z);
-                    double max = helixFloor.FloorProfile.Max((Vector3 vertex) => vertex.Z);
-                    HelixLevel baseLevel = helixModel.Levels.GetLevelBelow(min, 0.0003255208333333333);
+                    double min = helixFloor.FloorProfile.Min(vertex => vertex.Z);
+                    double max = helixFloor.FloorProfile.Max(vertex => vertex.Z);
+                    HelixLevel baseLevel = helixModel.Levels.GetLevelBelow(min);
                     helixFloor.BaseLevel = baseLevel;
                 }
                 // A door whose location cannot be read keeps no level, and the loop goes on to the
@@ -182,7 +182,7 @@ namespace RalveZo.Helix.Revit
                 {
                     try
                     {
-                        HelixLevel level = helixModel.Levels.GetLevelBelow(helixDoor.GetLocation().Z, 0.0003255208333333333);
+                        HelixLevel level = helixModel.Levels.GetLevelBelow(helixDoor.GetLocation().Z);
                         helixDoor.Level = level;
                     }
                     catch
@@ -193,7 +193,7 @@ namespace RalveZo.Helix.Revit
                 {
                     try
                     {
-                        HelixLevel level = helixModel.Levels.GetLevelBelow(helixWindow.GetLocation().Z, 0.0003255208333333333);
+                        HelixLevel level = helixModel.Levels.GetLevelBelow(helixWindow.GetLocation().Z);
                         helixWindow.Level = level;
                     }
                     catch
@@ -204,7 +204,7 @@ namespace RalveZo.Helix.Revit
                 {
                     try
                     {
-                        HelixLevel level = helixModel.Levels.GetLevelBelow(helixPipe.StartPoint.Z, 0.0003255208333333333);
+                        HelixLevel level = helixModel.Levels.GetLevelBelow(helixPipe.StartPoint.Z);
                         helixPipe.Level = level;
                     }
                     catch
@@ -215,7 +215,7 @@ namespace RalveZo.Helix.Revit
                 {
                     try
                     {
-                        HelixLevel level = helixModel.Levels.GetLevelBelow(helixGenericElement.GetLocation().Z, 0.0003255208333333333);
+                        HelixLevel level = helixModel.Levels.GetLevelBelow(helixGenericElement.GetLocation().Z);
                         helixGenericElement.Level = level;
                     }
                     catch
@@ -237,7 +237,7 @@ namespace RalveZo.Helix.Revit
             // lies below, it falls back to the nearest level of all. Example: with levels 0, 10
             // and 20, elevation 15 gives 10 and elevation -5 gives 0. Ties keep list order, and an
             // empty sequence returns null.
-            return ((!source.Any<HelixLevel>()) ? levels : source).OrderBy((HelixLevel l) => Math.Abs(l.Elevation - elevation)).FirstOrDefault<HelixLevel>();
+            return ((!source.Any()) ? levels : source).OrderBy(l => Math.Abs(l.Elevation - elevation)).FirstOrDefault();
         }
 
         private static void AssignTypes(this HelixModel helixModel, Document doc, List<MappableSketchupEntity> mapping)
@@ -251,15 +251,15 @@ namespace RalveZo.Helix.Revit
                                                      where x.Kind == WallKind.Curtain
                                                      select x;
             IEnumerable<RoofType> roofTypes = from x in new FilteredElementCollector(doc).OfClass(typeof(RoofType)).Cast<RoofType>()
-                                              where ((HostObjAttributes)x).GetCompoundStructure() != null
+                                              where x.GetCompoundStructure() != null
                                               select x;
             IEnumerable<CeilingType> ceilingTypes = new FilteredElementCollector(doc).OfClass(typeof(CeilingType)).Cast<CeilingType>();
             IEnumerable<FloorType> floorTypes = new FilteredElementCollector(doc).OfClass(typeof(FloorType)).Cast<FloorType>();
             IEnumerable<Family> doorFamilies = from e in new FilteredElementCollector(doc).OfClass(typeof(Family)).Cast<Family>()
-                                               where e.FamilyCategory != null && e.FamilyCategoryId.IntegerValue == -2000023
+                                               where e.FamilyCategory != null && e.FamilyCategoryId.IntegerValue == (int)BuiltInCategory.OST_Doors
                                                select e;
             IEnumerable<Family> windowFamilies = from e in new FilteredElementCollector(doc).OfClass(typeof(Family)).Cast<Family>()
-                                                 where e.FamilyCategory != null && e.FamilyCategoryId.IntegerValue == -2000014
+                                                 where e.FamilyCategory != null && e.FamilyCategoryId.IntegerValue == (int)BuiltInCategory.OST_Windows
                                                  select e;
             WallType helixWallType = null;
             WallType curtainWallType = null;
@@ -301,7 +301,7 @@ namespace RalveZo.Helix.Revit
             // local, so the caller's list is not changed.
             foreach (HelixWall helixWall in helixModel.Walls)
             {
-                MappableSketchupEntity mappingEntity = mapping.FirstOrDefault((MappableSketchupEntity m) => m.PersistentId.ToString() == helixWall.MappedToPersistentId);
+                MappableSketchupEntity mappingEntity = mapping.FirstOrDefault(m => m.PersistentId.ToString() == helixWall.MappedToPersistentId);
                 if (mappingEntity == null)
                 {
                     helixWall.RevitWallType = helixWallType;
@@ -310,7 +310,7 @@ namespace RalveZo.Helix.Revit
                 {
                     // Only Basic wall types qualify. A mapping that points at a curtain type, or
                     // at an id not in the document, falls back to the starter wall type.
-                    WallType wallType = wallTypes.FirstOrDefault((WallType x) => ((Autodesk.Revit.DB.Element)x).Id.IntegerValue == mappingEntity.MappedTo.ElementId);
+                    WallType wallType = wallTypes.FirstOrDefault(x => x.Id.IntegerValue == mappingEntity.MappedTo.ElementId);
                     if (wallType == null)
                     {
                         helixWall.RevitWallType = helixWallType;
@@ -323,7 +323,7 @@ namespace RalveZo.Helix.Revit
             }
             foreach (HelixCurtainWall helixCurtainWall in helixModel.CurtainWalls)
             {
-                MappableSketchupEntity mappingEntity = mapping.FirstOrDefault((MappableSketchupEntity m) => m.PersistentId.ToString() == helixCurtainWall.MappedToPersistentId);
+                MappableSketchupEntity mappingEntity = mapping.FirstOrDefault(m => m.PersistentId.ToString() == helixCurtainWall.MappedToPersistentId);
                 if (mappingEntity == null)
                 {
                     helixCurtainWall.RevitWallType = curtainWallType;
@@ -332,7 +332,7 @@ namespace RalveZo.Helix.Revit
                 {
                     // Only Curtain wall types qualify; any other id falls back to the starter
                     // curtain type.
-                    WallType wallType = curtainWallTypes.FirstOrDefault((WallType x) => ((Autodesk.Revit.DB.Element)x).Id.IntegerValue == mappingEntity.MappedTo.ElementId);
+                    WallType wallType = curtainWallTypes.FirstOrDefault(x => x.Id.IntegerValue == mappingEntity.MappedTo.ElementId);
                     if (wallType == null)
                     {
                         helixCurtainWall.RevitWallType = curtainWallType;
@@ -345,14 +345,14 @@ namespace RalveZo.Helix.Revit
             }
             foreach (HelixRoof helixRoof in helixModel.Roofs)
             {
-                MappableSketchupEntity mappingEntity = mapping.FirstOrDefault((MappableSketchupEntity m) => m.PersistentId.ToString() == helixRoof.MappedToPersistentId);
+                MappableSketchupEntity mappingEntity = mapping.FirstOrDefault(m => m.PersistentId.ToString() == helixRoof.MappedToPersistentId);
                 if (mappingEntity == null)
                 {
                     helixRoof.RevitRoofType = helixRoofType;
                 }
                 else
                 {
-                    RoofType roofType = roofTypes.FirstOrDefault((RoofType x) => ((Autodesk.Revit.DB.Element)x).Id.IntegerValue == mappingEntity.MappedTo.ElementId);
+                    RoofType roofType = roofTypes.FirstOrDefault(x => x.Id.IntegerValue == mappingEntity.MappedTo.ElementId);
                     if (roofType == null)
                     {
                         helixRoof.RevitRoofType = helixRoofType;
@@ -365,14 +365,14 @@ namespace RalveZo.Helix.Revit
             }
             foreach (HelixCeiling helixCeiling in helixModel.Ceilings)
             {
-                MappableSketchupEntity mappingEntity = mapping.FirstOrDefault((MappableSketchupEntity m) => m.PersistentId.ToString() == helixCeiling.MappedToPersistentId);
+                MappableSketchupEntity mappingEntity = mapping.FirstOrDefault(m => m.PersistentId.ToString() == helixCeiling.MappedToPersistentId);
                 if (mappingEntity == null)
                 {
                     helixCeiling.RevitCeilingType = helixCeilingType;
                 }
                 else
                 {
-                    CeilingType ceilingType = ceilingTypes.FirstOrDefault((CeilingType x) => ((Autodesk.Revit.DB.Element)x).Id.IntegerValue == mappingEntity.MappedTo.ElementId);
+                    CeilingType ceilingType = ceilingTypes.FirstOrDefault(x => x.Id.IntegerValue == mappingEntity.MappedTo.ElementId);
                     if (ceilingType == null)
                     {
                         helixCeiling.RevitCeilingType = helixCeilingType;
@@ -385,14 +385,14 @@ namespace RalveZo.Helix.Revit
             }
             foreach (HelixFloor helixFloor in helixModel.Floors)
             {
-                MappableSketchupEntity mappingEntity = mapping.FirstOrDefault((MappableSketchupEntity m) => m.PersistentId.ToString() == helixFloor.MappedToPersistentId);
+                MappableSketchupEntity mappingEntity = mapping.FirstOrDefault(m => m.PersistentId.ToString() == helixFloor.MappedToPersistentId);
                 if (mappingEntity == null)
                 {
                     helixFloor.RevitFloorType = helixFloorType;
                 }
                 else
                 {
-                    FloorType floorType = floorTypes.FirstOrDefault((FloorType x) => ((Autodesk.Revit.DB.Element)x).Id.IntegerValue == mappingEntity.MappedTo.ElementId);
+                    FloorType floorType = floorTypes.FirstOrDefault(x => x.Id.IntegerValue == mappingEntity.MappedTo.ElementId);
                     if (floorType == null)
                     {
                         helixFloor.RevitFloorType = helixFloorType;
@@ -405,7 +405,7 @@ namespace RalveZo.Helix.Revit
             }
             foreach (HelixDoor helixDoor in helixModel.Doors)
             {
-                MappableSketchupEntity mappingEntity = mapping.FirstOrDefault((MappableSketchupEntity m) => m.PersistentId.ToString() == helixDoor.MappedToPersistentId);
+                MappableSketchupEntity mappingEntity = mapping.FirstOrDefault(m => m.PersistentId.ToString() == helixDoor.MappedToPersistentId);
                 // An id equal to InvalidElementId counts as unmapped. Otherwise the only check is
                 // that the element is a FamilySymbol; its category is not compared with the door
                 // families.
@@ -427,7 +427,7 @@ namespace RalveZo.Helix.Revit
             }
             foreach (HelixWindow helixWindow in helixModel.Windows)
             {
-                MappableSketchupEntity mappingEntity = mapping.FirstOrDefault((MappableSketchupEntity m) => m.PersistentId.ToString() == helixWindow.MappedToPersistentId);
+                MappableSketchupEntity mappingEntity = mapping.FirstOrDefault(m => m.PersistentId.ToString() == helixWindow.MappedToPersistentId);
                 // As for doors, the mapped element only has to be a FamilySymbol.
                 if (mappingEntity == null || mappingEntity.MappedTo.ElementId == ElementId.InvalidElementId.IntegerValue)
                 {
@@ -447,7 +447,7 @@ namespace RalveZo.Helix.Revit
             }
             foreach (HelixPipe helixPipe in helixModel.Pipes)
             {
-                MappableSketchupEntity mappingEntity = mapping.FirstOrDefault((MappableSketchupEntity m) => m.PersistentId.ToString() == helixPipe.MappedToPersistentId);
+                MappableSketchupEntity mappingEntity = mapping.FirstOrDefault(m => m.PersistentId.ToString() == helixPipe.MappedToPersistentId);
                 PipeType pipeType = null;
                 if (mappingEntity != null)
                 {
@@ -470,12 +470,12 @@ namespace RalveZo.Helix.Revit
             }
             foreach (HelixGenericElement genericElement in helixModel.GenericElements)
             {
-                MappableSketchupEntity mappingEntity = mapping.FirstOrDefault((MappableSketchupEntity m) => m.PersistentId.ToString() == genericElement.MappedToPersistentId);
+                MappableSketchupEntity mappingEntity = mapping.FirstOrDefault(m => m.PersistentId.ToString() == genericElement.MappedToPersistentId);
                 if (mappingEntity == null || mappingEntity.MappedTo.ElementId == ElementId.InvalidElementId.IntegerValue)
                 {
                     // Unmapped elements get this fixed category id. Otherwise the mapping's
                     // ElementId is used directly as the category id.
-                    genericElement.RevitBuiltInCategoryId = -2000151;
+                    genericElement.RevitBuiltInCategoryId = (int)BuiltInCategory.OST_GenericModel;
                 }
                 else
                 {
@@ -592,24 +592,24 @@ namespace RalveZo.Helix.Revit
             // This dictionary will hold families already found in the Revit doc,
             // with the tracked ExtensbileStorage string as the key
             Dictionary<string, Autodesk.Revit.DB.Element> trackedFamilies = GetTrackedFamiliesByRevitDocument(doc, genericElements.FirstOrDefault().ProjectId);
-            var genericElementGrouping = genericElements.GroupBy((HelixGenericElement element) => element.Name);
+            var genericElementGrouping = genericElements.GroupBy(element => element.Name);
             foreach (IGrouping<string, HelixGenericElement> grouping in genericElementGrouping)
             {
-                IEnumerable<HelixGenericElement> componentElements = grouping.ToList<HelixGenericElement>();
+                IEnumerable<HelixGenericElement> componentElements = grouping.ToList();
                 // The mapping is looked up from the group's first element only. A group with no
                 // mapping is skipped, and its elements keep whatever family symbol they had.
-                MappableSketchupEntity mappingEntity = mapping.FirstOrDefault((MappableSketchupEntity m) => m.PersistentId.ToString() == componentElements.First<HelixGenericElement>().MappedToPersistentId);
+                MappableSketchupEntity mappingEntity = mapping.FirstOrDefault(m => m.PersistentId.ToString() == componentElements.First().MappedToPersistentId);
                 if (mappingEntity == null)
                 {
                     continue;
                 }
                 // Elements with the same name are split again by transform, so each distinct
                 // transform gets its own family.
-                var transformGrouping = componentElements.GroupBy(((HelixGenericElement e) => HelixUtilities.GetTransformationString(e.Transform, -1)));
+                var transformGrouping = componentElements.GroupBy(e => HelixUtilities.GetTransformationString(e.Transform, -1));
                 foreach (IGrouping<string, HelixGenericElement> group in transformGrouping)
                 {
-                    IEnumerable<HelixGenericElement> elements = group.ToList<HelixGenericElement>();
-                    HelixGenericElement element = elements.First<HelixGenericElement>();
+                    IEnumerable<HelixGenericElement> elements = group.ToList();
+                    HelixGenericElement element = elements.First();
                     string transformString = HelixUtilities.GetTransformationString(element.Transform, 2);
                     try
                     {
@@ -659,10 +659,10 @@ namespace RalveZo.Helix.Revit
         {
             // Families are reached through their symbols, so a family with no types is never
             // found. Only families tracked in Helix storage with the same project id are kept.
-            List<Autodesk.Revit.DB.Element> revitElements = (from f in new FilteredElementCollector(doc).OfClass(typeof(FamilySymbol)).ToElements().Cast<FamilySymbol>().Select((FamilySymbol s) => s.Family).Distinct()
-                                                             where HelixExtensibleStorage.IsTrackedByHelix(f)
-                                                             where HelixExtensibleStorage.GetSketchupProjectIdSchemaField(f) == projectId
-                                                             select f).Cast<Autodesk.Revit.DB.Element>().ToList<Autodesk.Revit.DB.Element>();
+            List<Autodesk.Revit.DB.Element> revitElements = (from f in new FilteredElementCollector(doc).OfClass(typeof(FamilySymbol)).ToElements().Cast<FamilySymbol>().Select(s => s.Family).Distinct()
+                                                             where f.IsTrackedByHelix()
+                                                             where f.GetSketchupProjectIdSchemaField() == projectId
+                                                             select f).Cast<Autodesk.Revit.DB.Element>().ToList();
             return HelixUtilities.LookupByTrackedElements(revitElements);
         }
 
@@ -687,9 +687,9 @@ namespace RalveZo.Helix.Revit
                     return true;
                 default:
                     {
-                        List<Vector3d> FaceVectors = faceElement.OuterLoop.Select((v) => v.ToVector3d()).ToList();
-                        Plane3d p = new Plane3d(FaceVectors[0], FaceVectors[1], FaceVectors[2]);
-                        return FaceVectors.All((v) => Autodesk.Revit.DB.MathComparisonUtils.IsAlmostZero(p.DistanceTo(v)));
+                        List<Vector3d> faceVectors = faceElement.OuterLoop.Select(v => v.ToVector3d()).ToList();
+                        Plane3d p = new Plane3d(faceVectors[0], faceVectors[1], faceVectors[2]);
+                        return faceVectors.All(v => Autodesk.Revit.DB.MathComparisonUtils.IsAlmostZero(p.DistanceTo(v)));
                     }
             }
         }
@@ -731,24 +731,24 @@ namespace RalveZo.Helix.Revit
             List<Vector3d> edgeDirections = CalculateAllEdgeDirections(faceElement);
             List<Vector3> filteredVertices = new List<Vector3>();
             int index = 0;
-            int num = index + 1;
+            int next = index + 1;
             while (true)
             {
-                if (num == edgeDirections.Count)
+                if (next == edgeDirections.Count)
                 {
-                    num = 0;
+                    next = 0;
                 }
-                if (!ParallelTo(edgeDirections[index], edgeDirections[num]))
+                if (!ParallelTo(edgeDirections[index], edgeDirections[next]))
                 {
-                    // Edge num starts at the corner where the direction changes.
-                    filteredVertices.Add(faceElement.OuterLoop[num]);
-                    index = num;
+                    // Edge next starts at the corner where the direction changes.
+                    filteredVertices.Add(faceElement.OuterLoop[next]);
+                    index = next;
                 }
-                if (num == 0)
+                if (next == 0)
                 {
                     break;
                 }
-                num++;
+                next++;
             }
             faceElement.OuterLoop = filteredVertices;
             return faceElement;
