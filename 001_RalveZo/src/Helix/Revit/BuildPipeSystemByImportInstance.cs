@@ -26,7 +26,7 @@ namespace RalveZo.Helix.Revit
         public static (IList<Element> helixElements, IList<HelixElementStatus> helixElementStatuses) Execute(Document doc, UIDocument? uidoc, ImportInstance? selectedImportInstance,
             MappableDWGLayer mappableLayer, IList<Line>? linesFromLayer, Action<double, string>? updateProgressBar)
         {
-            Analytics.TriggerEvent(HelixApp.Instance, "Build Pipe System (DWG) Events", $"Build System - Started", true);
+            Analytics.TriggerEvent(HelixApp.Instance, "Build Pipe System (DWG) Events", "Build System - Started", true);
             IList<Element> helixElements = new List<Element>();
             IList<HelixElementStatus> helixElementStatuses = new List<HelixElementStatus>();
 
@@ -193,11 +193,11 @@ namespace RalveZo.Helix.Revit
                 }
                 // The count reported is model.HelixElements, not the number of pipes that
                 // converted successfully.
-                Analytics.TriggerEvent(HelixApp.Instance, "Build Pipe System (DWG) Events", $"Build System - Completed", true, "Pipe Systems", model.HelixElements.Count);
+                Analytics.TriggerEvent(HelixApp.Instance, "Build Pipe System (DWG) Events", "Build System - Completed", true, "Pipe Systems", model.HelixElements.Count);
             }
             catch
             {
-                Analytics.TriggerEvent(HelixApp.Instance, "Build Pipe System (DWG) Events", $"Build System - Issue Occurred", true, "Pipe Systems");
+                Analytics.TriggerEvent(HelixApp.Instance, "Build Pipe System (DWG) Events", "Build System - Issue Occurred", true, "Pipe Systems");
                 // The report shows that the layer's pipes were not all built.
                 helixElementStatuses.Add(new HelixElementStatus { Category = "Pipes", Status = HelixCreationStatus.Failed, Message = "Error with pipe." });
             }

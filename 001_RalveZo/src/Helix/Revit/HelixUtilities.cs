@@ -185,8 +185,8 @@ namespace RalveZo.Helix.Revit
             // counts 0, 6, …, 54. With up to 14 lines the interval is 1 and it fires for every
             // line.
             int progressInterval = Math.Max(1, (int)Math.Round(lines.Count / progressStep));
-            double progressPerforamce = 0;
-            updateProgressBar(progressPerforamce, $"(2/7) Joining collinear lines...");
+            double progressPerformance = 0;
+            updateProgressBar(progressPerformance, "(2/7) Joining collinear lines...");
 
             // 0.5 / 16 = 0.03125 feet, i.e. 3/8 inch in Revit's internal length unit.
             var shortCurveTolerance = 0.5 / 16;
@@ -226,7 +226,7 @@ namespace RalveZo.Helix.Revit
 
                 if (counter % progressInterval == 0)
                 {
-                    updateProgressBar(progressPerforamce += progressStep, $"(2/7) Joining collinear lines...");
+                    updateProgressBar(progressPerformance += progressStep, "(2/7) Joining collinear lines...");
                 }
 
                 finalLines.Add(finalLine);
@@ -305,8 +305,8 @@ namespace RalveZo.Helix.Revit
         {
             double progressStep = 10;
             int progressInterval = Math.Max(1, (int)Math.Round(centerLines.Count / progressStep));
-            double progressPerforamce = 0;
-            progressBarUpdate(progressPerforamce, $"(5/7) Trimming nearby intersecting lines...");
+            double progressPerformance = 0;
+            progressBarUpdate(progressPerformance, "(5/7) Trimming nearby intersecting lines...");
 
             int counter = 0;
             IList<Models.DWG.DWGLine> finalLines = new List<Models.DWG.DWGLine>();
@@ -378,7 +378,7 @@ namespace RalveZo.Helix.Revit
 
                 if (counter % progressInterval == 0)
                 {
-                    progressBarUpdate(progressPerforamce += progressStep, $"(5/7) Trimming nearby intersecting lines...");
+                    progressBarUpdate(progressPerformance += progressStep, "(5/7) Trimming nearby intersecting lines...");
                 }
                 counter++;
             }
@@ -394,8 +394,8 @@ namespace RalveZo.Helix.Revit
         {
             double progressStep = 10;
             int progressInterval = Math.Max(1, (int)Math.Round(centerLines.Count / progressStep));
-            double progressPerforamce = 0;
-            progressBarUpdate(progressPerforamce, $"(6/7) Extending nearby lines...");
+            double progressPerformance = 0;
+            progressBarUpdate(progressPerformance, "(6/7) Extending nearby lines...");
 
             int counter = 0;
             IList<Models.DWG.DWGLine> finalLines = new List<Models.DWG.DWGLine>();
@@ -459,7 +459,7 @@ namespace RalveZo.Helix.Revit
 
                 if (counter % progressInterval == 0)
                 {
-                    progressBarUpdate(progressPerforamce += progressStep, $"(6/7) Extending nearby lines...");
+                    progressBarUpdate(progressPerformance += progressStep, "(6/7) Extending nearby lines...");
                 }
                 counter++;
             }
@@ -480,8 +480,7 @@ namespace RalveZo.Helix.Revit
             var lB = otherLine.GetEndPoint(1);
             var dB = GetShorterDistanceFromLineEndpointToPoint(l, lB);
 
-            var shortesDistanceToLine = dA < dB ? dA : dB;
-            return shortesDistanceToLine;
+            return dA < dB ? dA : dB;
         }
 
         public static double GetShorterDistanceFromLineEndpointToPoint(Line line, XYZ point)
@@ -592,9 +591,7 @@ namespace RalveZo.Helix.Revit
             var midY = (first.Y + second.Y) / 2;
             var midZ = (first.Z + second.Z) / 2;
 
-            XYZ mid = new XYZ(midX, midY, midZ);
-
-            return mid;
+            return new XYZ(midX, midY, midZ);
         }
 
         public static double FindDistance(XYZ first, XYZ second)
@@ -618,9 +615,7 @@ namespace RalveZo.Helix.Revit
 
             var dist = FindDistance(first, second);
 
-            XYZ middle = new XYZ(dX / dist, dY / dist, dZ / dist);
-
-            return middle;
+            return new XYZ(dX / dist, dY / dist, dZ / dist);
         }
 
         /// <summary>
@@ -652,8 +647,7 @@ namespace RalveZo.Helix.Revit
             //get the median
             var size = sortedPNumbers.Length;
             var mid = size / 2;
-            var median = (size % 2 != 0) ? (double)sortedPNumbers[mid] : ((double)sortedPNumbers[mid] + (double)sortedPNumbers[mid - 1]) / 2;
-            return median;
+            return (size % 2 != 0) ? sortedPNumbers[mid] : (sortedPNumbers[mid] + sortedPNumbers[mid - 1]) / 2;
         }
 
         public static double ConvertToRadians(double angle)
@@ -878,7 +872,7 @@ namespace RalveZo.Helix.Revit
                     Level = helixLevel,
                     RevitPipeType = allPipeTypes.FirstOrDefault(t => t.UniqueId == mappableDWGLayer.SelectedFamilyTypeUniqueId),
                     RevitPipeSystemId = defaultPipeSystem.Id,
-                    PipeSize = RalveZo.Revit.UnitUtil.FormatFractionalInches(mappableDWGLayer.SelectedWidth, 0.00390625)
+                    PipeSize = RalveZo.Revit.UnitUtil.FormatFractionalInches(mappableDWGLayer.SelectedWidth)
                 };
 
                 helixModel.Pipes.Add(pipeToAdd);
@@ -889,11 +883,9 @@ namespace RalveZo.Helix.Revit
 
         public static List<PipeType> GetPipingSystemsByDocument(Document doc)
         {
-            var availableTypes = new FilteredElementCollector(doc)
+            return new FilteredElementCollector(doc)
                             .OfClass(typeof(PipeType))
                             .Cast<PipeType>().ToList();
-
-            return availableTypes;
         }
 
         public static List<Family> GetFamiliesByCategory(Document doc, BuiltInCategory category)
@@ -1327,62 +1319,52 @@ namespace RalveZo.Helix.Revit
 
         public static MappableRevitFamily ToMappableFamily(this RoofType roofType)
         {
-            var mF = new MappableRevitFamily()
+            return new MappableRevitFamily()
             {
                 ElementId = roofType.Id.IntegerValue,
                 FamilyName = roofType.Name,
                 MappableCategory = "Roofs"
             };
-
-            return mF;
         }
 
         public static MappableRevitFamily ToMappableFamily(this CeilingType ceilingType)
         {
-            var mF = new MappableRevitFamily()
+            return new MappableRevitFamily()
             {
                 ElementId = ceilingType.Id.IntegerValue,
                 FamilyName = ceilingType.Name,
                 MappableCategory = "Ceilings"
             };
-
-            return mF;
         }
 
         public static MappableRevitFamily ToMappableFamily(this FloorType floorType)
         {
-            var mF = new MappableRevitFamily()
+            return new MappableRevitFamily()
             {
                 ElementId = floorType.Id.IntegerValue,
                 FamilyName = floorType.Name,
                 MappableCategory = "Floors"
             };
-
-            return mF;
         }
 
         public static MappableRevitFamily ToMappableFamily(this WallType wallType, bool isCurtainWall = false)
         {
-            var mF = new MappableRevitFamily()
+            return new MappableRevitFamily()
             {
                 ElementId = wallType.Id.IntegerValue,
                 FamilyName = wallType.Name,
                 MappableCategory = isCurtainWall ? "CurtainWalls" : "Walls"
             };
-
-            return mF;
         }
 
         public static MappableRevitFamily ToMappableFamily(this Autodesk.Revit.DB.Material material)
         {
-            var mF = new MappableRevitFamily()
+            return new MappableRevitFamily()
             {
                 ElementId = material.Id.IntegerValue,
                 FamilyName = material.Name,
                 MappableCategory = "Materials"
             };
-
-            return mF;
         }
 
         /// <summary>
@@ -1488,8 +1470,8 @@ namespace RalveZo.Helix.Revit
         public static Vector3 GetMeshBoundingBoxBottomCenter(IEnumerable<PolygonMesh> polygonMesh)
         {
             var allMeshVertices = polygonMesh.SelectMany(mesh => mesh.Vertices.Select(v => ToVector3d(v.Position)));
-            var boudingBox = GetPointArrayBoundingBox(allMeshVertices);
-            var minPoints = boudingBox.MinBox.Center;
+            var boundingBox = GetPointArrayBoundingBox(allMeshVertices);
+            var minPoints = boundingBox.MinBox.Center;
             var z = allMeshVertices.Select(p => p.z).Min();
             return new Vector3(minPoints.x, minPoints.y, z);
         }
@@ -1503,12 +1485,12 @@ namespace RalveZo.Helix.Revit
         public static void GetDoorWindowHeightWidth(Vector3d axis, IEnumerable<PolygonMesh> polygonMesh, out double height, out double width)
         {
             var allMeshVertices = polygonMesh.SelectMany(mesh => mesh.Vertices.Select(v => ToVector3d(v.Position)));
-            var boudingBox = GetPointArrayBoundingBox(allMeshVertices);
+            var boundingBox = GetPointArrayBoundingBox(allMeshVertices);
 
-            var axisX = new Vector3d(boudingBox.MinBox.AxisX.x, boudingBox.MinBox.AxisX.y, 0);
-            var axisY = new Vector3d(boudingBox.MinBox.AxisY.x, boudingBox.MinBox.AxisY.y, 0);
+            var axisX = new Vector3d(boundingBox.MinBox.AxisX.x, boundingBox.MinBox.AxisX.y, 0);
+            var axisY = new Vector3d(boundingBox.MinBox.AxisY.x, boundingBox.MinBox.AxisY.y, 0);
 
-            var extents = boudingBox.MinBox.Extent;
+            var extents = boundingBox.MinBox.Extent;
             // PlaneAngleD with index 2 measures the angle in the XY plane, in degrees. |90 −
             // angle| is 0 when the box axis is at right angles to axis.
             var maxAngle = Math.Abs(90 - MathUtil.PlaneAngleD(axis, axisX, 2));
@@ -1716,11 +1698,11 @@ namespace RalveZo.Helix.Revit
             double r31 = rotationMatrixRows[2][0], r32 = rotationMatrixRows[2][1], r33 = rotationMatrixRows[2][2];
 
             // Compute rotation about each axis
-            var a_z = Math.Atan2(r23, r33); // About X
-            var b_y = Math.Atan2(-r13, Math.Sqrt(Math.Pow(r11, 2) + Math.Pow(r12, 2))); // About Y
-            var c_x = Math.Atan2((Math.Sin(a_z) * r31) - (Math.Cos(a_z) * r21), (Math.Cos(a_z) * r22) - (Math.Sin(a_z) * r32));// About Z
+            var aboutX = Math.Atan2(r23, r33); // About X
+            var aboutY = Math.Atan2(-r13, Math.Sqrt(Math.Pow(r11, 2) + Math.Pow(r12, 2))); // About Y
+            var aboutZ = Math.Atan2((Math.Sin(aboutX) * r31) - (Math.Cos(aboutX) * r21), (Math.Cos(aboutX) * r22) - (Math.Sin(aboutX) * r32));// About Z
 
-            rotationMatrix = new double[] { a_z, b_y, c_x };
+            rotationMatrix = new double[] { aboutX, aboutY, aboutZ };
         }
 
         /// <summary>
@@ -1981,7 +1963,7 @@ namespace RalveZo.Helix.Revit
                 var catId = familyType.Category.Id.IntegerValue;
                 switch (catId)
                 {
-                    case (-2000011): //Walls
+                    case (int)BuiltInCategory.OST_Walls:
                         var baseLevelId = new FilteredElementCollector(doc).OfClass(typeof(Level)).FirstElementId();
                         if (baseLevelId != ElementId.InvalidElementId)
                         {
@@ -1998,7 +1980,7 @@ namespace RalveZo.Helix.Revit
                         }
 
                         break;
-                    case (-2008044): // Pipes
+                    case (int)BuiltInCategory.OST_PipeCurves:
                         var pipeLevelId = new FilteredElementCollector(doc).OfClass(typeof(Level)).FirstElementId();
                         var pipeLine = Line.CreateBound(XYZ.Zero, new XYZ(0,20,0));
                         var pipeSystemId = new FilteredElementCollector(doc).OfClass(typeof(PipingSystemType)).FirstElementId();
@@ -2265,9 +2247,7 @@ namespace RalveZo.Helix.Revit
                 .OrderBy(list => list.Sum(line => line.Length))
                 .Last();
             var anglesIndex = grouping.IndexOf(longestCurve);
-            var angleToRotate = anglesList[anglesIndex];
-
-            return angleToRotate;
+            return anglesList[anglesIndex];
         }
 
         /// <summary>
@@ -2289,9 +2269,7 @@ namespace RalveZo.Helix.Revit
         /// </summary>
         public static XYZ Direction(this Autodesk.Revit.DB.Curve c)
         {
-            var d = c.ComputeDerivatives(0, true).BasisX.Normalize();
-
-            return d;
+            return c.ComputeDerivatives(0, true).BasisX.Normalize();
         }
 
         /// <summary>
