@@ -23,9 +23,7 @@ namespace RalveZo.Helix.Revit.HelperClasses
             {
                 var json = ReadFile(this.filePath);
 
-                var mapping = JsonConvert.DeserializeObject<DWGMapping>(json);
-
-                return mapping;
+                return JsonConvert.DeserializeObject<DWGMapping>(json);
             }
             catch
             {
@@ -55,11 +53,9 @@ namespace RalveZo.Helix.Revit.HelperClasses
         private string ReadFile(string filepath)
         {
             //Open the file for reading
-            using (StreamReader stream_reader = new StreamReader(filepath))
+            using (StreamReader streamReader = new StreamReader(filepath))
             {
-                string all_settings = stream_reader.ReadToEnd();
-
-                return all_settings;
+                return streamReader.ReadToEnd();
             }
         }
     }

@@ -122,10 +122,10 @@ namespace RalveZo.Helix.Revit.HelperClasses
                     trans.Start("Create Helix Wall Family"); // Start the transaction
                     // The base type is copied under the new name. If the name is already used this
                     // throws, and the catch handles it.
-                    WallType ht = toDuplicate.Duplicate(HELIXFAMILYNAME_WALL) as WallType; // Duplicate the wall type
+                    WallType helixType = toDuplicate.Duplicate(HELIXFAMILYNAME_WALL) as WallType; // Duplicate the wall type
                     
                     // Set the thickness to 6 inches on the base layer of the wall type
-                    CompoundStructure cs = ht.GetCompoundStructure();
+                    CompoundStructure cs = helixType.GetCompoundStructure();
                     // A type without a compound structure keeps the thickness it had when
                     // duplicated.
                     if (cs != null)
@@ -144,11 +144,11 @@ namespace RalveZo.Helix.Revit.HelperClasses
                         // SetLayers only edits cs. The type changes only when SetCompoundStructure
                         // writes cs back.
                         cs.SetLayers(csla);
-                        ht.SetCompoundStructure(cs);
+                        helixType.SetCompoundStructure(cs);
                     }
                     trans.Commit(); // Commit the transaction
                     Analytics.TriggerEvent(HelixApp.Instance, "Load Model Events", "Create Helix Starter Wall Family - Completed");
-                    return ht; // Return the created wall type
+                    return helixType; // Return the created wall type
                 }
                 catch
                 {
@@ -196,10 +196,10 @@ namespace RalveZo.Helix.Revit.HelperClasses
                 try
                 {
                     trans.Start("Create Helix Roof Family"); // Start the transaction
-                    RoofType ht = toDuplicate.Duplicate(HELIXFAMILYNAME_ROOF) as RoofType; // Duplicate the roof type
+                    RoofType helixType = toDuplicate.Duplicate(HELIXFAMILYNAME_ROOF) as RoofType; // Duplicate the roof type
 
                     // Set the thickness to 6 inches on the base layer of the roof type
-                    CompoundStructure cs = ht.GetCompoundStructure();
+                    CompoundStructure cs = helixType.GetCompoundStructure();
                     if (cs != null)
                     {
                         var csl = new CompoundStructureLayer()
@@ -212,12 +212,12 @@ namespace RalveZo.Helix.Revit.HelperClasses
                         csla.Add(csl);
 
                         cs.SetLayers(csla);
-                        ht.SetCompoundStructure(cs);
+                        helixType.SetCompoundStructure(cs);
                     }
 
                     trans.Commit(); // Commit the transaction
                     Analytics.TriggerEvent(HelixApp.Instance, "Load Model Events", "Create Helix Starter Roof Family - Completed");
-                    return ht; // Return the created roof type
+                    return helixType; // Return the created roof type
                 }
                 catch
                 {
@@ -260,10 +260,10 @@ namespace RalveZo.Helix.Revit.HelperClasses
                 try
                 {
                     trans.Start("Create Helix Ceiling Family"); // Start the transaction
-                    CeilingType ht = toDuplicate.Duplicate(HELIXFAMILYNAME_CEILING) as CeilingType; // Duplicate the ceiling type
+                    CeilingType helixType = toDuplicate.Duplicate(HELIXFAMILYNAME_CEILING) as CeilingType; // Duplicate the ceiling type
                     
                     // Set the thickness to 6 inches on the base layer of the ceiling type
-                    CompoundStructure cs = ht.GetCompoundStructure();
+                    CompoundStructure cs = helixType.GetCompoundStructure();
                     if (cs != null)
                     {
                         var csl = new CompoundStructureLayer()
@@ -276,12 +276,12 @@ namespace RalveZo.Helix.Revit.HelperClasses
                         csla.Add(csl);
 
                         cs.SetLayers(csla);
-                        ht.SetCompoundStructure(cs);
+                        helixType.SetCompoundStructure(cs);
                     }
 
                     trans.Commit(); // Commit the transaction
                     Analytics.TriggerEvent(HelixApp.Instance, "Load Model Events", "Create Helix Starter Ceiling Family - Completed");
-                    return ht; // Return the created ceiling type
+                    return helixType; // Return the created ceiling type
                 }
                 catch
                 {
@@ -323,10 +323,10 @@ namespace RalveZo.Helix.Revit.HelperClasses
                 try
                 {
                     trans.Start("Create Helix Floor Family"); // Start the transaction
-                    FloorType ht = toDuplicate.Duplicate(HELIXFAMILYNAME_FLOOR) as FloorType; // Duplicate the floor type
+                    FloorType helixType = toDuplicate.Duplicate(HELIXFAMILYNAME_FLOOR) as FloorType; // Duplicate the floor type
                     
                     // Set the thickness to 6 inches on the base layer of the floor type
-                    CompoundStructure cs = ht.GetCompoundStructure();
+                    CompoundStructure cs = helixType.GetCompoundStructure();
                     if (cs != null)
                     {
                         var csl = new CompoundStructureLayer()
@@ -339,11 +339,11 @@ namespace RalveZo.Helix.Revit.HelperClasses
                         csla.Add(csl);
 
                         cs.SetLayers(csla);
-                        ht.SetCompoundStructure(cs);
+                        helixType.SetCompoundStructure(cs);
                     }
                     trans.Commit(); // Commit the transaction
                     Analytics.TriggerEvent(HelixApp.Instance, "Load Model Events", "Create Helix Starter Floor Family - Completed");
-                    return ht; // Return the created floor type
+                    return helixType; // Return the created floor type
                 }
                 catch
                 {
@@ -389,10 +389,10 @@ namespace RalveZo.Helix.Revit.HelperClasses
                 try
                 {
                     trans.Start("Create Helix Curtain Wall Family"); // Start the transaction
-                    WallType ht = toDuplicate.Duplicate(HELIXFAMILYNAME_CURTAINWALL) as WallType; // Duplicate the curtain wall type
+                    WallType helixType = toDuplicate.Duplicate(HELIXFAMILYNAME_CURTAINWALL) as WallType; // Duplicate the curtain wall type
                     trans.Commit(); // Commit the transaction
                     Analytics.TriggerEvent(HelixApp.Instance, "Load Model Events", "Create Helix Starter Curtain Wall Family - Completed");
-                    return ht; // Return the created curtain wall type
+                    return helixType; // Return the created curtain wall type
                 }
                 catch
                 {
@@ -424,7 +424,7 @@ namespace RalveZo.Helix.Revit.HelperClasses
                 trans.Start("Load Helix Door Family");    // Start the transaction
 
                 // Success is judged below by the out symbol alone.
-                bool success = doc.LoadFamilySymbol(HELIXFAMILY_FILEPATH_DOOR, HELIXFAMILYNAME_DOOR, out createdDoor);
+                doc.LoadFamilySymbol(HELIXFAMILY_FILEPATH_DOOR, HELIXFAMILYNAME_DOOR, out createdDoor);
                 trans.Commit(); // Commit the transaction
             }
 
@@ -456,7 +456,7 @@ namespace RalveZo.Helix.Revit.HelperClasses
                 trans.Start("Load Helix Window Family");    // Start the transaction
 
                 // Success is judged below by the out symbol alone, as for the door.
-                bool success = doc.LoadFamilySymbol(HELIXFAMILY_FILEPATH_WINDOW, HELIXFAMILYNAME_WINDOW, out createdWindow);
+                doc.LoadFamilySymbol(HELIXFAMILY_FILEPATH_WINDOW, HELIXFAMILYNAME_WINDOW, out createdWindow);
                 trans.Commit(); // Commit the transaction
             }
 

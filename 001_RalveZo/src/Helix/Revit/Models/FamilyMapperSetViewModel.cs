@@ -132,7 +132,7 @@ namespace RalveZo.Helix.Revit.Models
         /// <summary>
         /// The input argument is ignored; every new row starts at 0.5 ft (6 in).
         /// </summary>
-        public void AddFamilyMapper(MapperEvaluator MapperEvaluator, string input = null)
+        public void AddFamilyMapper(MapperEvaluator evaluator, string input = null)
         {
 
             // With no selectable family types this is null, and SaveFamilyMapperSet saves that row
@@ -142,7 +142,7 @@ namespace RalveZo.Helix.Revit.Models
             var filterViewModel = new FamilyMapperViewModel(this)
             {
                 SelectedFamilyType = firstFamilyType,
-                CurrentFilterEval = MapperEvaluator,
+                CurrentFilterEval = evaluator,
                 CurrentUserInput = 1.0/2.0
             };
 

@@ -31,12 +31,12 @@ namespace RalveZo.Helix.Revit.Models
                 var additionsNeeded = 0;
                 foreach (var q in OuterLoop)
                 {
-                    var Qz = Math.Abs(q.Z);
-                    var Vz = Math.Abs(v.Z);
+                    var qz = Math.Abs(q.Z);
+                    var vz = Math.Abs(v.Z);
                     // Each vertex must share its |Z| within 0.1 in with exactly two vertices,
                     // itself included, so the quad has two bottom and two top corners. Z values 0,
                     // 0, 120, 120 pass; 0, 0, 0, 120 fail.
-                    if (Math.Abs(Qz - Vz) < .1)
+                    if (Math.Abs(qz - vz) < .1)
                         additionsNeeded++;
                 }
                 if (additionsNeeded != 2)
@@ -172,13 +172,12 @@ namespace RalveZo.Helix.Revit.Models
             // Height and base offset are in feet, and the offset is measured from Z = 0.
             var (minZ, maxZ) = GetMinZMaxZ();
             var (startPointVector, endPointVector) = GetStartPointEndPoint();
-            var location = new PathWall
+            return new PathWall
             {
                 WallPath = LinearPathByStartPointEndPoint(startPointVector, endPointVector),
                 Height = (maxZ - minZ),
                 BaseOffset = minZ
             };
-            return location;
         }
 
         public (BIM.Vector3, BIM.Vector3) GetStartPointEndPoint()
@@ -217,12 +216,11 @@ namespace RalveZo.Helix.Revit.Models
 
         public BIM.LinearPath LinearPathByStartPointEndPoint(BIM.Vector3 startPoint, BIM.Vector3 endPoint)
         {
-            var workingLinearPath = new BIM.LinearPath
+            return new BIM.LinearPath
             {
                 Start = startPoint,
                 End = endPoint
             };
-            return workingLinearPath;
         }
     }
 }

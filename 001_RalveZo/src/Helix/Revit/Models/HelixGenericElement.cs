@@ -112,7 +112,7 @@ namespace RalveZo.Helix.Revit.Models
             // An empty suffix gives the bare safe name. Otherwise "Chair" with suffix "2" gives
             // "Chair-2".
             string familyName = (familyNameSuffix != "") ? safeName + "-" + familyNameSuffix : safeName;
-            string RFAFilePath = Path.GetTempPath() + familyName + ".rfa";
+            string rfaFilePath = Path.GetTempPath() + familyName + ".rfa";
             Autodesk.Revit.DB.Document df = null;
 
             try
@@ -126,7 +126,7 @@ namespace RalveZo.Helix.Revit.Models
                     df = doc.Application.NewFamilyDocument(HELIX_FAMILY_TEMPLATE);
 
                     //Save Temp Document as 
-                    df.SaveAs(RFAFilePath, new SaveAsOptions { OverwriteExistingFile = true });
+                    df.SaveAs(rfaFilePath, new SaveAsOptions { OverwriteExistingFile = true });
 
                     // Set Family Category
                     using (Transaction transaction = new Transaction(df))
@@ -149,7 +149,7 @@ namespace RalveZo.Helix.Revit.Models
                     {
                         trans.Start("Helix - OBJ Family Loader - Import Update OBJ Document");
 
-                        OBJImportOptions campusUserOption = new OBJImportOptions
+                        OBJImportOptions objImportOptions = new OBJImportOptions
                         {
                             AutoCorrectAlmostVHLines = false,
                             VisibleLayersOnly = false,
@@ -163,9 +163,9 @@ namespace RalveZo.Helix.Revit.Models
 
                         // The OBJ is read in feet at scale 1 at its own coordinates, where the
                         // element stands in the model; the steps below bring it to the family origin.
-                        ElementId importID = df.Import(objPath, campusUserOption, null);
+                        ElementId importID = df.Import(objPath, objImportOptions, null);
 
-                        // Command #2 Set the Pinned property of the ImportInstance to false
+                        // Set the Pinned property of the ImportInstance to false
                         Autodesk.Revit.DB.Element element = df.GetElement(importID);
                         element.Pinned = false;
 
@@ -254,7 +254,7 @@ namespace RalveZo.Helix.Revit.Models
                     bool doSave = (!df.IsReadOnly && !df.IsReadOnlyFile);
                     df.Close(doSave);
                 }
-                if(RFAFilePath != string.Empty && File.Exists(RFAFilePath)) { File.Delete(RFAFilePath); }
+                if(rfaFilePath != string.Empty && File.Exists(rfaFilePath)) { File.Delete(rfaFilePath); }
             }
         }
 
@@ -299,7 +299,7 @@ namespace RalveZo.Helix.Revit.Models
                 // Make DXF
                 try
                 {
-                    var d = CreateDXFDocument(dxfFilepath);
+                    CreateDXFDocument(dxfFilepath);
                 }
                 catch (Exception e)
                 {
@@ -507,7 +507,7 @@ namespace RalveZo.Helix.Revit.Models
 
                 foreach (var fin in fins)
                 {
-                    var normtest = new List<XYZ>();
+                    var faceVertices = new List<XYZ>();
                     foreach (var f in fin)
                     {
                         // Face entries are matched against MeshVertex.Index, not list position. An
@@ -521,11 +521,11 @@ namespace RalveZo.Helix.Revit.Models
                             double y = HelixUtilities.InchesToFeet(mv.Position.Y);
                             double z = HelixUtilities.InchesToFeet(mv.Position.Z);
                             var vert = new XYZ(x, y, z);
-                            normtest.Add(vert);
+                            faceVertices.Add(vert);
                         }
                     }
 
-                    builder.AddFace(new TessellatedFace(normtest, (new FilteredElementCollector(doc).OfClass(typeof(Material)).First()).Id));
+                    builder.AddFace(new TessellatedFace(faceVertices, (new FilteredElementCollector(doc).OfClass(typeof(Material)).First()).Id));
                 }
             }
 
@@ -564,9 +564,9 @@ namespace RalveZo.Helix.Revit.Models
 
                 //Converting the Mesh to a string, comma seperated
                 var meshStrings = PolygonMesh.Select(mesh => mesh.ToString()).ToList();
-                var meshStringCommaSeperated = string.Join(",", meshStrings);
+                var meshStringCommaSeparated = string.Join(",", meshStrings);
                 // Each transform row is joined with ':', and the rows are joined with ':' as well.
-                var Flattredtransform = Transform.Select(t => string.Join(":", t));
+                var flattenedTransform = Transform.Select(t => string.Join(":", t));
 
                 // The verbatim string keeps its line breaks and indentation, and those are part of
                 // the hashed text.
@@ -574,8 +574,8 @@ namespace RalveZo.Helix.Revit.Models
                     {PersistentId}-
                     {ExportOption}-
                     {RevitBuiltInCategoryId}-
-                    {meshStringCommaSeperated}-
-                    {string.Join(":",Flattredtransform)}";
+                    {meshStringCommaSeparated}-
+                    {string.Join(":",flattenedTransform)}";
 
                 flat = flat.GetHashCode().ToString();
 

@@ -22,11 +22,11 @@ namespace RalveZo.Helix.Revit.Models
             if (!HelixMappers.Any())
                 return string.Empty;
 
-            foreach (var FM in HelixMappers)
+            foreach (var mapper in HelixMappers)
             {
-                if (FM.IsMapperWithinWidthRange(width))
+                if (mapper.IsMapperWithinWidthRange(width))
                 {
-                    return FM.FamilyTypeUniqueId;
+                    return mapper.FamilyTypeUniqueId;
                 }
             }
 

@@ -71,8 +71,7 @@ namespace RalveZo.Helix.Revit.Models
             // The out array receives the model curves of the footprint, which are searched below
             // for the sloped edge.
             FootPrintRoof footPrintRoof = doc.Create.NewFootPrintRoof(curves, BaseLevel.RevitLevel, RevitRoofType, out curveArray);
-            BuiltInParameter param = (BuiltInParameter)(-1001701);
-            Parameter paramBaseOffset = footPrintRoof.get_Parameter(param);
+            Parameter paramBaseOffset = footPrintRoof.get_Parameter(BuiltInParameter.ROOF_LEVEL_OFFSET_PARAM);
             // BaseOffset is an absolute elevation in inches, so the level elevation (feet) is
             // turned into inches before subtracting. For example, BaseOffset 120 with the level at
             // 8 ft gives 120 - 96 = 24 in, which is 2 ft.
@@ -81,7 +80,6 @@ namespace RalveZo.Helix.Revit.Models
             if (!this.IsFlatRoof())
             {
                 double slope = this.GetRoofSlope();
-                double minZ = this.GetMinZMaxZ().min;
                 var edge = this.GetBottomCurve(curveArray.Cast<ModelCurve>());
 
                 // With no matching bottom edge, the roof is kept as created with no slope-defining
@@ -152,9 +150,7 @@ namespace RalveZo.Helix.Revit.Models
             // horizontally at the closest point's height.
             double rise = Math.Abs(controlPointToDetermineSlope.Z - closestPointOnLine.z);
             double run = closestPointOnLine.Distance(new Vector3d(controlPointToDetermineSlope.X,controlPointToDetermineSlope.Y, closestPointOnLine.z));
-            double retVal = rise / run;
-
-            return retVal;
+            return rise / run;
         }
 
         /// <summary>

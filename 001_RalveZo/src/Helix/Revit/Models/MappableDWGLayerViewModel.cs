@@ -88,11 +88,10 @@ namespace RalveZo.Helix.Revit.Models
             {
                 return;
             }
-            var fetchedModel = parameterViewModel;
             SelectedParameterMappings.Remove(parameterViewModel);
 
-            var insertIndex = GetParameterInsertIndex(AvailableParameters, fetchedModel);
-            AvailableParameters.Insert(insertIndex, fetchedModel);
+            var insertIndex = GetParameterInsertIndex(AvailableParameters, parameterViewModel);
+            AvailableParameters.Insert(insertIndex, parameterViewModel);
         }
 
         /// <summary>
@@ -103,9 +102,7 @@ namespace RalveZo.Helix.Revit.Models
         {
             var sortedList = sortedParameterList.Select(p => p.Name).ToArray();
             var item = parameterToInsert.Name;
-            var insertIndex = HelixUtilities.GetStringInsertIndex(sortedList, item);
-
-            return insertIndex;
+            return HelixUtilities.GetStringInsertIndex(sortedList, item);
         }
 
         /// <summary>
@@ -351,7 +348,7 @@ namespace RalveZo.Helix.Revit.Models
                 var paramViewModel = ParameterViewModel.CreateParameterViewModelFromParameter(doc, p, true);
                 // For doors, this parameter is offered only the Exterior and Interior values of
                 // WallFunction.
-                if (((BuiltInCategory)SelectedCategory.BuiltInCategory == BuiltInCategory.OST_Doors) && paramViewModel.Id.IntegerValue == -1001006)
+                if ((SelectedCategory.BuiltInCategory == BuiltInCategory.OST_Doors) && paramViewModel.Id.IntegerValue == -1001006)
                 {
                     var doorFunctionValues = System.Enum.GetValues(typeof(WallFunction)).Cast<object>().Where(f => f.Equals(WallFunction.Exterior) || f.Equals(WallFunction.Interior));
                     paramViewModel.PopulateEnumOptions(doorFunctionValues);
@@ -455,10 +452,10 @@ namespace RalveZo.Helix.Revit.Models
                 // Doors, windows, columns and structural columns are placed from drawing blocks
                 // rather than traced from lines.
                 IsBlockLayer =
-                    (BuiltInCategory)selectedCategory.BuiltInCategory == BuiltInCategory.OST_Doors ||
-                    (BuiltInCategory)selectedCategory.BuiltInCategory == BuiltInCategory.OST_Windows
-                    || (BuiltInCategory)selectedCategory.BuiltInCategory == BuiltInCategory.OST_Columns
-                    || (BuiltInCategory)selectedCategory.BuiltInCategory == BuiltInCategory.OST_StructuralColumns;
+                    selectedCategory.BuiltInCategory == BuiltInCategory.OST_Doors ||
+                    selectedCategory.BuiltInCategory == BuiltInCategory.OST_Windows
+                    || selectedCategory.BuiltInCategory == BuiltInCategory.OST_Columns
+                    || selectedCategory.BuiltInCategory == BuiltInCategory.OST_StructuralColumns;
 
                 // Block layers cannot use the advanced settings. The FindCenterLine setter also
                 // writes DisableAdvancedSettings, so the last write wins.

@@ -97,8 +97,8 @@ namespace RalveZo.Helix.Revit.HelperClasses.DWG
 
                     // The new instance takes the host wall's level.
                     var level = doc.GetElement(hostElement.LevelId) as Level;
-                    var tFami = doc.Create.NewFamilyInstance(placedPoint, familyType, hostElement, level, StructuralType.NonStructural);
-                    HelixUtilities.SetElementParametersFromMapping(tFami, block.ParameterSettings);
+                    var familyInstance = doc.Create.NewFamilyInstance(placedPoint, familyType, hostElement, level, StructuralType.NonStructural);
+                    HelixUtilities.SetElementParametersFromMapping(familyInstance, block.ParameterSettings);
 
                     transaction.Commit();
                 }
