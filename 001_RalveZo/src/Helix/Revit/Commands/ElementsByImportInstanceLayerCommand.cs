@@ -72,7 +72,7 @@ namespace RalveZo.Helix.Revit.Commands
             Dictionary<string, IList<DWGBlockLayer>> wallLineDict = null;
             // Holds the length returned by line creation for the current layer and is passed on to
             // gap closing.
-            double gradLength = 0;
+            double junctureSize = 0;
 
             var shortCurveTolerance = doc.Application.ShortCurveTolerance;
 
@@ -138,9 +138,9 @@ namespace RalveZo.Helix.Revit.Commands
                     {
                         // Item1 holds the prepared lines. Item2 is the length handed to gap
                         // closing for wall layers.
-                        var tuple = HelixDWGUtilities.CreateLinesFromLayerGeometry(doc, geometryObjects, (BuiltInCategory)mappableDwgLayer.SelectedCategory, parallelTolerance, mappableDwgLayer, updateProgressBar);
-                        var finalLines = tuple.Item1;
-                        gradLength = tuple.Item2;
+                        var linesAndJunctureSize = HelixDWGUtilities.CreateLinesFromLayerGeometry(doc, geometryObjects, (BuiltInCategory)mappableDwgLayer.SelectedCategory, parallelTolerance, mappableDwgLayer, updateProgressBar);
+                        var finalLines = linesAndJunctureSize.Item1;
+                        junctureSize = linesAndJunctureSize.Item2;
 
                         var blocksFound = new List<DWGBlock>();
 
@@ -160,10 +160,10 @@ namespace RalveZo.Helix.Revit.Commands
                                         // previous one, so gaps closed for one layer stay closed
                                         // for the next. Blocks found along the way accumulate for
                                         // placement after the walls exist.
-                                        var tuple2 = HelixDWGUtilities.CloseGapsWhereBlocksAreFound(finalLines, wallLayer,
-                                            parallelTolerance, gradLength);
-                                        var filteredLines = tuple2.Item1;
-                                        var blocksFoundInWallLayer = tuple2.Item2;
+                                        var linesAndBlocks = HelixDWGUtilities.CloseGapsWhereBlocksAreFound(finalLines, wallLayer,
+                                            parallelTolerance, junctureSize);
+                                        var filteredLines = linesAndBlocks.Item1;
+                                        var blocksFoundInWallLayer = linesAndBlocks.Item2;
 
                                         blocksFound.AddRange(blocksFoundInWallLayer);
 
@@ -331,16 +331,16 @@ namespace RalveZo.Helix.Revit.Commands
                         // A transformed Line is still a Line, so the cast holds.
                         var dwgLine = (Line) line.RevitLine.CreateTransformed(transform);
                         // false creates a non-structural wall.
-                        var wallLine = Wall.Create(doc, dwgLine, levelId, false);
+                        var wall = Wall.Create(doc, dwgLine, levelId, false);
 
-                        if (wallLine != null)
+                        if (wall != null)
                         {
-                            status.RevitElementId = wallLine.Id.ToString();
+                            status.RevitElementId = wall.Id.ToString();
 
                             // try to set the wall type
                             try
                             {
-                                var wallTypeParam = wallLine.get_Parameter(BuiltInParameter.ELEM_TYPE_PARAM);
+                                var wallTypeParam = wall.get_Parameter(BuiltInParameter.ELEM_TYPE_PARAM);
                                 // The type is chosen from the line's ParentWidth, so differently
                                 // drawn thicknesses can map to different wall types. An empty id
                                 // or "-1" leaves the wall on its default type.
@@ -370,7 +370,7 @@ namespace RalveZo.Helix.Revit.Commands
 
                             // The wall is kept and committed even when its type could not be set;
                             // that case is reported as PartialSuccess.
-                            createdElements.Add(wallLine);
+                            createdElements.Add(wall);
                             trans.Commit();
                         }
                         else
@@ -487,7 +487,7 @@ namespace RalveZo.Helix.Revit.Commands
 
             // Maps each free end of an open chain to that chain, so that a later line sharing an
             // endpoint extends or joins the chain.
-            Dictionary<DWGVertex, CurveLoop> dict = new Dictionary<DWGVertex, CurveLoop>();
+            Dictionary<DWGVertex, CurveLoop> loopsByFreeEnd = new Dictionary<DWGVertex, CurveLoop>();
             IList<CurveLoop> curveLoops = new List<CurveLoop>();
 
             foreach (var line in lines)
@@ -498,8 +498,8 @@ namespace RalveZo.Helix.Revit.Commands
                 var dwgStart = new DWGVertex(start);
                 var dwgEnd = new DWGVertex(end);
 
-                bool foundStart = dict.TryGetValue(dwgStart, out var startLoop);
-                bool foundEnd = dict.TryGetValue(dwgEnd, out var endLoop);
+                bool foundStart = loopsByFreeEnd.TryGetValue(dwgStart, out var startLoop);
+                bool foundEnd = loopsByFreeEnd.TryGetValue(dwgEnd, out var endLoop);
 
                 // The line touches two open chain ends, or both ends of one chain, so the chains
                 // are merged into one.
@@ -513,19 +513,19 @@ namespace RalveZo.Helix.Revit.Commands
                     var endLoopStart = HelixUtilities.GetEndPoint(endLoop, 0);
                     var endLoopEnd = HelixUtilities.GetEndPoint(endLoop, 1);
 
-                    dict.Remove(new DWGVertex(startLoopStart));
-                    dict.Remove(new DWGVertex(startLoopEnd));
-                    dict.Remove(new DWGVertex(endLoopStart));
-                    dict.Remove(new DWGVertex(endLoopEnd));
+                    loopsByFreeEnd.Remove(new DWGVertex(startLoopStart));
+                    loopsByFreeEnd.Remove(new DWGVertex(startLoopEnd));
+                    loopsByFreeEnd.Remove(new DWGVertex(endLoopStart));
+                    loopsByFreeEnd.Remove(new DWGVertex(endLoopEnd));
 
                     // The copy is flipped so that its end lies on this line's start. The end loop
                     // is flipped so that its start lies on this line's end. The connecting segment
                     // appended below is therefore the current line itself.
-                    var nloop = CurveLoop.CreateViaCopy(startLoop);
+                    var joinedLoop = CurveLoop.CreateViaCopy(startLoop);
 
-                    if (HelixUtilities.GetEndPoint(nloop, 0).IsAlmostEqualTo(start))
+                    if (HelixUtilities.GetEndPoint(joinedLoop, 0).IsAlmostEqualTo(start))
                     {
-                        nloop.Flip();
+                        joinedLoop.Flip();
                     }
 
                     // let's reverse the loops so they connect head-to-tail
@@ -534,11 +534,11 @@ namespace RalveZo.Helix.Revit.Commands
                         endLoop.Flip();
                     }
 
-                    if (!HelixUtilities.GetEndPoint(nloop, 1)
+                    if (!HelixUtilities.GetEndPoint(joinedLoop, 1)
                         .IsAlmostEqualTo(HelixUtilities.GetEndPoint(endLoop, 0)))
                     {
                         // append a line connecting the two
-                        nloop.Append(Line.CreateBound(HelixUtilities.GetEndPoint(nloop, 1),
+                        joinedLoop.Append(Line.CreateBound(HelixUtilities.GetEndPoint(joinedLoop, 1),
                             HelixUtilities.GetEndPoint(endLoop, 0)));
                     }
 
@@ -548,53 +548,53 @@ namespace RalveZo.Helix.Revit.Commands
                     {
                         foreach (var c in endLoop)
                         {
-                            nloop.Append(c);
+                            joinedLoop.Append(c);
                         }
                     }
 
                     // Only a chain that is still open gets its two ends registered again. A closed
                     // loop has no free ends, so nothing more can attach to it.
-                    if (nloop.IsOpen())
+                    if (joinedLoop.IsOpen())
                     {
-                        dict.Add(new DWGVertex(HelixUtilities.GetEndPoint(nloop, 0)), nloop);
-                        dict.Add(new DWGVertex(HelixUtilities.GetEndPoint(nloop, 1)), nloop);
+                        loopsByFreeEnd.Add(new DWGVertex(HelixUtilities.GetEndPoint(joinedLoop, 0)), joinedLoop);
+                        loopsByFreeEnd.Add(new DWGVertex(HelixUtilities.GetEndPoint(joinedLoop, 1)), joinedLoop);
                     }
 
                     // add the new thing
-                    curveLoops.Add(nloop);
+                    curveLoops.Add(joinedLoop);
                 }
                 else if (foundStart)
                 {
                     // The touched end is no longer free. The chain is turned so that its end is
                     // the touching point, then this line is appended and its far end becomes the
                     // chain's new free end.
-                    dict.Remove(dwgStart);
+                    loopsByFreeEnd.Remove(dwgStart);
 
-                    var sl = HelixUtilities.GetEndPoint(startLoop, 0);
-                    var el = HelixUtilities.GetEndPoint(startLoop, 1);
+                    var loopStart = HelixUtilities.GetEndPoint(startLoop, 0);
+                    var loopEnd = HelixUtilities.GetEndPoint(startLoop, 1);
 
-                    if (sl.DistanceTo(start) < el.DistanceTo(start))
+                    if (loopStart.DistanceTo(start) < loopEnd.DistanceTo(start))
                     {
                         startLoop.Flip();
                     }
 
                     startLoop.Append(Line.CreateBound(HelixUtilities.GetEndPoint(startLoop, 1), end));
-                    dict.Add(new DWGVertex(end), startLoop);
+                    loopsByFreeEnd.Add(new DWGVertex(end), startLoop);
                 }
                 else if (foundEnd)
                 {
-                    dict.Remove(dwgEnd);
+                    loopsByFreeEnd.Remove(dwgEnd);
 
-                    var sl = HelixUtilities.GetEndPoint(endLoop, 0);
-                    var el = HelixUtilities.GetEndPoint(endLoop, 1);
+                    var loopStart = HelixUtilities.GetEndPoint(endLoop, 0);
+                    var loopEnd = HelixUtilities.GetEndPoint(endLoop, 1);
 
-                    if (sl.DistanceTo(end) < el.DistanceTo(end))
+                    if (loopStart.DistanceTo(end) < loopEnd.DistanceTo(end))
                     {
                         endLoop.Flip();
                     }
 
                     endLoop.Append(Line.CreateBound(HelixUtilities.GetEndPoint(endLoop, 1), start));
-                    dict.Add(new DWGVertex(start), endLoop);
+                    loopsByFreeEnd.Add(new DWGVertex(start), endLoop);
                 }
 
                 // core scenario
@@ -602,16 +602,16 @@ namespace RalveZo.Helix.Revit.Commands
                 {
                     // This line touches no open chain, so it starts a new single-line chain with
                     // both endpoints registered.
-                    var models = CurveLoop.Create(new Line[] {line});
-                    curveLoops.Add(models);
+                    var newLoop = CurveLoop.Create(new Line[] {line});
+                    curveLoops.Add(newLoop);
 
                     // Dictionary.Add throws when a key is already present, for example when both
                     // endpoints give the same vertex. The exception is swallowed and the chain
                     // keeps the entries already added.
                     try
                     {
-                        dict.Add(dwgStart, models);
-                        dict.Add(dwgEnd, models);
+                        loopsByFreeEnd.Add(dwgStart, newLoop);
+                        loopsByFreeEnd.Add(dwgEnd, newLoop);
                     }
                     catch (Exception)
                     {
