@@ -40,9 +40,7 @@ namespace RalveZo.BIM
             var minBoundingBox = new Vector3(min.X, min.Y, min.Z);
             var maxBoundingBox = new Vector3(max.X, max.Y, max.Z);
 
-            var bounding = new BoundingBox(minBoundingBox, maxBoundingBox);
-
-            return bounding;
+            return new BoundingBox(minBoundingBox, maxBoundingBox);
         }
     }
 }

@@ -19,9 +19,9 @@ namespace RalveZo.Helix.Revit.Exceptions
 			Message = message;
 
 			// Display a dialog.
-			TaskDialog LiveSyncIssueDialog = new TaskDialog("Helix - Exception");
-			LiveSyncIssueDialog.MainContent = message;
-			LiveSyncIssueDialog.Show();
+			TaskDialog exceptionDialog = new TaskDialog("Helix - Exception");
+			exceptionDialog.MainContent = message;
+			exceptionDialog.Show();
 		}
 	}
 

@@ -18,14 +18,14 @@ namespace RalveZo.Helix.UI.ValueConverters
         {
             // A non-double first value counts as 0. Without a ParameterViewModel the raw number is
             // returned unformatted.
-            double firstParam = (values[0] is double f) ? f : 0;
-            var secondParam = values[1] as ParameterViewModel;
-            if(secondParam == null) return firstParam;
+            double number = (values[0] is double f) ? f : 0;
+            var viewModel = values[1] as ParameterViewModel;
+            if(viewModel == null) return number;
 
             // Kept so that ConvertBack can parse with the same unit and return the view model as
             // the second binding value.
-            parameterViewModel = secondParam;
-            return UnitFormatUtils.Format(DocumentUnits, parameterViewModel.UnitTypeId, firstParam, false);
+            parameterViewModel = viewModel;
+            return UnitFormatUtils.Format(DocumentUnits, parameterViewModel.UnitTypeId, number, false);
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)

@@ -12,16 +12,14 @@ namespace RalveZo.Helix.Revit.UI.ValueConverters
         {
             // Rounds to the nearest sixteenth of an inch, expressed in feet: 1/16 in / 12 =
             // 0.0052083 ft.
-            var FeetToFractionalFeetInches = UnitUtil.FormatFractionalFeetInches((double)value, InToFt(1.0/16.0));
-            return FeetToFractionalFeetInches;
+            return UnitUtil.FormatFractionalFeetInches((double)value, InToFt(1.0/16.0));
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // A null value is passed through as null text; the precision is 1/16 in, in feet as in
             // Convert.
-            var feet = UnitUtil.ParseFeetFromFracFeetInches(value?.ToString(), InToFt(1.0/16.0));
-            return feet;
+            return UnitUtil.ParseFeetFromFracFeetInches(value?.ToString(), InToFt(1.0/16.0));
         }
 
         public static double InToFt(double inches)

@@ -70,7 +70,7 @@ namespace RalveZo.Helix.Revit.UI.ViewModels
                 if (string.Equals(this.categoryFilterState, value, StringComparison.Ordinal)) return;
                 this.categoryFilterState = value;
                 this.OnPropertyChanged();
-                this.UpdatedStatusReportsByFilter(this.FilteredMappableFamilyViewSource, this.CategoryFilterState);
+                this.UpdateFamiliesByFilter(this.FilteredMappableFamilyViewSource, this.CategoryFilterState);
             }
         }
         private UIApplication uiApplication;
@@ -94,12 +94,12 @@ namespace RalveZo.Helix.Revit.UI.ViewModels
             this.FilteredMappableFamilyViewSource.GroupDescriptions.Clear();
             this.FilteredMappableFamilyViewSource.GroupDescriptions.Add(new PropertyGroupDescription("MappableCategory"));
             this.FilteredMappableFamilyViewSource.Source = this.MappableRevitFamilies;
-            this.UpdatedStatusReportsByFilter(this.FilteredMappableFamilyViewSource, CategoryFilterState);
+            this.UpdateFamiliesByFilter(this.FilteredMappableFamilyViewSource, CategoryFilterState);
         }
 
         private FilterEventHandler categoryFilterHandler;
 
-        private void UpdatedStatusReportsByFilter(CollectionViewSource filteredMappableRevitFamilies, string categoryFilter)
+        private void UpdateFamiliesByFilter(CollectionViewSource filteredMappableRevitFamilies, string categoryFilter)
         {
             // The new filter replaces the previous one instead of running beside it.
             filteredMappableRevitFamilies.Filter -= categoryFilterHandler;
@@ -114,14 +114,14 @@ namespace RalveZo.Helix.Revit.UI.ViewModels
         /// <summary>
         /// A null argument leaves the current families and options unchanged.
         /// </summary>
-        public void UpdateFamilies(IEnumerable<MappableRevitFamily> MappableRevitFamilies)
+        public void UpdateFamilies(IEnumerable<MappableRevitFamily> families)
         {
-            if (MappableRevitFamilies is null)
+            if (families is null)
             {
                 return;
             }
 
-            this.MappableRevitFamilies = new ObservableCollection<MappableRevitFamily>(MappableRevitFamilies);
+            this.MappableRevitFamilies = new ObservableCollection<MappableRevitFamily>(families);
             // Options are the distinct categories in first-seen order, with "All" inserted before
             // them.
             this.CategoryFilterOptions = new ObservableCollection<string>(this.MappableRevitFamilies.Select(f => f.MappableCategory).Distinct());

@@ -19,7 +19,7 @@ namespace RalveZo.Helix.Revit.UI.Views
             InitializeComponent();
 
             // Parsed once and shared by every message button.
-            blankButtonControlTemplate = MakeContext();
+            blankButtonControlTemplate = MakeBlankButtonTemplate();
         }
 
 
@@ -118,7 +118,7 @@ namespace RalveZo.Helix.Revit.UI.Views
         /// Builds a button template holding only a centred content presenter, dropping the default
         /// button look while clicks still run the command.
         /// </summary>
-        ControlTemplate MakeContext()
+        ControlTemplate MakeBlankButtonTemplate()
         {
             var xamlTemplate = "<ControlTemplate TargetType=\"Button\"><Grid VerticalAlignment=\"Center\"><ContentPresenter/></Grid></ControlTemplate>";
 
@@ -128,8 +128,7 @@ namespace RalveZo.Helix.Revit.UI.Views
             xmlns.XmlnsDictionary.Add("mc", "http://schemas.openxmlformats.org/markup-compatibility/2006");
             xmlns.XmlnsDictionary.Add("sys", "clr-namespace:System;assembly=mscorlib");
 
-            var template = XamlReader.Parse(xamlTemplate, xmlns) as ControlTemplate;
-            return template;
+            return XamlReader.Parse(xamlTemplate, xmlns) as ControlTemplate;
         }
 
         #endregion
